@@ -1,0 +1,159 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Architecture;
+using Autodesk.Revit.DB.Analysis;
+using App.Folders;
+
+namespace Antennas
+{
+    /// <summary>
+    /// Collects data file paths from the two folder lists in the settings, optionally pairs them,
+    /// and reports one progress step per folder.
+    /// </summary>
+    public class FileScanner
+    {
+        private Action<int, int, string> progressChanged; // Progress: current, total, currentItem
+
+        /// <summary>
+        /// Listeners are combined into one delegate, so adding the same one twice makes it fire
+        /// twice per step.
+        /// </summary>
+        public void AddProgressListener(Action<int, int, string> listener)
+        {
+            progressChanged += listener;
+        }
+
+        public void RemoveProgressListener(Action<int, int, string> listener)
+        {
+            progressChanged -= listener;
+        }
+
+        public ScanResult ScanFiles()
+        {
+            ProjectData settings = FolderSettings.GetInstance().GetSettings();
+            var newResult = new ScanResult();
+            
+            newResult.A(System.DateTime.Now.ToString(Localization.Strings.eE()));
+
+            var result = newResult;
+
+            // One step per configured folder, so progress reaches total even when some folders are
+            // missing.
+            var total = settings.Report().A().Count + settings.Report().a().Count;
+            var current = 0;
+
+            foreach (var directory in settings.Report().A())
+            {
+                // Counted before the existence check, so a missing folder still advances progress.
+                current++;
+                OnProgressChanged(current, total, Localization.Strings.ey() + directory);
+
+                if (System.IO.Directory.Exists(directory))
+                {
+                    var primaryFiles = FindPrimaryFiles(directory);
+                    result.A().AddRange(primaryFiles);
+                }
+            }
+
+            foreach (var directory in settings.Report().a())
+            {
+                current++;
+                OnProgressChanged(current, total, Localization.Strings.eZ() + directory);
+
+                if (System.IO.Directory.Exists(directory))
+                {
+                    var secondaryFiles = FindSecondaryFiles(directory);
+                    result.a().AddRange(secondaryFiles);
+                }
+            }
+
+            // Set from both lists before matching, so it does not depend on the matching setting.
+            result.A(result.A().Count + result.a().Count);
+
+            if (settings.Dimensions().a())
+            {
+                result.A(RoomMatcher.MatchFiles(result.A(), result.a()));
+            }
+
+            // Runs last so the counts reflect the final lists.
+            FolderSettings.GetInstance().SetParameters(result.A().Count, result.a().Count, result.B().Count);
+
+            return result;
+        }
+
+        private List<string> FindPrimaryFiles(string directory)
+        {
+            var files = new List<string>();
+            // GetFiles returns no partial result: one failure anywhere in the tree, such as an
+            // unreadable subfolder, leaves this folder contributing no files.
+            try
+            {
+                var found = System.IO.Directory.GetFiles(directory, Localization.Strings.ez(), System.IO.SearchOption.AllDirectories);
+                // No de-duplication: a folder listed twice, or nested inside another listed
+                // folder, adds its files again.
+                files.AddRange(found);
+            }
+            catch (Exception)
+            {
+            }
+
+            return files;
+        }
+
+        private List<string> FindSecondaryFiles(string directory)
+        {
+            var files = new List<string>();
+            try
+            {
+                var found = System.IO.Directory.GetFiles(directory, Localization.Strings.FA(), System.IO.SearchOption.AllDirectories);
+                files.AddRange(found);
+            }
+            catch (Exception)
+            {
+            }
+
+            return files;
+        }
+
+        private void OnProgressChanged(int current, int total, string currentItem)
+        {
+            progressChanged?.Invoke(current, total, currentItem);
+        }
+
+        public bool HasMatchingHeader(string filePath)
+        {
+            try
+            {
+                if (!System.IO.File.Exists(filePath))
+                    return false;
+
+                // ReadLines is lazy, so only the first ten lines are read from disk.
+                var lines = System.IO.File.ReadLines(filePath).Take(10).ToList();
+                // Leading whitespace and letter case are ignored.
+                return lines.Any(line => line.Trim().StartsWith(Localization.Strings.On(), StringComparison.OrdinalIgnoreCase));
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public bool HasExpectedExtension(string filePath)
+        {
+            try
+            {
+                // A path with the right extension still fails if the file does not exist.
+                if (!System.IO.File.Exists(filePath))
+                    return false;
+
+                return System.IO.Path.GetExtension(filePath).ToLower() == Localization.Strings.Fa();
+            }
+            catch
+            {
+                return false;
+            }
+        }
+    }
+}

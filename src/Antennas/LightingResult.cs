@@ -1,0 +1,30 @@
+namespace Antennas
+{
+    /// <summary>
+    /// Résultat du calcul énergétique
+    /// </summary>
+    public class LightingResult
+    {
+        public string ProfileName { get; set; }
+
+        public string Description { get; set; }
+
+        public double MaxWatts { get; set; }
+
+        public double MinWatts { get; set; }
+
+        public double DimmingFactor { get; set; }
+
+        public double EmergencyFactor { get; set; }
+
+        public double MaintenanceFactor { get; set; }
+
+        public double EnergyConsumption { get; set; }
+
+        /// <summary>
+        /// EnergyDensity is EnergyConsumption divided by surface, or 0 when surface is zero or
+        /// negative.
+        /// </summary>
+        public double EnergyDensity { get; set; }
+    }
+}
