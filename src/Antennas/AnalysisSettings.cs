@@ -30,4 +30,16 @@ namespace Antennas
             set { _showValues = value; }
         }
     }
+
+    /// <summary>
+    /// Colour schemes of the analysis display, in the order of the results window's choices; dB
+    /// shows no legend.
+    /// </summary>
+    public enum ColorMode
+    {
+        Dz,
+        dA,
+        da,
+        dB
+    }
 }

@@ -80,7 +80,7 @@ namespace Antennas
             ControlKind control = param?.Control ?? ControlKind.Standard;
             PowerProfile profile = GetPowerProfile((PowerClass)stage);
             double dimmingFactor = GetDimmingCurve(GetControlFactor(control), profile.MinDimming);
-            double state = param?.EffectiveFactor ?? 0.8;
+            double state = param?.EffectiveFactor() ?? 0.8;
             // With emergency on, the factor is the average of 1 and the effective factor. The
             // default 0.8 gives 0.9.
             double refFactor = param?.HasEmergency == true ? (1.0 + state) / 2.0 : 1.0;
@@ -118,5 +118,15 @@ namespace Antennas
                 MinDimming = minDimming;
             }
         }
+    }
+
+    /// <summary>
+    /// Power classes with a profile of their own; stages 0 and 1 take the default profile.
+    /// </summary>
+    public enum PowerClass
+    {
+        Indice2 = 2,
+        Indice3 = 3,
+        Indice3_5 = 4
     }
 }

@@ -35,16 +35,16 @@ namespace Antennas
             ProjectData settings = FolderSettings.GetInstance().GetSettings();
             var newResult = new ScanResult();
             
-            newResult.A(System.DateTime.Now.ToString(Localization.Strings.eE()));
+            newResult.ScanTime(System.DateTime.Now.ToString(Localization.Strings.eE()));
 
             var result = newResult;
 
             // One step per configured folder, so progress reaches total even when some folders are
             // missing.
-            var total = settings.Report().A().Count + settings.Report().a().Count;
+            var total = settings.Report.Headers.Count + settings.Report.Footers.Count;
             var current = 0;
 
-            foreach (var directory in settings.Report().A())
+            foreach (var directory in settings.Report.Headers)
             {
                 // Counted before the existence check, so a missing folder still advances progress.
                 current++;
@@ -53,11 +53,11 @@ namespace Antennas
                 if (System.IO.Directory.Exists(directory))
                 {
                     var primaryFiles = FindPrimaryFiles(directory);
-                    result.A().AddRange(primaryFiles);
+                    result.PrimaryFiles().AddRange(primaryFiles);
                 }
             }
 
-            foreach (var directory in settings.Report().a())
+            foreach (var directory in settings.Report.Footers)
             {
                 current++;
                 OnProgressChanged(current, total, Localization.Strings.eZ() + directory);
@@ -65,20 +65,20 @@ namespace Antennas
                 if (System.IO.Directory.Exists(directory))
                 {
                     var secondaryFiles = FindSecondaryFiles(directory);
-                    result.a().AddRange(secondaryFiles);
+                    result.SecondaryFiles().AddRange(secondaryFiles);
                 }
             }
 
             // Set from both lists before matching, so it does not depend on the matching setting.
-            result.A(result.A().Count + result.a().Count);
+            result.TotalFiles(result.PrimaryFiles().Count + result.SecondaryFiles().Count);
 
-            if (settings.Dimensions().a())
+            if (settings.Dimensions.MatchFiles)
             {
-                result.A(RoomMatcher.MatchFiles(result.A(), result.a()));
+                result.Matches(RoomMatcher.MatchFiles(result.PrimaryFiles(), result.SecondaryFiles()));
             }
 
             // Runs last so the counts reflect the final lists.
-            FolderSettings.GetInstance().SetParameters(result.A().Count, result.a().Count, result.B().Count);
+            FolderSettings.GetInstance().SetParameters(result.PrimaryFiles().Count, result.SecondaryFiles().Count, result.Matches().Count);
 
             return result;
         }

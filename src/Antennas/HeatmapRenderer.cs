@@ -51,7 +51,7 @@ namespace Antennas
                 // Calculate data ranges
                 double dataWidth = maxX - minX;
                 double dataHeight = maxY - minY;
-                double maxValue = lightData.Max(a => a.b());
+                double maxValue = lightData.Max(a => a.Lux());
                 double maxZ = 120.0; // Maximum height of the surface in pixels
                 // When the largest value is 0 or negative, heightScale is 0 and the surface lies
                 // flat on the floor. Example: a maximum of 500 gives 0.24 px per unit, so that
@@ -227,9 +227,9 @@ namespace Antennas
                         {
                             // Statistics use every input point, including any that were
                             // overwritten in the grid.
-                            double avg = lightData.Average(a => a.b());
-                            double min = lightData.Min(a => a.b());
-                            double max = lightData.Max(a => a.b());
+                            double avg = lightData.Average(a => a.Lux());
+                            double min = lightData.Min(a => a.Lux());
+                            double max = lightData.Max(a => a.Lux());
                             
                             string stats = Strings.Fb() + avg.ToString(Strings.br()) +
                                 Strings.FC() + min.ToString(Strings.br()) +
@@ -260,8 +260,8 @@ namespace Antennas
             double minX, double minY, double maxX, double maxY) PrepareGrid(List<PointPair> lightData)
         {
             // Extract unique X, Y coordinates
-            var distinctX = lightData.Select(a => Math.Round(a.A(), 3)).Distinct().OrderBy(x => x).ToList();
-            var distinctY = lightData.Select(a => Math.Round(a.a(), 3)).Distinct().OrderBy(y => y).ToList();
+            var distinctX = lightData.Select(a => Math.Round(a.X(), 3)).Distinct().OrderBy(x => x).ToList();
+            var distinctY = lightData.Select(a => Math.Round(a.Y(), 3)).Distinct().OrderBy(y => y).ToList();
             
             int xCount = distinctX.Count;
             int yCount = distinctY.Count;
@@ -288,14 +288,14 @@ namespace Antennas
             // Populate grid data
             foreach (var point in lightData)
             {
-                int xIndex = distinctX.IndexOf(Math.Round(point.A(), 3));
-                int yIndex = distinctY.IndexOf(Math.Round(point.a(), 3));
+                int xIndex = distinctX.IndexOf(Math.Round(point.X(), 3));
+                int yIndex = distinctY.IndexOf(Math.Round(point.Y(), 3));
                 
                 if (xIndex >= 0 && yIndex >= 0)
                 {
                     // If two points round to the same cell, the later one in the list overwrites
                     // the earlier.
-                    gridData[xIndex, yIndex] = point.b();
+                    gridData[xIndex, yIndex] = point.Lux();
                 }
             }
             

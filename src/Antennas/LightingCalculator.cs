@@ -124,4 +124,27 @@ namespace Antennas
             return CoefficientTable[(int)Mounting, (int)Source];
         }
     }
+
+    /// <summary>
+    /// Column of the coefficient table.
+    /// </summary>
+    public enum LightSourceKind
+    {
+        Led
+    }
+
+    /// <summary>
+    /// Row of the coefficient table.
+    /// </summary>
+    public enum MountingKind
+    {
+        Recessed
+    }
+
+    public enum ControlKind
+    {
+        Standard,
+        PlateeLongue,
+        PlateeCarree
+    }
 }

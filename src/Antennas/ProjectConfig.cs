@@ -23,4 +23,23 @@ namespace Antennas
         public List<string> Footers { get; set; } = new List<string>();
         public string Caption { get; set; } = Localization.Strings.p();
     }
+
+    public class RoomDimensions
+    {
+        /// <summary>
+        /// Whether a scan pairs the files of the two folder lists.
+        /// </summary>
+        public bool MatchFiles { get; set; }
+    }
+
+    /// <summary>
+    /// Figures of the last scan, written by FolderSettings.SetParameters.
+    /// </summary>
+    public class OutputSettings
+    {
+        public int MemberType { get; set; }
+        public int RemainingDownloads { get; set; }
+        public int RemainingConversions { get; set; }
+        public string Timestamp { get; set; }
+    }
 }

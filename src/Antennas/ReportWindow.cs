@@ -16,7 +16,7 @@ namespace Antennas
     /// </summary>
     public class ReportWindow : Window
     {
-        private List<LuminaireResult> results;
+        private List<ReviewItem> results;
         private UIDocument uiDocument;
         private StackPanel contentPanel;
         private bool isConfirmed;
@@ -44,7 +44,7 @@ namespace Antennas
         /// BuildLayout must run before UpdateResults, because UpdateResults does nothing until
         /// contentPanel exists.
         /// </summary>
-        public ReportWindow(UIDocument uidoc, List<LuminaireResult> results)
+        public ReportWindow(UIDocument uidoc, List<ReviewItem> results)
         {
             this.uiDocument = uidoc;
             this.results = results;
@@ -239,9 +239,9 @@ namespace Antennas
             overallPanel.Children.Add(overallTitle);
 
             // 計算總體統計
-            int goodCount = results.Count(r => r.IsCompliant);
-            double avgIlluminance = results.Sum(r => r.AverageIlluminance);
-            double totalPoints = results.Sum(r => r.FluxDensity);
+            int goodCount = results.Count(r => r.IsCompliant());
+            double avgIlluminance = results.Sum(r => r.AverageIlluminance());
+            double totalPoints = results.Sum(r => r.PowerDensity());
             // The guard shows 0 instead of dividing when the illuminance sum is zero or negative,
             // which includes an empty result list.
             double avgUniformity = avgIlluminance > 0 ? totalPoints / avgIlluminance : 0;
@@ -272,11 +272,11 @@ namespace Antennas
         /// Builds one card per result: header with verdict, optional description, stat grid, then
         /// optional samples, steps and details, in that order.
         /// </summary>
-        private void AddResultCard(StackPanel parent, LuminaireResult result)
+        private void AddResultCard(StackPanel parent, ReviewItem result)
         {
             // This one colour drives the card border, the header underline and the verdict text,
             // so all three always agree.
-            var qualityColor = result.IsCompliant ? ThemeHelper.SuccessGreen : ThemeHelper.DangerRed;
+            var qualityColor = result.IsCompliant() ? ThemeHelper.SuccessGreen : ThemeHelper.DangerRed;
 
             Border resultBorder = new Border
             {
@@ -304,7 +304,7 @@ namespace Antennas
             StackPanel headerStack = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
             TextBlock titleText = new TextBlock
             {
-                Text = "\ud83d\udcca 分析面向: " + result.Name,
+                Text = "\ud83d\udcca 分析面向: " + result.RoomName(),
                 FontSize = 15,
                 FontWeight = System.Windows.FontWeights.Bold,
                 Foreground = new SolidColorBrush(ThemeHelper.TextPrimary)
@@ -313,7 +313,7 @@ namespace Antennas
 
             TextBlock qualityText2 = new TextBlock
             {
-                Text = result.IsCompliant ? "✅ 合格" : "❌ 不合格",
+                Text = result.IsCompliant() ? "✅ 合格" : "❌ 不合格",
                 FontSize = 13,
                 FontWeight = System.Windows.FontWeights.SemiBold,
                 Foreground = new SolidColorBrush(qualityColor),
@@ -326,11 +326,11 @@ namespace Antennas
             resultPanel.Children.Add(headerBorder);
 
             // 描述
-            if (!string.IsNullOrEmpty(result.Description))
+            if (!string.IsNullOrEmpty(result.ActivityName()))
             {
                 TextBlock descText = new TextBlock
                 {
-                    Text = "📝 描述: " + result.Description,
+                    Text = "📝 描述: " + result.ActivityName(),
                     FontStyle = FontStyles.Italic,
                     Margin = new Thickness(0, 0, 0, 10),
                     Foreground = new SolidColorBrush(ThemeHelper.TextMuted)
@@ -354,24 +354,24 @@ namespace Antennas
             statsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             statsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-            AddStatCell(statsGrid, 0, 0, "平均照度", $"{result.AverageIlluminance:F1} 尺燭光");
-            AddStatCell(statsGrid, 1, 0, "平均光通量", $"{result.AverageFlux:F1} 流明");
-            AddStatCell(statsGrid, 2, 0, "最大照度", $"{result.MaxIlluminance:F1}");
-            AddStatCell(statsGrid, 3, 0, "分析點數", result.AnalysisPointCount.ToString());
+            AddStatCell(statsGrid, 0, 0, "平均照度", $"{result.AverageIlluminance():F1} 尺燭光");
+            AddStatCell(statsGrid, 1, 0, "平均光通量", $"{result.Illuminance():F1} 流明");
+            AddStatCell(statsGrid, 2, 0, "最大照度", $"{result.MinimumIlluminance():F1}");
+            AddStatCell(statsGrid, 3, 0, "分析點數", result.Criteria().Count.ToString());
 
-            AddStatCell(statsGrid, 0, 1, "實際採樣點", $"{result.SampleCount}");
-            AddStatCell(statsGrid, 1, 1, "最小照度", $"{result.MinIlluminance:F1}");
-            AddStatCell(statsGrid, 2, 1, "光通量密度", $"{result.FluxDensity:F2} 流明/平方米");
-            AddStatCell(statsGrid, 3, 1, "發光效率", $"{result.Efficacy:F1} lm/W");
+            AddStatCell(statsGrid, 0, 1, "實際採樣點", $"{result.LuminaireCount()}");
+            AddStatCell(statsGrid, 1, 1, "最小照度", $"{result.TargetIlluminance():F1}");
+            AddStatCell(statsGrid, 2, 1, "光通量密度", $"{result.PowerDensity():F2} 流明/平方米");
+            AddStatCell(statsGrid, 3, 1, "發光效率", $"{result.TotalPower():F1} lm/W");
 
             string ulrText;
-            if (result.HasGlareAnalysis)
+            if (result.IncludeGlare())
             {
                 // Values below 10 are shown as "< 10" instead of a number, for example 8.37
                 // becomes "< 10" and 12.5 becomes "12.50". If glare analysis ran but gave no
                 // value, the note is shown, with a fixed fallback text when GlareNote is null.
-                ulrText = result.Ugr.HasValue ? (result.Ugr.Value < 10 ? "< 10" : $"{result.Ugr.Value:F2}") :
-                         $"無眩光 ({result.GlareNote ?? "無眩光分析"})";
+                ulrText = result.GlareRating().HasValue ? (result.GlareRating().Value < 10 ? "< 10" : $"{result.GlareRating().Value:F2}") :
+                         $"無眩光 ({result.GlareNote() ?? "無眩光分析"})";
             }
             else
             {
@@ -381,12 +381,12 @@ namespace Antennas
 
             // Zero or negative areas show "N/A". Positive areas use default number formatting, not
             // a fixed number of decimals.
-            AddStatCell(statsGrid, 4, 1, "有效面積", result.EffectiveArea > 0 ? $"{result.EffectiveArea}" : "N/A");
+            AddStatCell(statsGrid, 4, 1, "有效面積", result.RoomArea() > 0 ? $"{result.RoomArea()}" : "N/A");
 
             resultPanel.Children.Add(statsGrid);
 
             // 採樣數據表格
-            if (result.Samples != null && result.Samples.Any())
+            if (result.Samples() != null && result.Samples().Any())
             {
                 TextBlock sampleHeaderText = new TextBlock
                 {
@@ -398,14 +398,14 @@ namespace Antennas
                 resultPanel.Children.Add(sampleHeaderText);
 
                 // 顯示所有採樣點（數據量不大）
-                var samplesToShow = result.Samples;
+                var samplesToShow = result.Samples();
                 // Every sample gets its own TextBlock with no upper limit, so the card grows
                 // linearly with the number of samples.
                 foreach (var sample in samplesToShow)
                 {
                     TextBlock sampleText = new TextBlock
                     {
-                        Text = $"  點 {sample.Index}: {sample.Value} 尺燭光,  資訊: {sample.Info},   CandelaPoint: X = {sample.X:F2}, Y = {sample.Y:F2}",
+                        Text = $"  點 {samplesToShow.IndexOf(sample) + 1}: {sample.YCoordinate} 尺燭光,  資訊: {sample.MaxLux},   CandelaPoint: X = {sample.Lux:F2}, Y = {sample.MinLux:F2}",
                         Margin = new Thickness(10, 2, 0, 2),
                         FontSize = 11,
                         Foreground = new SolidColorBrush(ThemeHelper.TextPrimary)
@@ -415,7 +415,7 @@ namespace Antennas
             }
 
             // 計算推導
-            if (result.Steps != null && result.Steps.Count > 1)  // 至少2個指標
+            if (result.Criteria() != null && result.Criteria().Count > 1)  // 至少2個指標
             {
                 // This section only appears when there are at least two steps. A single step is
                 // not listed.
@@ -429,14 +429,14 @@ namespace Antennas
                 resultPanel.Children.Add(stepsHeaderText);
 
                 // 顯示所有指標
-                foreach (var step in result.Steps)
+                foreach (var step in result.Criteria())
                 {
                     // Each step is coloured by its own Passed flag, independently of whether the
                     // whole result is compliant.
-                    var stepColor = step.Passed ? ThemeHelper.SuccessGreen : ThemeHelper.DangerRed;
+                    var stepColor = step.IsCompliant() ? ThemeHelper.SuccessGreen : ThemeHelper.DangerRed;
                     TextBlock stepText = new TextBlock
                     {
-                        Text = $"  指標 {step.Number:F1}: 照度={step.Illuminance:F1}, CU={step.Coefficient:F2}, 面積={step.Area:F1}",
+                        Text = $"  指標 {step.Height():F1}: 照度={step.Illuminance():F1}, CU={step.Uniformity():F2}, 面積={result.CellArea():F1}",
                         Margin = new Thickness(10, 2, 0, 2),
                         FontSize = 11,
                         Foreground = new SolidColorBrush(stepColor)
@@ -446,14 +446,14 @@ namespace Antennas
             }
 
             // 錯誤信息
-            if (!string.IsNullOrEmpty(result.Details))
+            if (!string.IsNullOrEmpty(result.Remarks()))
             {
                 // The same Details text is labelled as source details in green for compliant
                 // results and as an error in red otherwise.
-                SolidColorBrush errorColor = result.IsCompliant ? new SolidColorBrush(ThemeHelper.SuccessGreen) : new SolidColorBrush(ThemeHelper.DangerRed);
+                SolidColorBrush errorColor = result.IsCompliant() ? new SolidColorBrush(ThemeHelper.SuccessGreen) : new SolidColorBrush(ThemeHelper.DangerRed);
                 TextBlock errorHeaderText = new TextBlock
                 {
-                    Text = result.IsCompliant ? "✅ 數據來源詳情:" : "❌ 錯誤詳情:",
+                    Text = result.IsCompliant() ? "✅ 數據來源詳情:" : "❌ 錯誤詳情:",
                     FontWeight = System.Windows.FontWeights.SemiBold,
                     Foreground = errorColor,
                     Margin = new Thickness(0, 10, 0, 4)
@@ -462,7 +462,7 @@ namespace Antennas
 
                 TextBlock errorText = new TextBlock
                 {
-                    Text = result.Details,
+                    Text = result.Remarks(),
                     TextWrapping = TextWrapping.Wrap,
                     Margin = new Thickness(10, 0, 0, 0),
                     FontSize = 11,
@@ -558,8 +558,8 @@ namespace Antennas
                 // different suggested names unless they happen within the same second.
                 SaveFileDialog docxDialog = new SaveFileDialog
                 {
-                    Filter = "Word 文檔 (*.docx)|*.docx",
-                    FileName = $"照明模擬報告_{DateTime.Now:yyyyMMdd_HHmmss}.docx"
+                    Filter = "PDF (*.pdf)|*.pdf",
+                    FileName = $"照明模擬報告_{DateTime.Now:yyyyMMdd_HHmmss}.pdf"
                 };
 
                 if (docxDialog.ShowDialog() == true)
@@ -572,7 +572,7 @@ namespace Antennas
 
                     try
                     {
-                        // UseShellExecute opens the file with the app associated with .docx. Any
+                        // UseShellExecute opens the file with the app associated with .pdf. Any
                         // failure here is ignored because the report is already saved and the
                         // success message has been shown.
                         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(docxDialog.FileName) { UseShellExecute = true });

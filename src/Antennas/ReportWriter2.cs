@@ -63,14 +63,14 @@ namespace Antennas
                 html.AppendLine($"        <p><strong>Всего помещений:</strong> {results.Count}</p>");
                 // Each summary figure walks the list again. The "met" and "not met" counts always
                 // add up to Count.
-                html.AppendLine($"        <p><strong>Норматив соблюден:</strong> {results.Count(r => r.MeetsNorm)}</p>");
-                html.AppendLine($"        <p><strong>Норматив НЕ соблюден:</strong> {results.Count(r => !r.MeetsNorm)}</p>");
-                html.AppendLine($"        <p><strong>Общая эксплуатационная мощность:</strong> {results.Sum(r => r.TotalPower):F1} Вт</p>");
-                html.AppendLine($"        <p><strong>Всего светильников:</strong> {results.Sum(r => r.TotalFixtures)}</p>");
+                html.AppendLine($"        <p><strong>Норматив соблюден:</strong> {results.Count(r => r.IsCompliant())}</p>");
+                html.AppendLine($"        <p><strong>Норматив НЕ соблюден:</strong> {results.Count(r => !r.IsCompliant())}</p>");
+                html.AppendLine($"        <p><strong>Общая эксплуатационная мощность:</strong> {results.Sum(r => r.TotalPower()):F1} Вт</p>");
+                html.AppendLine($"        <p><strong>Всего светильников:</strong> {results.Sum(r => r.LuminaireCount())}</p>");
                 // On an empty list Average throws InvalidOperationException. The catch below then
                 // wraps it, and no file is written.
-                html.AppendLine($"        <p><strong>Средняя мощность на помещение:</strong> {results.Average(r => r.PowerDensity):F2} Вт/м²</p>");
-                html.AppendLine($"        <p><strong>Средняя освещенность:</strong> {results.Sum(r => r.AverageIlluminance):F1} лк</p>");
+                html.AppendLine($"        <p><strong>Средняя мощность на помещение:</strong> {results.Average(r => r.PowerDensity()):F2} Вт/м²</p>");
+                html.AppendLine($"        <p><strong>Средняя освещенность:</strong> {results.Sum(r => r.AverageIlluminance()):F1} лк</p>");
                 html.AppendLine("    </div>");
 
                 // Таблица результатов
@@ -97,21 +97,21 @@ namespace Antennas
                 {
                     // These class names must stay in step with the .success and .warning CSS rules
                     // in the style block.
-                    string statusClass = result.MeetsNorm ? "success" : "warning";
-                    string statusText = result.MeetsNorm ? "✅ СООТВЕТСТВУЕТ" : "❌ НЕ СООТВЕТСТВУЕТ";
+                    string statusClass = result.IsCompliant() ? "success" : "warning";
+                    string statusText = result.IsCompliant() ? "✅ СООТВЕТСТВУЕТ" : "❌ НЕ СООТВЕТСТВУЕТ";
 
                     html.AppendLine("            <tr>");
-                    html.AppendLine($"                <td>{result.RoomName}</td>");
-                    html.AppendLine($"                <td>{result.RoomNumber}</td>");
-                    html.AppendLine($"                <td>{result.TotalPower:F1}</td>");
-                    html.AppendLine($"                <td>{result.TotalFixtures}</td>");
-                    html.AppendLine($"                <td>{result.PowerDensity:F2}</td>");
-                    html.AppendLine($"                <td>{result.RoomArea:F1}</td>");
-                    html.AppendLine($"                <td>{result.UniformityCoefficient:F2}</td>");
+                    html.AppendLine($"                <td>{result.RoomName()}</td>");
+                    html.AppendLine($"                <td>{result.RoomNumber()}</td>");
+                    html.AppendLine($"                <td>{result.TotalPower():F1}</td>");
+                    html.AppendLine($"                <td>{result.LuminaireCount()}</td>");
+                    html.AppendLine($"                <td>{result.PowerDensity():F2}</td>");
+                    html.AppendLine($"                <td>{result.RoomArea():F1}</td>");
+                    html.AppendLine($"                <td>{result.Uniformity():F2}</td>");
                     // SelectedNorm is rounded to whole lux, while measured illuminance keeps one
                     // decimal.
-                    html.AppendLine($"                <td>{result.SelectedNorm:F0}</td>");
-                    html.AppendLine($"                <td>{result.AverageIlluminance:F1}</td>");
+                    html.AppendLine($"                <td>{result.RequiredIlluminance():F0}</td>");
+                    html.AppendLine($"                <td>{result.AverageIlluminance():F1}</td>");
                     html.AppendLine($"                <td class='{statusClass}'>{statusText}</td>");
                     html.AppendLine("            </tr>");
                 }
@@ -121,7 +121,7 @@ namespace Antennas
 
                 // The list is built once because it is used both for the count in the heading and
                 // for the item loop.
-                var notMeeting = results.Where(r => !r.MeetsNorm).ToList();
+                var notMeeting = results.Where(r => !r.IsCompliant()).ToList();
                 // When every room meets the norm, the whole recommendations section is left out.
                 if (notMeeting.Count > 0)
                 {
@@ -132,7 +132,7 @@ namespace Antennas
                     html.AppendLine("        <ul>");
                     foreach (var room in notMeeting)
                     {
-                        html.AppendLine($"            <li>{room.RoomName} ({room.Comment})</li>");
+                        html.AppendLine($"            <li>{room.RoomName()} ({room.Remarks()})</li>");
                     }
                     html.AppendLine("        </ul>");
                     html.AppendLine("    </ol>");

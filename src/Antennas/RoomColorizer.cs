@@ -24,7 +24,7 @@ namespace Antennas
         /// (SpatialFieldManager + AnalysisDisplayStyle), en une seule transaction.
         /// Retourne le nombre de pièces colorées.
         /// </summary>
-        public static int ColorRooms(Document document, View view, IList<(Room, LuminaireResult)> rooms, AnalysisSettings settings)
+        public static int ColorRooms(Document document, View view, IList<(Room, ReviewItem)> rooms, AnalysisSettings settings)
         {
             // Checked before the transaction starts, so an unsuitable view leaves nothing open.
             if (!IsAnalyzable(view))
@@ -36,8 +36,8 @@ namespace Antennas
             {
                 transaction.Start();
                 // Pièces visibles dans la vue
-                List<(Room, LuminaireResult)> visibleRooms = new List<(Room, LuminaireResult)>();
-                foreach ((Room, LuminaireResult) entry in rooms)
+                List<(Room, ReviewItem)> visibleRooms = new List<(Room, ReviewItem)>();
+                foreach ((Room, ReviewItem) entry in rooms)
                 {
                     if (IsRoomVisibleInView(entry.Item1, view))
                     {
@@ -56,10 +56,10 @@ namespace Antennas
                     transaction.RollBack();
                     return 0;
                 }
-                // Largest j() among visible rooms, floored at 1 so the color stops stay positive
+                // Largest RequiredIlluminance() among visible rooms, floored at 1 so the color stops stay positive
                 // and ordered even when every value is zero. For example, a maximum of 400 gives
                 // stops at 200, 320, 400 and 520.
-                double referenceValue = Math.Max(1, visibleRooms.Max(r => r.Item2.j()));
+                double referenceValue = Math.Max(1, visibleRooms.Max(r => r.Item2.RequiredIlluminance()));
                 // Must run before the display style is built, because the style is named after
                 // this text type.
                 ElementId legendTextTypeId = GetLegendTextType(document, view, from r in visibleRooms select r.Item1, settings.Mode);
@@ -79,18 +79,18 @@ namespace Antennas
                 // Reuses the schema registered under the same name, so repeated runs do not
                 // register it again.
                 int resultIndex = GetResultIndex(manager);
-                foreach ((Room, LuminaireResult) entry in visibleRooms)
+                foreach ((Room, ReviewItem) entry in visibleRooms)
                 {
                     Room room = entry.Item1;
-                    LuminaireResult result = entry.Item2;
-                    // Takes the measurement with the largest A() that has at least one point. A()
+                    ReviewItem result = entry.Item2;
+                    // Takes the measurement with the largest Height() that has at least one point. Height()
                     // is also the overlay height in metres.
-                    Measurement bestMeasurement = (from m in (result.R() ?? new List<Measurement>())
-                                                   where m.e() != null && m.e().Count > 0
-                                                   orderby m.A() descending
+                    Criterion bestMeasurement = (from m in (result.Criteria() ?? new List<Criterion>())
+                                                   where m.MeasurePoints() != null && m.MeasurePoints().Count > 0
+                                                   orderby m.Height() descending
                                                    select m).FirstOrDefault();
                     // With ShowValues off, no samples are passed and no wall overlay is drawn.
-                    if (bestMeasurement != null && AddRoomOverlay(manager, resultIndex, room, bestMeasurement, settings.ShowValues ? result.V() : null))
+                    if (bestMeasurement != null && AddRoomOverlay(manager, resultIndex, room, bestMeasurement, settings.ShowValues ? result.Samples() : null))
                     {
                         coloredCount++;
                     }
@@ -219,7 +219,7 @@ namespace Antennas
         /// décalées vers le haut de la hauteur de mesure (au moins 0,01 m), avec les
         /// points de mesure projetés sur chaque face.
         /// </summary>
-        private static bool AddRoomOverlay(SpatialFieldManager manager, int resultIndex, Room room, Measurement measurement, List<SampleMetrics> samples)
+        private static bool AddRoomOverlay(SpatialFieldManager manager, int resultIndex, Room room, Criterion measurement, List<SampleMetrics> samples)
         {
             SpatialElementGeometryResults geometryResults = new SpatialElementGeometryCalculator(room.Document, new SpatialElementBoundaryOptions()).CalculateSpatialElementGeometry(room);
             Solid solid = geometryResults?.GetGeometry();
@@ -234,24 +234,24 @@ namespace Antennas
             {
                 return false;
             }
-            // A() in metres converted to feet, never below 0.01 m (about 0.0328 ft). For example,
+            // Height() in metres converted to feet, never below 0.01 m (about 0.0328 ft). For example,
             // 0.85 m gives 2.789 ft.
-            double offsetFeet = Math.Max(measurement.A(), 0.01) * 3.28084;
+            double offsetFeet = Math.Max(measurement.Height(), 0.01) * 3.28084;
             bool added = false;
             foreach (PlanarFace face in floorFaces)
             {
                 double faceZ = face.Origin.Z;
                 List<UV> points = new List<UV>();
                 List<Autodesk.Revit.DB.Analysis.ValueAtPoint> values = new List<Autodesk.Revit.DB.Analysis.ValueAtPoint>();
-                foreach (PointPair point in measurement.e())
+                foreach (PointPair point in measurement.MeasurePoints())
                 {
                     // Points are placed at the face height and kept only if they project onto this
                     // face within 0.001 ft. Points outside the face are dropped.
-                    IntersectionResult projection = face.Project(new XYZ(point.A(), point.a(), faceZ));
+                    IntersectionResult projection = face.Project(new XYZ(point.X(), point.Y(), faceZ));
                     if (projection != null && !(projection.Distance > 0.001))
                     {
                         points.Add(projection.UVPoint);
-                        values.Add(new Autodesk.Revit.DB.Analysis.ValueAtPoint(new List<double> { point.b() }));
+                        values.Add(new Autodesk.Revit.DB.Analysis.ValueAtPoint(new List<double> { point.Lux() }));
                     }
                 }
                 // A face with fewer than three kept points gets no primitive.

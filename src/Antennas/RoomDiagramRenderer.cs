@@ -32,10 +32,10 @@ namespace Antennas
             try
             {
                 // Calculate cell spacing in feet
-                var cellWidth = CalculateSpacing(points.Select(p => p.A()), gridSpacing * 3.28084);
+                var cellWidth = CalculateSpacing(points.Select(p => p.X()), gridSpacing * 3.28084);
                 // Each axis falls back to gridSpacing in feet when its coordinates have fewer than
                 // two distinct values; 1.0 m gives 3.28 ft.
-                var cellHeight = CalculateSpacing(points.Select(p => p.a()), gridSpacing * 3.28084);
+                var cellHeight = CalculateSpacing(points.Select(p => p.Y()), gridSpacing * 3.28084);
 
                 // Get room bounding box for gridline alignment
                 BoundingBoxXYZ boundingBox = room?.get_BoundingBox(null);
@@ -52,10 +52,10 @@ namespace Antennas
                 }
                 else
                 {
-                    minX = points.Min(p => p.A()) - cellWidth / 2;
-                    maxX = points.Max(p => p.A()) + cellWidth / 2;
-                    minY = points.Min(p => p.a()) - cellHeight / 2;
-                    maxY = points.Max(p => p.a()) + cellHeight / 2;
+                    minX = points.Min(p => p.X()) - cellWidth / 2;
+                    maxX = points.Max(p => p.X()) + cellWidth / 2;
+                    minY = points.Min(p => p.Y()) - cellHeight / 2;
+                    maxY = points.Max(p => p.Y()) + cellHeight / 2;
                 }
 
                 var rangeX = maxX - minX;
@@ -156,14 +156,14 @@ namespace Antennas
                         // Draw points
                         foreach (var point in points)
                         {
-                            double relX = (point.A() - minX) / rangeX;
-                            double relY = (point.a() - minY) / rangeY;
+                            double relX = (point.X() - minX) / rangeX;
+                            double relY = (point.Y() - minY) / rangeY;
                             float centerX = (float)(plotLeft + relX * plotWidth);
                             // Image Y grows downward while model Y grows upward, so Y is measured
                             // up from the plot bottom.
                             float centerY = (float)(plotBottom - relY * plotHeight);
 
-                            var cellColor = GetFalseColor(point.b(), targetLux);
+                            var cellColor = GetFalseColor(point.Lux(), targetLux);
                             float drawWidth = (float)cellPixelWidth;
                             float drawHeight = (float)cellPixelHeight;
                             // Points are cell centres, so each cell extends half its size each
@@ -185,7 +185,7 @@ namespace Antennas
                             using (var textBrush = new SolidBrush(Color.Black))
                             using (var backgroundBrush = new SolidBrush(Color.FromArgb(200, 255, 255, 255)))
                             {
-                                string valueText = point.b().ToString(Localization.Strings.br());
+                                string valueText = point.Lux().ToString(Localization.Strings.br());
                                 var textSize = graphics.MeasureString(valueText, valueFont);
                                 float textX = centerX - textSize.Width / 2;
                                 float textY = centerY - textSize.Height / 2;
@@ -220,9 +220,9 @@ namespace Antennas
                         {
                             // Points is non-empty here because of the check at entry, so Average,
                             // Min and Max cannot throw.
-                            double average = points.Average(r => r.b());
-                            double minimum = points.Min(r => r.b());
-                            double maximum = points.Max(r => r.b());
+                            double average = points.Average(r => r.Lux());
+                            double minimum = points.Min(r => r.Lux());
+                            double maximum = points.Max(r => r.Lux());
                             graphics.DrawString($"{Localization.Strings.Fb()}{average.ToString(Localization.Strings.br())}{Localization.Strings.FC()}{minimum.ToString(Localization.Strings.br())}{Localization.Strings.Fc()}{maximum.ToString(Localization.Strings.br())}{Localization.Strings.FD()}{gridSpacing.ToString(Localization.Strings.aP())}{Localization.Strings.Fd()}", infoFont, infoBrush, margin, 38);
                         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using Antennas;
 using Localization;
@@ -115,7 +116,7 @@ namespace App.Folders
             {
                 // Any read or parse failure is reported. The defaults are then used in memory only
                 // and are not saved, so the file on disk is left as it was.
-                MessageBox.Show(Strings.LL() + ex.Message, Strings.P(), MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowError(Strings.LL() + ex.Message);
                 _settings = CreateDefaultSettings();
             }
         }
@@ -140,8 +141,17 @@ namespace App.Folders
             {
                 // A failed write is only reported. The in-memory settings keep the change, so they
                 // can differ from the file until a later save succeeds.
-                MessageBox.Show(Strings.Ll() + ex.Message, Strings.P(), MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowError(Strings.Ll() + ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Kept apart so that Load and Save never name a WPF type and run where WPF is absent.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ShowError(string text)
+        {
+            MessageBox.Show(text, Strings.P(), MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         /// <summary>
@@ -164,7 +174,7 @@ namespace App.Folders
             );
             
             var settings = new ProjectData();
-            settings.Report().A(defaultCacheFolder);
+            settings.Report.Headers.Add(defaultCacheFolder);
             
             string defaultFileServerFolder = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), 
@@ -177,7 +187,7 @@ namespace App.Folders
             // between machines.
             if (Directory.Exists(defaultFileServerFolder))
             {
-                settings.Report().A().Add(defaultFileServerFolder);
+                settings.Report.Headers.Add(defaultFileServerFolder);
             }
 
             string defaultSoftwarePath = Path.Combine(
@@ -191,7 +201,7 @@ namespace App.Folders
             
             if (Directory.Exists(defaultSoftwarePath))
             {
-                settings.Report().A().Add(defaultSoftwarePath);
+                settings.Report.Headers.Add(defaultSoftwarePath);
             }
 
             return settings;
@@ -239,9 +249,9 @@ namespace App.Folders
             // file is saved only when the list changes.
             if (!string.IsNullOrEmpty(path) && Directory.Exists(path))
             {
-                if (!_settings.Report().A().Contains(path))
+                if (!_settings.Report.Headers.Contains(path))
                 {
-                    _settings.Report().A().Add(path);
+                    _settings.Report.Headers.Add(path);
                     Save();
                 }
             }
@@ -254,9 +264,9 @@ namespace App.Folders
         public void RemoveDirectory(string path)
         {
             // Removing a path that is not listed changes nothing and writes nothing.
-            if (_settings.Report().A().Contains(path))
+            if (_settings.Report.Headers.Contains(path))
             {
-                _settings.Report().A().Remove(path);
+                _settings.Report.Headers.Remove(path);
                 Save();
             }
         }
@@ -270,9 +280,9 @@ namespace App.Folders
             // Same rules as AddDirectory, applied to the excluded list.
             if (!string.IsNullOrEmpty(path) && Directory.Exists(path))
             {
-                if (!_settings.Report().a().Contains(path))
+                if (!_settings.Report.Footers.Contains(path))
                 {
-                    _settings.Report().a().Add(path);
+                    _settings.Report.Footers.Add(path);
                     Save();
                 }
             }
@@ -284,9 +294,9 @@ namespace App.Folders
         /// <param name="path">路径</param>
         public void RemoveExcludedDirectory(string path)
         {
-            if (_settings.Report().a().Contains(path))
+            if (_settings.Report.Footers.Contains(path))
             {
-                _settings.Report().a().Remove(path);
+                _settings.Report.Footers.Remove(path);
                 Save();
             }
         }
@@ -298,11 +308,11 @@ namespace App.Folders
         /// </summary>
         public void SetParameters(int memberType, int remainingDownloads, int remainingConversions)
         {
-            _settings.Output().A(memberType);
-            _settings.Output().a(remainingDownloads);
-            _settings.Output().B(remainingConversions);
+            _settings.Output.MemberType = memberType;
+            _settings.Output.RemainingDownloads = remainingDownloads;
+            _settings.Output.RemainingConversions = remainingConversions;
             // Local time is recorded, formatted with the shared format string.
-            _settings.Output().A(DateTime.Now.ToString(Strings.eE()));
+            _settings.Output.Timestamp = DateTime.Now.ToString(Strings.eE());
             Save();
         }
         #endregion

@@ -16,7 +16,7 @@ namespace App.Folders
         /// <param name="observerPoint">观察者坐标</param>
         /// <param name="lightingSources">光源集合</param>
         /// <returns>UGR值，如果无法计算则返回double.NaN</returns>
-        public static double ComputeLevel(Observer observerPoint, IList<Element> lightingSources)
+        public static double ComputeLevel(Observer observerPoint, IList<LightSource> lightingSources)
         {
             // Background luminance divides the sum below, so it must be positive. NaN marks "not
             // computable", which callers can tell apart from a computed 0.

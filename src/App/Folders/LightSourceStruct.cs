@@ -5,7 +5,7 @@ namespace App.Folders
     /// <summary>
     /// 光源结构体
     /// </summary>
-    public class Element
+    public class LightSource
     {
         /// <summary>
         /// X坐标

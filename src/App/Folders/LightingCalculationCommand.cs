@@ -72,7 +72,7 @@ namespace App.Folders
 				}
 				LightingCalculator settings = settingsDialog.GetResult();
 				double baseValue = settingsDialog.GetBaseValue();
-				FileLogger.Info(Strings.Nt(), Strings.nA() + settings.Area() + Strings.na() + string.Join(Strings.nB(), settings.Values()) + Strings.nb() + baseValue.ToString(Strings.aP()));
+				FileLogger.Info(Strings.Nt(), Strings.nA() + settings.Area + Strings.na() + string.Join(Strings.nB(), settings.Values) + Strings.nb() + baseValue.ToString(Strings.aP()));
 
 				FileLogger.Debug(Strings.Nt(), Strings.nC());
 				RoomSettingsWindow roomSettingsWindow = new RoomSettingsWindow(document, selectedRooms, null);
@@ -96,6 +96,7 @@ namespace App.Folders
 					toast?.SetMessage(Strings.lp());
 					RoomLightingCalculator calculator = new RoomLightingCalculator(document);
 					List<ReviewItem> reviewItems = new List<ReviewItem>();
+					List<(Room, ReviewItem)> calculatedRooms = new List<(Room, ReviewItem)>();
 					string tempDir = Path.Combine(Path.GetTempPath(), Strings.EA(), Strings.lQ());
 					FileLogger.Debug(Strings.Nt(), Strings.ne() + tempDir);
 					RoomImageExporter exporter = new RoomImageExporter(document, tempDir);
@@ -141,8 +142,8 @@ namespace App.Folders
 							ReviewItem item = new ReviewItem();
 							item.RoomName(room.Name);
 							item.RoomNumber(room.Number);
-							item.CellArea(settings.Area());
-							item.Hours(settings.Hours());
+							item.CellArea(settings.Area);
+							item.Hours(settings.Hours);
 							item.EffectiveFactor(settings.EffectiveFactor());
 							Parameter areaParameter = room.get_Parameter(BuiltInParameter.ROOM_AREA);
 							if (areaParameter != null && areaParameter.HasValue)
@@ -162,7 +163,7 @@ namespace App.Folders
 							item.Criteria(new List<Criterion>());
 							// Each working height adds one Criterion. A height whose summary is
 							// null adds nothing.
-							foreach (double height in settings.Values())
+							foreach (double height in settings.Values)
 							{
 								FileLogger.Debug(Strings.Nt(), Strings.ni() + height.ToString(Strings.aP()) + Strings.Gx());
 
@@ -179,7 +180,7 @@ namespace App.Folders
 											// Without an activity, 500 lux is the required level
 											// here and in every check below.
 											int requiredLux = activity != null ? activity.RequiredLux : 500;
-											RoomDiagramRenderer.RenderRoomDiagram(room, summary.MeasurePoints(), requiredLux, diagramPath, settings.Area(), settings.Hours());
+											RoomDiagramRenderer.RenderRoomDiagram(room, summary.MeasurePoints(), requiredLux, diagramPath, settings.Area, settings.Hours);
 										}
 										catch
 										{
@@ -205,17 +206,17 @@ namespace App.Folders
 
 									Criterion criterion = new Criterion();
 									criterion.Height(height);
-									criterion.Illuminance(summary.Illuminance());
+									criterion.Illuminance(summary.AverageIlluminance());
 									criterion.TargetIlluminance(summary.TargetIlluminance());
 									criterion.MinimumIlluminance(summary.MinimumIlluminance());
-									criterion.Uniformity(summary.Uniformity());
+									criterion.Uniformity(summary.LocalUniformity());
 									criterion.UniformityRatio(summary.UniformityRatio());
 									criterion.DiagramPath(diagramPath);
 									criterion.HeatmapPath(heatmapPath);
 									criterion.MeasurePoints(summary.MeasurePoints());
 									// Compliance at each height looks only at illuminance, not
 									// uniformity.
-									criterion.IsCompliant(activity != null ? summary.Illuminance() >= activity.RequiredLux : summary.Illuminance() >= 500.0);
+									criterion.IsCompliant(activity != null ? summary.AverageIlluminance() >= activity.RequiredLux : summary.AverageIlluminance() >= 500.0);
 
 									item.Criteria().Add(criterion);
 									FileLogger.Info(Strings.Nt(), Strings.lX() + height.ToString(Strings.aP()) + Strings.lx() + criterion.Illuminance().ToString(Strings.br()) + Strings.ge() + criterion.Uniformity().ToString(Strings.aP()));
@@ -228,6 +229,9 @@ namespace App.Folders
 										item.LuminaireCount(summary.LuminaireCount());
 										item.TotalPower(summary.TotalPower());
 										item.AverageIlluminance(summary.AverageIlluminance());
+										item.GlareRating(summary.GlareRating());
+										item.GlareNote(summary.Notes());
+										item.Samples(summary.Samples());
 										if (summary.Luminaires() != null)
 										{
 											// Luminaires with the same name, manufacturer and
@@ -257,7 +261,7 @@ namespace App.Folders
 								}
 							}
 
-							// Room-level values copy the first height in settings.Values(). With
+							// Room-level values copy the first height in settings.Values. With
 							// no criteria they keep their defaults.
 							if (item.Criteria().Count > 0)
 							{
@@ -275,6 +279,8 @@ namespace App.Folders
 								item.RequiredIlluminance(activity.RequiredLux);
 								item.RequiredUniformity(activity.UniformityMin);
 								item.ActivityName(activity.DisplayName);
+								item.MaxGlare(activity.MaxUGR);
+								item.IncludeGlare(activity.IncludeUGR);
 								// Room compliance ignores uniformity. A uniformity shortfall only
 								// adds remarks.
 								item.IsCompliant(item.Illuminance() >= activity.RequiredLux);
@@ -334,6 +340,7 @@ namespace App.Folders
 							roomStopwatch.Stop();
 							FileLogger.LogDuration(Strings.nm() + room.Name, roomStopwatch.Elapsed);
 							reviewItems.Add(item);
+							calculatedRooms.Add((room, item));
 						}
 						catch (Exception ex)
 						{
@@ -371,6 +378,10 @@ namespace App.Folders
 					FileLogger.Debug(Strings.Nt(), Strings.nP());
 					ReportWindow reportWindow = new ReportWindow(uiDocument, reviewItems);
 					reportWindow.ShowDialog();
+					if (reportWindow.IsConfirmed)
+					{
+						RoomColorizer.ColorRooms(document, uiDocument.ActiveView, calculatedRooms, reportWindow.Store);
+					}
 					stopwatch.Stop();
 					FileLogger.LogDuration(Strings.np(), stopwatch.Elapsed);
 					FileLogger.Info(Strings.Nt(), Strings.nQ());

@@ -12,33 +12,13 @@ namespace App.Folders
 
         public string ProjectName { get; set; }
 
-        public double MountingHeight { get; set; }
-
-        public int LuminaireCount { get; set; }
-
         public double Spacing { get; set; }
 
         public double AreaLength { get; set; }
 
         public double AreaWidth { get; set; }
 
-        public double WorkPlaneHeight { get; set; }
-
-        public bool IsCompliant { get; set; }
-
-        public string Notes { get; set; }
-
-        public List<LuminaireInfo> Luminaires { get; set; }
-
-        public List<PointPair> MeasurePoints { get; set; }
-
-        public double TargetIlluminance { get; set; }
-
-        public double MinimumIlluminance { get; set; }
-
         public double MaximumIlluminance { get; set; }
-
-        public double AverageIlluminance { get; set; }
 
         /// <summary>
         /// Nullable, so "no reference value" (null) stays distinct from a reference value of zero.
@@ -47,16 +27,88 @@ namespace App.Folders
 
         public string Units { get; set; }
 
-        /// <summary>
-        /// Samples is initialised here, and Luminaires and MeasurePoints in the constructor, so a
-        /// new summary starts with three empty lists rather than nulls.
-        /// </summary>
-        public List<SampleMetrics> Samples { get; set; } = new List<SampleMetrics>();
+        public string RoomName() { return this.roomName; }
+        public void RoomName(string value) { this.roomName = value; }
 
-        public LightingSummary()
-        {
-            Luminaires = new List<LuminaireInfo>();
-            MeasurePoints = new List<PointPair>();
-        }
+        public string RoomNumber() { return this.roomNumber; }
+        public void RoomNumber(string value) { this.roomNumber = value; }
+
+        public double WorkPlaneHeight() { return this.workPlaneHeight; }
+        public void WorkPlaneHeight(double value) { this.workPlaneHeight = value; }
+
+        public double RoomArea() { return this.roomArea; }
+        public void RoomArea(double value) { this.roomArea = value; }
+
+        public int LuminaireCount() { return this.luminaireCount; }
+        public void LuminaireCount(int value) { this.luminaireCount = value; }
+
+        public double AverageIlluminance() { return this.averageIlluminance; }
+        public void AverageIlluminance(double value) { this.averageIlluminance = value; }
+
+        public double UniformityRatio() { return this.uniformityRatio; }
+        public void UniformityRatio(double value) { this.uniformityRatio = value; }
+
+        public double LocalUniformity() { return this.localUniformity; }
+        public void LocalUniformity(double value) { this.localUniformity = value; }
+
+        public double TotalPower() { return this.totalPower; }
+        public void TotalPower(double value) { this.totalPower = value; }
+
+        public bool IsCompliant() { return this.isCompliant; }
+        public void IsCompliant(bool value) { this.isCompliant = value; }
+
+        public string ComplianceStatus() { return this.complianceStatus; }
+        public void ComplianceStatus(string value) { this.complianceStatus = value; }
+
+        public List<PointPair> MeasurePoints() { return this.measurePoints; }
+        public void MeasurePoints(List<PointPair> value) { this.measurePoints = value; }
+
+        public List<LuminaireInfo> Luminaires() { return this.luminaires; }
+        public void Luminaires(List<LuminaireInfo> value) { this.luminaires = value; }
+
+        public double MountingHeight() { return this.mountingHeight; }
+        public void MountingHeight(double value) { this.mountingHeight = value; }
+
+        public double? GlareRating() { return this.glareRating; }
+        public void GlareRating(double? value) { this.glareRating = value; }
+
+        public string Notes() { return this.notes; }
+        public void Notes(string value) { this.notes = value; }
+
+        public List<SampleMetrics> Samples() { return this.samples; }
+        public void Samples(List<SampleMetrics> value) { this.samples = value; }
+
+        /// <summary>
+        /// The calculator writes the grid minimum here, and the maximum into MinimumIlluminance.
+        /// </summary>
+        public double TargetIlluminance() { return this.targetIlluminance; }
+        public void TargetIlluminance(double value) { this.targetIlluminance = value; }
+
+        public double MinimumIlluminance() { return this.minimumIlluminance; }
+        public void MinimumIlluminance(double value) { this.minimumIlluminance = value; }
+
+        /// <summary>
+        /// Samples, Luminaires and MeasurePoints are initialised here, so a new summary starts with
+        /// three empty lists rather than nulls.
+        /// </summary>
+        private string roomName;
+        private string roomNumber;
+        private double workPlaneHeight;
+        private double roomArea;
+        private int luminaireCount;
+        private double averageIlluminance;
+        private double uniformityRatio;
+        private double localUniformity;
+        private double totalPower;
+        private bool isCompliant;
+        private string complianceStatus;
+        private List<PointPair> measurePoints = new List<PointPair>();
+        private List<LuminaireInfo> luminaires = new List<LuminaireInfo>();
+        private double mountingHeight;
+        private double? glareRating;
+        private string notes;
+        private List<SampleMetrics> samples = new List<SampleMetrics>();
+        private double targetIlluminance;
+        private double minimumIlluminance;
     }
 }

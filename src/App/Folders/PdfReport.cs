@@ -56,16 +56,16 @@ namespace App.Folders
                 BaseFont headingBaseFont = LoadBaseFont(Strings.Jk(), Strings.JL());
                 BaseFont noteBaseFont = LoadBaseFont(Strings.Jn(), Strings.JO());
 
-                titleFont = new iFont(headingBaseFont, 24, iFont.NORMAL, BaseColor.WHITE);
+                titleFont = new iFont(headingBaseFont, 24, iFont.NORMAL, BaseColor.White);
                 headingFont = new iFont(headingBaseFont, 16, iFont.NORMAL, primaryColor);
-                normalFont = new iFont(bodyBaseFont, 10, iFont.NORMAL, BaseColor.BLACK);
-                boldFont = new iFont(headingBaseFont, 10, iFont.NORMAL, BaseColor.BLACK);
+                normalFont = new iFont(bodyBaseFont, 10, iFont.NORMAL, BaseColor.Black);
+                boldFont = new iFont(headingBaseFont, 10, iFont.NORMAL, BaseColor.Black);
                 noteFont = new iFont(noteBaseFont, 9, iFont.ITALIC, darkColor);
             }
             catch
             {
                 // Fallback với Helvetica nếu không load được font
-                titleFont = headingFont = normalFont = boldFont = noteFont = new iFont(iFont.FontFamily.HELVETICA, 10);
+                titleFont = headingFont = normalFont = boldFont = noteFont = new iFont(iFont.HELVETICA, 10);
             }
         }
 
@@ -170,7 +170,7 @@ namespace App.Folders
             document.Add(new Paragraph(Strings.Gv()));
 
             // Hiển thị trạng thái
-            bool allPassed = rooms.All(r => r.N());
+            bool allPassed = rooms.All(r => r.IsCompliant());
             iFont statusFont = new iFont(boldFont.BaseFont, 18, iFont.NORMAL, allPassed ? successColor : errorColor);
             document.Add(new Paragraph(allPassed ? Strings.Jq() : Strings.JQ(), statusFont) { Alignment = Element.ALIGN_CENTER });
             // Null is replaced with an empty string before it reaches the paragraph.
@@ -225,11 +225,11 @@ namespace App.Folders
 
             foreach (ReviewItem room in rooms)
             {
-                string displayName = !string.IsNullOrEmpty(room.A()) ? room.A() : room.a();
+                string displayName = !string.IsNullOrEmpty(room.RoomNumber()) ? room.RoomNumber() : room.RoomName();
                 // The key is JW plus the display name, built exactly as in AddRoomDetails. Two
                 // rooms with the same display name share one key, so only the later room's page is
                 // shown.
-                this.AddTocEntry(table, Strings.CG() + room.a(), Strings.JW() + displayName);
+                this.AddTocEntry(table, Strings.CG() + room.RoomName(), Strings.JW() + displayName);
             }
 
             this.AddTocEntry(table, Strings.Jw(), Strings.JX());
@@ -285,7 +285,7 @@ namespace App.Folders
 
                     template.BeginText();
                     template.SetFontAndSize(baseFont, 10);
-                    template.SetColorFill(BaseColor.BLACK);
+                    template.SetColorFill(BaseColor.Black);
                     // The number is centred at x = 25, the middle of the 50 pt wide placeholder,
                     // with its baseline 5 pt above the bottom edge.
                     template.ShowTextAligned(Element.ALIGN_CENTER, pageNumber.ToString(), 25, 5, 0);
@@ -300,9 +300,9 @@ namespace App.Folders
             this.AddSectionTitle(Strings.Jy());
 
             this.AddSubTitle(Strings.JZ());
-            double totalArea = rooms.Sum(r => r.b());
-            double totalPower = rooms.Sum(r => r.l());
-            int passedCount = rooms.Count(r => r.N());
+            double totalArea = rooms.Sum(r => r.RoomArea());
+            double totalPower = rooms.Sum(r => r.TotalPower());
+            int passedCount = rooms.Count(r => r.IsCompliant());
 
             PdfPTable overview = new PdfPTable(2) { WidthPercentage = 100 };
             overview.SetWidths(new float[] { 3, 2 });
@@ -317,7 +317,7 @@ namespace App.Folders
 
             // Levels are de-duplicated and sorted. With no rooms, no row is added. With one value,
             // that value is shown instead of a range.
-            var levels = rooms.Select(r => r.S()).Distinct().OrderBy(v => v).ToList();
+            var levels = rooms.Select(r => r.Hours()).Distinct().OrderBy(v => v).ToList();
             if (levels.Count == 1)
                 this.AddValueRow(overview, Strings.ja(), levels[0].ToString(Strings.aP()) + Strings.Fd());
             else if (levels.Count > 1)
@@ -339,14 +339,14 @@ namespace App.Folders
 
             foreach (ReviewItem room in rooms)
             {
-                roomTable.AddCell(this.CreateCell(room.a(), false));
-                roomTable.AddCell(this.CreateCell(room.c().ToString(Strings.br()) + Strings.bY(), false));
-                roomTable.AddCell(this.CreateCell(room.E().ToString(Strings.aP()), false));
+                roomTable.AddCell(this.CreateCell(room.RoomName(), false));
+                roomTable.AddCell(this.CreateCell(room.Illuminance().ToString(Strings.br()) + Strings.bY(), false));
+                roomTable.AddCell(this.CreateCell(room.Uniformity().ToString(Strings.aP()), false));
                 roomTable.AddCell(this.CreateCell(FormatIndexValue(room), false));
                 // When U() is positive, the required value is followed by the jd text and U();
                 // otherwise it carries the bY suffix.
-                roomTable.AddCell(this.CreateCell(room.U() > 0 ? room.j().ToString(Strings.br()) + Strings.jd() + $"{room.U()}" : room.j().ToString(Strings.br()) + Strings.bY(), false));
-                PdfPCell statusCell = new PdfPCell(this.CreateStatusMark(room.N()))
+                roomTable.AddCell(this.CreateCell(room.MaxGlare() > 0 ? room.RequiredIlluminance().ToString(Strings.br()) + Strings.jd() + $"{room.MaxGlare()}" : room.RequiredIlluminance().ToString(Strings.br()) + Strings.bY(), false));
+                PdfPCell statusCell = new PdfPCell(this.CreateStatusMark(room.IsCompliant()))
                 {
                     HorizontalAlignment = Element.ALIGN_CENTER,
                     VerticalAlignment = Element.ALIGN_MIDDLE,
@@ -357,7 +357,7 @@ namespace App.Folders
 
             document.Add(roomTable);
 
-            var failedRooms = rooms.Where(r => !r.N()).ToList();
+            var failedRooms = rooms.Where(r => !r.IsCompliant()).ToList();
             if (failedRooms.Any())
             {
                 document.Add(new Paragraph(Strings.Gv()));
@@ -368,11 +368,11 @@ namespace App.Folders
                     var issues = new List<string>();
                     // Only the illuminance shortfall and the index check are listed. A failed room
                     // with neither issue prints just its name and an empty list.
-                    if (room.c() < room.j())
-                        issues.Add(Strings.je() + room.c().ToString(Strings.br()) + Strings.jF() + room.j().ToString(Strings.br()) + Strings.jf());
-                    if (!room.v())
-                        issues.Add(Strings.jG() + room.T()?.ToString(Strings.Cb()) + Strings.jg() + $"{room.U()}" + Strings.BG());
-                    document.Add(new Paragraph(Strings.jH() + $"{room.a()}" + Strings.bu() + string.Join(Strings.jh(), issues), normalFont));
+                    if (room.Illuminance() < room.RequiredIlluminance())
+                        issues.Add(Strings.je() + room.Illuminance().ToString(Strings.br()) + Strings.jF() + room.RequiredIlluminance().ToString(Strings.br()) + Strings.jf());
+                    if (!room.GlareCompliant())
+                        issues.Add(Strings.jG() + room.GlareRating()?.ToString(Strings.Cb()) + Strings.jg() + $"{room.MaxGlare()}" + Strings.BG());
+                    document.Add(new Paragraph(Strings.jH() + $"{room.RoomName()}" + Strings.bu() + string.Join(Strings.jh(), issues), normalFont));
                 }
             }
         }
@@ -383,19 +383,19 @@ namespace App.Folders
         /// </summary>
         private static string FormatIndexValue(ReviewItem room)
         {
-            if (!room.u())
+            if (!room.IncludeGlare())
             {
                 return Strings.CF();
             }
 
-            if (!room.T().HasValue)
+            if (!room.GlareRating().HasValue)
             {
                 return Strings.jI();
             }
 
-            if (room.T().Value >= 10)
+            if (room.GlareRating().Value >= 10)
             {
-                return $"{room.T().Value.ToString(Strings.Cb())}";
+                return $"{room.GlareRating().Value.ToString(Strings.Cb())}";
             }
 
             return Strings.CC();
@@ -403,16 +403,16 @@ namespace App.Folders
 
         private void AddRoomDetails(ReviewItem room)
         {
-            string name = !string.IsNullOrEmpty(room.A()) ? room.A() : room.a();
+            string name = !string.IsNullOrEmpty(room.RoomNumber()) ? room.RoomNumber() : room.RoomName();
             // This key must match the one built for the contents row in AddTableOfContents.
             this.MarkSection(Strings.JW() + name);
 
             // A null criteria list is treated as empty, and criteria are shown in ascending A()
             // order. The spacing row further down lists them in descending order.
-            var criteria = (room.R() ?? new List<Criterion>()).OrderBy(x => x.A()).ToList();
-            this.AddSectionTitle(Strings.ji() + room.a());
+            var criteria = (room.Criteria() ?? new List<Criterion>()).OrderBy(x => x.Height()).ToList();
+            this.AddSectionTitle(Strings.ji() + room.RoomName());
 
-            foreach (var finding in room.Q())
+            foreach (var finding in room.Luminaires())
             {
                 this.AddFinding(finding);
                 document.Add(new Paragraph(Strings.Gv()));
@@ -420,20 +420,20 @@ namespace App.Folders
 
             foreach (var criterion in criteria)
             {
-                string speedDisplay = criterion.A() >= 0.01 ? criterion.A().ToString(Strings.aP()) + Strings.Fd() : Strings.jJ();
+                string speedDisplay = criterion.Height() >= 0.01 ? criterion.Height().ToString(Strings.aP()) + Strings.Fd() : Strings.jJ();
                 // Each criterion gets two pages, one per image, each with a fresh section title.
                 document.NewPage();
                 this.AddSectionTitle(Strings.jj());
-                document.Add(new Paragraph(room.a() + Strings.jK() + speedDisplay + Strings.jk() + room.r().ToString(Strings.aP()) + Strings.jL(), normalFont));
+                document.Add(new Paragraph(room.RoomName() + Strings.jK() + speedDisplay + Strings.jk() + room.CellArea().ToString(Strings.aP()) + Strings.jL(), normalFont));
 
                 // A missing path or file prints a note instead of the image. The catch below does
                 // the same for an image that cannot be loaded, so one bad image does not stop the
                 // report.
-                if (!string.IsNullOrEmpty(criterion.d()) && File.Exists(criterion.d()))
+                if (!string.IsNullOrEmpty(criterion.DiagramPath()) && File.Exists(criterion.DiagramPath()))
                 {
                     try
                     {
-                        var image = iImage.GetInstance(criterion.d());
+                        var image = iImage.GetInstance(criterion.DiagramPath());
                         // The image is scaled to fit inside 515 pt wide, which is the A4 width
                         // (595 pt) minus the 40 pt side margins.
                         image.ScaleToFit(515, 600);
@@ -449,13 +449,13 @@ namespace App.Folders
 
                 document.NewPage();
                 this.AddSectionTitle(Strings.jm());
-                document.Add(new Paragraph(room.a() + Strings.jK() + speedDisplay + Strings.Gv(), normalFont));
+                document.Add(new Paragraph(room.RoomName() + Strings.jK() + speedDisplay + Strings.Gv(), normalFont));
 
-                if (!string.IsNullOrEmpty(criterion.E()) && File.Exists(criterion.E()))
+                if (!string.IsNullOrEmpty(criterion.HeatmapPath()) && File.Exists(criterion.HeatmapPath()))
                 {
                     try
                     {
-                        var image = iImage.GetInstance(criterion.E());
+                        var image = iImage.GetInstance(criterion.HeatmapPath());
                         image.ScaleToFit(515, 610);
                         image.Alignment = Element.ALIGN_CENTER;
                         document.Add(image);
@@ -470,32 +470,32 @@ namespace App.Folders
 
             document.NewPage();
             this.AddSectionTitle(Strings.jO());
-            document.Add(new Paragraph(Strings.jo() + room.a() + Strings.JR(), normalFont));
+            document.Add(new Paragraph(Strings.jo() + room.RoomName() + Strings.JR(), normalFont));
             AddRoomImages(room);
 
             document.NewPage();
-            this.AddSectionTitle(Strings.jP() + room.a());
+            this.AddSectionTitle(Strings.jP() + room.RoomName());
 
             this.AddSubTitle(Strings.jp());
             PdfPTable table2 = new PdfPTable(2) { WidthPercentage = 100 };
             table2.SetWidths(new float[] { 3, 2 });
 
-            this.AddValueRow(table2, Strings.bX(), room.b().ToString(Strings.aP()) + Strings.bq());
-            this.AddValueRow(table2, Strings.jQ(), room.g().ToString(Strings.aP()) + Strings.Fd());
-            if (room.q() > 0)
-                this.AddValueRow(table2, Strings.jq(), room.q().ToString(Strings.aP()) + Strings.Fd());
+            this.AddValueRow(table2, Strings.bX(), room.RoomArea().ToString(Strings.aP()) + Strings.bq());
+            this.AddValueRow(table2, Strings.jQ(), room.RoomHeight().ToString(Strings.aP()) + Strings.Fd());
+            if (room.Hours() > 0)
+                this.AddValueRow(table2, Strings.jq(), room.Hours().ToString(Strings.aP()) + Strings.Fd());
 
             // A null k() is replaced by p() before the Jr pattern is stripped.
-            string expression = Regex.Replace(room.k() ?? Strings.p(), Strings.jR(), Strings.p());
-            if (room.s() > 0)
-                this.AddValueRow(table2, Strings.cq(), room.s().ToString(Strings.aP()));
+            string expression = Regex.Replace(room.ActivityName() ?? Strings.p(), Strings.jR(), Strings.p());
+            if (room.EffectiveFactor() > 0)
+                this.AddValueRow(table2, Strings.cq(), room.EffectiveFactor().ToString(Strings.aP()));
 
             // A() values below 0.01 are listed as the Oq text instead of a number.
-            var distinctSpacings = (room.R() ?? new List<Criterion>()).Select(x => x.A()).Distinct().OrderByDescending(x => x).ToList();
+            var distinctSpacings = (room.Criteria() ?? new List<Criterion>()).Select(x => x.Height()).Distinct().OrderByDescending(x => x).ToList();
             if (distinctSpacings.Count > 0)
                 this.AddValueRow(table2, Strings.cS(), string.Join(Strings.gS(), distinctSpacings.Select(x => x >= 0.01 ? x.ToString(Strings.aP()) + Strings.Fd() : Strings.Oq())));
 
-            this.AddValueRow(table2, Strings.jr(), $"{expression}" + Strings.dv() + room.j().ToString(Strings.br()) + Strings.bY());
+            this.AddValueRow(table2, Strings.jr(), $"{expression}" + Strings.dv() + room.RequiredIlluminance().ToString(Strings.br()) + Strings.bY());
             table2.SpacingAfter = 8;
             document.Add(table2);
 
@@ -503,35 +503,35 @@ namespace App.Folders
             PdfPTable table3 = new PdfPTable(2) { WidthPercentage = 100 };
             table3.SetWidths(new float[] { 3, 2 });
 
-            this.AddValueRow(table3, Strings.bz(), room.j().ToString(Strings.br()) + Strings.bY());
-            this.AddValueRow(table3, Strings.CA(), room.K().ToString(Strings.aP()));
-            if (room.U() > 0)
-                this.AddValueRow(table3, Strings.js(), $"{room.U()}");
+            this.AddValueRow(table3, Strings.bz(), room.RequiredIlluminance().ToString(Strings.br()) + Strings.bY());
+            this.AddValueRow(table3, Strings.CA(), room.RequiredUniformity().ToString(Strings.aP()));
+            if (room.MaxGlare() > 0)
+                this.AddValueRow(table3, Strings.js(), $"{room.MaxGlare()}");
             table3.SpacingAfter = 8;
             document.Add(table3);
 
             if (criteria.Count > 0)
             {
-                bool hasNonZeroSpeed = criteria.Any(x => x.A() >= 0.01);
+                bool hasNonZeroSpeed = criteria.Any(x => x.Height() >= 0.01);
                 foreach (Criterion criterion in criteria)
                 {
                     // Speeds below 0.01 count as zero, the same threshold used for speedDisplay.
-                    bool isZeroSpeed = hasNonZeroSpeed && criterion.A() < 0.01;
+                    bool isZeroSpeed = hasNonZeroSpeed && criterion.Height() < 0.01;
                     // A zero-speed criterion gets no status (null, shown as the grey CF text), but
                     // only when another criterion has a non-zero speed. If every criterion is
                     // zero-speed, all rows are graded normally.
                     bool? Status(bool passed) => isZeroSpeed ? (bool?)null : passed;
 
-                    string speedDisplay = criterion.A() >= 0.01 ? criterion.A().ToString(Strings.aP()) + Strings.Fd() : Strings.jJ();
+                    string speedDisplay = criterion.Height() >= 0.01 ? criterion.Height().ToString(Strings.aP()) + Strings.Fd() : Strings.jJ();
                     document.Add(new Paragraph(Strings.jT() + speedDisplay, boldFont));
 
-                    if (room.S() > 0.001)
+                    if (room.Hours() > 0.001)
                     {
-                        document.Add(new Paragraph(Strings.jt() + room.S().ToString(Strings.aP()) + Strings.Fd(), normalFont) { SpacingAfter = 2 });
+                        document.Add(new Paragraph(Strings.jt() + room.Hours().ToString(Strings.aP()) + Strings.Fd(), normalFont) { SpacingAfter = 2 });
                     }
                     if (isZeroSpeed)
                     {
-                        document.Add(new Paragraph(Strings.jU(), new iFont(normalFont.BaseFont, 8, iFont.ITALIC, BaseColor.GRAY)) { SpacingAfter = 2 });
+                        document.Add(new Paragraph(Strings.jU(), new iFont(normalFont.BaseFont, 8, iFont.ITALIC, BaseColor.Gray)) { SpacingAfter = 2 });
                     }
 
                     document.Add(new Paragraph(Strings.CH() ?? "", normalFont) { SpacingAfter = 6 });
@@ -542,15 +542,15 @@ namespace App.Folders
                     table5.AddCell(CreateHeaderCell(Strings.jV()));
                     table5.AddCell(CreateHeaderCell(Strings.jD()));
 
-                    this.AddCheckRow(table5, Strings.bx(), criterion.a().ToString(Strings.br()) + Strings.bY(), Status(criterion.a() >= room.j()));
+                    this.AddCheckRow(table5, Strings.bx(), criterion.Illuminance().ToString(Strings.br()) + Strings.bY(), Status(criterion.Illuminance() >= room.RequiredIlluminance()));
                     // These two rows only report values and always pass, unless Status blanks
                     // them.
-                    this.AddCheckRow(table5, Strings.jv(), criterion.B().ToString(Strings.br()) + Strings.bY(), Status(true));
-                    this.AddCheckRow(table5, Strings.jW(), criterion.b().ToString(Strings.br()) + Strings.bY(), Status(true));
-                    this.AddCheckRow(table5, Strings.jw(), criterion.C().ToString(Strings.aP()), Status(criterion.C() >= room.K()));
-                    // The 0.6 limit is fixed here, while uniformity is checked against room.K() in
+                    this.AddCheckRow(table5, Strings.jv(), criterion.TargetIlluminance().ToString(Strings.br()) + Strings.bY(), Status(true));
+                    this.AddCheckRow(table5, Strings.jW(), criterion.MinimumIlluminance().ToString(Strings.br()) + Strings.bY(), Status(true));
+                    this.AddCheckRow(table5, Strings.jw(), criterion.Uniformity().ToString(Strings.aP()), Status(criterion.Uniformity() >= room.RequiredUniformity()));
+                    // The 0.6 limit is fixed here, while uniformity is checked against room.RequiredUniformity() in
                     // the row above.
-                    this.AddCheckRow(table5, Strings.jX(), criterion.c().ToString(Strings.aP()), Status(criterion.c() >= 0.6));
+                    this.AddCheckRow(table5, Strings.jX(), criterion.UniformityRatio().ToString(Strings.aP()), Status(criterion.UniformityRatio() >= 0.6));
 
                     table5.SpacingAfter = 14;
                     document.Add(table5);
@@ -564,19 +564,19 @@ namespace App.Folders
                 table5.AddCell(CreateHeaderCell(Strings.jV()));
                 table5.AddCell(CreateHeaderCell(Strings.jD()));
 
-                this.AddCheckRow(table5, Strings.bx(), room.c().ToString(Strings.br()) + Strings.bY(), (bool?)(room.c() >= room.j()));
-                this.AddCheckRow(table5, Strings.jv(), room.D().ToString(Strings.br()) + Strings.bY(), (bool?)true);
-                this.AddCheckRow(table5, Strings.jW(), room.d().ToString(Strings.br()) + Strings.bY(), (bool?)true);
-                this.AddCheckRow(table5, Strings.jw(), room.E().ToString(Strings.aP()), (bool?)(room.E() >= room.K()));
-                this.AddCheckRow(table5, Strings.jX(), room.e().ToString(Strings.aP()), (bool?)(room.e() >= 0.6));
+                this.AddCheckRow(table5, Strings.bx(), room.Illuminance().ToString(Strings.br()) + Strings.bY(), (bool?)(room.Illuminance() >= room.RequiredIlluminance()));
+                this.AddCheckRow(table5, Strings.jv(), room.TargetIlluminance().ToString(Strings.br()) + Strings.bY(), (bool?)true);
+                this.AddCheckRow(table5, Strings.jW(), room.MinimumIlluminance().ToString(Strings.br()) + Strings.bY(), (bool?)true);
+                this.AddCheckRow(table5, Strings.jw(), room.Uniformity().ToString(Strings.aP()), (bool?)(room.Uniformity() >= room.RequiredUniformity()));
+                this.AddCheckRow(table5, Strings.jX(), room.UniformityRatio().ToString(Strings.aP()), (bool?)(room.UniformityRatio() >= 0.6));
                 document.Add(table5);
                 document.Add(new Paragraph(Strings.Gv()));
             }
 
-            if (room.u())
+            if (room.IncludeGlare())
             {
                 document.Add(new Paragraph(Strings.jx(), boldFont));
-                document.Add(new Paragraph(Strings.jY(), new iFont(normalFont.BaseFont, 8, iFont.ITALIC, BaseColor.GRAY)) { SpacingAfter = 6 });
+                document.Add(new Paragraph(Strings.jY(), new iFont(normalFont.BaseFont, 8, iFont.ITALIC, BaseColor.Gray)) { SpacingAfter = 6 });
 
                 PdfPTable table5 = new PdfPTable(3) { WidthPercentage = 100 };
                 table5.SetWidths(new float[] { 3, 2, 1 });
@@ -586,22 +586,22 @@ namespace App.Folders
 
                 // With no value, the t() text (or CD when t() is null) is shown. The status is
                 // graded only when there is a value and U() is positive; otherwise it is neutral.
-                string indexText = room.T().HasValue ? FormatIndexValue(room) : Strings.Cc() + (room.t() ?? Strings.CD()) + Strings.BG();
+                string indexText = room.GlareRating().HasValue ? FormatIndexValue(room) : Strings.Cc() + (room.GlareNote() ?? Strings.CD()) + Strings.BG();
 
-                this.AddCheckRow(table5, Strings.cc(), indexText, room.T().HasValue && room.U() > 0 ? (bool?)room.v() : null);
+                this.AddCheckRow(table5, Strings.cc(), indexText, room.GlareRating().HasValue && room.MaxGlare() > 0 ? (bool?)room.GlareCompliant() : null);
                 table5.SpacingAfter = 14;
                 document.Add(table5);
             }
 
             document.NewPage();
             this.AddSectionTitle(Strings.jZ());
-            document.Add(new Paragraph(room.a() + Strings.JR(), normalFont));
+            document.Add(new Paragraph(room.RoomName() + Strings.JR(), normalFont));
 
             PdfPTable table6 = new PdfPTable(2) { WidthPercentage = 100 };
             table6.SetWidths(new float[] { 3, 2 });
 
-            this.AddValueRow(table6, Strings.jz(), room.l().ToString(Strings.br()) + Strings.bS());
-            this.AddValueRow(table6, Strings.CB(), room.M().ToString(Strings.aP()) + Strings.bT());
+            this.AddValueRow(table6, Strings.jz(), room.TotalPower().ToString(Strings.br()) + Strings.bS());
+            this.AddValueRow(table6, Strings.CB(), room.PowerDensity().ToString(Strings.aP()) + Strings.bT());
             table6.SpacingAfter = 10;
             document.Add(table6);
 
@@ -610,28 +610,28 @@ namespace App.Folders
             PdfPTable resTable = new PdfPTable(2) { WidthPercentage = 100 };
             resTable.SetWidths(new float[] { 3, 2 });
 
-            this.AddValueRow(resTable, Strings.Ka(), result.A());
-            this.AddValueRow(resTable, Strings.KB(), result.a());
-            this.AddValueRow(resTable, Strings.Kb(), result.B().ToString(Strings.br()) + Strings.KC() + result.b().ToString(Strings.br()) + Strings.Kc());
-            this.AddValueRow(resTable, Strings.KD(), result.C().ToString(Strings.aP()));
-            this.AddValueRow(resTable, Strings.Kd(), result.c().ToString(Strings.aP()));
-            this.AddValueRow(resTable, Strings.KE(), result.D().ToString(Strings.aP()));
-            this.AddValueRow(resTable, Strings.Ke(), result.EnergyConsumption().ToString(Strings.br()) + Strings.KF());
-            this.AddValueRow(resTable, Strings.Kf(), result.EnergyDensity().ToString(Strings.Cb()) + Strings.KG());
+            this.AddValueRow(resTable, Strings.Ka(), result.ProfileName);
+            this.AddValueRow(resTable, Strings.KB(), result.Description);
+            this.AddValueRow(resTable, Strings.Kb(), result.MaxWatts.ToString(Strings.br()) + Strings.KC() + result.MinWatts.ToString(Strings.br()) + Strings.Kc());
+            this.AddValueRow(resTable, Strings.KD(), result.DimmingFactor.ToString(Strings.aP()));
+            this.AddValueRow(resTable, Strings.Kd(), result.EmergencyFactor.ToString(Strings.aP()));
+            this.AddValueRow(resTable, Strings.KE(), result.MaintenanceFactor.ToString(Strings.aP()));
+            this.AddValueRow(resTable, Strings.Ke(), result.EnergyConsumption.ToString(Strings.br()) + Strings.KF());
+            this.AddValueRow(resTable, Strings.Kf(), result.EnergyDensity.ToString(Strings.Cb()) + Strings.KG());
             document.Add(resTable);
-            document.Add(new Paragraph(Strings.Kg(), new iFont(normalFont.BaseFont, 8, iFont.ITALIC, BaseColor.GRAY)) { SpacingBefore = 4 });
+            document.Add(new Paragraph(Strings.Kg(), new iFont(normalFont.BaseFont, 8, iFont.ITALIC, BaseColor.Gray)) { SpacingBefore = 4 });
         }
 
         private static LightingResult GetLightingResult(ReviewItem room)
         {
             // A result stored on the room takes priority. Otherwise one is computed from the
             // room's l() and b().
-            if (room.m() != null)
+            if (room.Energy() != null)
             {
-                return room.m();
+                return room.Energy();
             }
 
-            return EnergyCalculator.Calculate(room.l(), room.b(), new LightingCalculator());
+            return EnergyCalculator.Calculate(room.TotalPower(), room.RoomArea(), new LightingCalculator());
         }
 
         private void AddRoomImages(ReviewItem room)
@@ -639,13 +639,13 @@ namespace App.Folders
             try
             {
                 AddSubTitle(Strings.KH());
-                document.Add(new Paragraph(Strings.Kh() + room.a() + Strings.JR(), normalFont));
+                document.Add(new Paragraph(Strings.Kh() + room.RoomName() + Strings.JR(), normalFont));
 
-                if (!string.IsNullOrEmpty(room.o()) && File.Exists(room.o()))
+                if (!string.IsNullOrEmpty(room.PlanImagePath()) && File.Exists(room.PlanImagePath()))
                 {
                     try
                     {
-                        var image = iImage.GetInstance(room.o());
+                        var image = iImage.GetInstance(room.PlanImagePath());
                         image.ScaleToFit(515, 500);
                         image.Alignment = Element.ALIGN_CENTER;
                         document.Add(image);
@@ -659,13 +659,13 @@ namespace App.Folders
                 document.NewPage();
 
                 AddSubTitle(Strings.dN());
-                document.Add(new Paragraph(Strings.Kh() + room.a() + Strings.JR(), normalFont));
+                document.Add(new Paragraph(Strings.Kh() + room.RoomName() + Strings.JR(), normalFont));
 
-                if (!string.IsNullOrEmpty(room.P()) && File.Exists(room.P()))
+                if (!string.IsNullOrEmpty(room.IsometricImagePath()) && File.Exists(room.IsometricImagePath()))
                 {
                     try
                     {
-                        var image = iImage.GetInstance(room.P());
+                        var image = iImage.GetInstance(room.IsometricImagePath());
                         image.ScaleToFit(515, 550);
                         image.Alignment = Element.ALIGN_CENTER;
                         document.Add(image);
@@ -686,24 +686,24 @@ namespace App.Folders
         private void AddFinding(Finding finding)
         {
             iFont titleRowFont = new iFont(boldFont.BaseFont, 12, iFont.NORMAL, darkColor);
-            document.Add(new Paragraph(finding.c() + Strings.dv() + finding.a() + Strings.JR(), titleRowFont));
+            document.Add(new Paragraph(finding.Name() + Strings.dv() + finding.Manufacturer() + Strings.JR(), titleRowFont));
 
             PdfPTable table = new PdfPTable(2) { WidthPercentage = 100 };
             table.SetWidths(new float[] { 3, 2 });
 
-            this.AddValueRow(table, Strings.aY(), finding.c() ?? Strings.dw());
-            this.AddValueRow(table, Strings.Ih(), finding.a() ?? Strings.dw());
-            this.AddValueRow(table, Strings.aZ(), finding.d() ?? Strings.dw());
-            this.AddValueRow(table, Strings.Kk(), $"{finding.B()}");
-            this.AddValueRow(table, Strings.KL(), finding.b().ToString(Strings.br()) + Strings.GE());
-            this.AddValueRow(table, Strings.Kl(), finding.e().ToString(Strings.br()) + Strings.GE());
-            this.AddValueRow(table, Strings.KM(), finding.C().ToString(Strings.br()) + Strings.bS());
-            this.AddValueRow(table, Strings.Ca(), finding.F().ToString(Strings.br()) + Strings.bS());
+            this.AddValueRow(table, Strings.aY(), finding.Name() ?? Strings.dw());
+            this.AddValueRow(table, Strings.Ih(), finding.Manufacturer() ?? Strings.dw());
+            this.AddValueRow(table, Strings.aZ(), finding.Reference() ?? Strings.dw());
+            this.AddValueRow(table, Strings.Kk(), $"{finding.Count()}");
+            this.AddValueRow(table, Strings.KL(), finding.LuminousFlux().ToString(Strings.br()) + Strings.GE());
+            this.AddValueRow(table, Strings.Kl(), finding.TotalFlux().ToString(Strings.br()) + Strings.GE());
+            this.AddValueRow(table, Strings.KM(), finding.Power().ToString(Strings.br()) + Strings.bS());
+            this.AddValueRow(table, Strings.Ca(), finding.TotalPower().ToString(Strings.br()) + Strings.bS());
             // The ratio is added only when both values are positive, which keeps zero out of the
             // divisor.
-            if (finding.b() > 0 && finding.C() > 0)
-                this.AddValueRow(table, Strings.Km(), (finding.b() / finding.C()).ToString(Strings.br()) + Strings.Gf());
-            this.AddValueRow(table, Strings.KN(), finding.D().ToString(Strings.br()) + Strings.Kn());
+            if (finding.LuminousFlux() > 0 && finding.Power() > 0)
+                this.AddValueRow(table, Strings.Km(), (finding.LuminousFlux() / finding.Power()).ToString(Strings.br()) + Strings.Gf());
+            this.AddValueRow(table, Strings.KN(), finding.ColorTemperature().ToString(Strings.br()) + Strings.Kn());
             document.Add(table);
         }
 
@@ -712,14 +712,14 @@ namespace App.Folders
             this.MarkSection(Strings.JX());
             this.AddSectionTitle(Strings.Kq());
 
-            double totalPower = rooms.Sum(r => r.l());
+            double totalPower = rooms.Sum(r => r.TotalPower());
             this.AddSubTitle(Strings.KR());
             // GetLightingResult is called again for each room here. Rooms without a stored result
             // are recalculated, giving the same figures as their detail pages.
-            double totalConsumption = rooms.Sum(r => GetLightingResult(r).EnergyConsumption());
+            double totalConsumption = rooms.Sum(r => GetLightingResult(r).EnergyConsumption);
             // The saving is a flat 15 % of the total. For example, 10,000 gives 1,500.
             double savingEstimate = totalConsumption * 0.15;
-            double totalArea = rooms.Sum(r => r.b());
+            double totalArea = rooms.Sum(r => r.RoomArea());
 
             PdfPTable table1 = new PdfPTable(2) { WidthPercentage = 100 };
             table1.SetWidths(new float[] { 3, 2 });
@@ -754,10 +754,10 @@ namespace App.Folders
             this.MarkSection(Strings.JY());
             this.AddSectionTitle(Strings.Kv());
 
-            List<ReviewItem> failedRooms = rooms.Where(r => !r.N()).ToList();
+            List<ReviewItem> failedRooms = rooms.Where(r => !r.IsCompliant()).ToList();
             // Only rooms that passed overall are listed here, so the two lists never overlap. A
             // failed room with low uniformity is reported under the failed list instead.
-            List<ReviewItem> lowUniformityRooms = rooms.Where(r => r.N() && r.E() < r.K()).ToList();
+            List<ReviewItem> lowUniformityRooms = rooms.Where(r => r.IsCompliant() && r.Uniformity() < r.RequiredUniformity()).ToList();
 
             if (failedRooms.Count == 0 && lowUniformityRooms.Count == 0)
             {
@@ -774,35 +774,35 @@ namespace App.Folders
                 foreach (var room in failedRooms)
                 {
                     var issues = new List<string>();
-                    if (room.c() < room.j())
+                    if (room.Illuminance() < room.RequiredIlluminance())
                     {
-                        double deficit = room.j() - room.c();
+                        double deficit = room.RequiredIlluminance() - room.Illuminance();
                         // Example: required 300, achieved 240 gives a deficit of 60, which is 20
                         // %. This branch runs only when c() < j().
-                        double deficitPct = (deficit / room.j()) * 100;
-                        double averageOutput = room.Q().Any() ? room.Q().Average(f => f.b()) : 0;
-                        // Extra fittings = ceiling(deficit × area ÷ average f.b() of the room's
+                        double deficitPct = (deficit / room.RequiredIlluminance()) * 100;
+                        double averageOutput = room.Luminaires().Any() ? room.Luminaires().Average(f => f.LuminousFlux()) : 0;
+                        // Extra fittings = ceiling(deficit × area ÷ average f.LuminousFlux() of the room's
                         // findings). For example, 60 × 50 ÷ 1500 = 2. With no findings or a zero
                         // average, the figure is 0 instead of dividing by zero.
-                        int additionalNeeded = averageOutput > 0 ? (int)Math.Ceiling(deficit * room.b() / averageOutput) : 0;
-                        issues.Add(Strings.je() + room.c().ToString(Strings.br()) + Strings.jF() + room.j().ToString(Strings.br()) + Strings.Kx() + deficitPct.ToString(Strings.br()) + Strings.KY() + $"{additionalNeeded}" + Strings.Ky());
+                        int additionalNeeded = averageOutput > 0 ? (int)Math.Ceiling(deficit * room.RoomArea() / averageOutput) : 0;
+                        issues.Add(Strings.je() + room.Illuminance().ToString(Strings.br()) + Strings.jF() + room.RequiredIlluminance().ToString(Strings.br()) + Strings.Kx() + deficitPct.ToString(Strings.br()) + Strings.KY() + $"{additionalNeeded}" + Strings.Ky());
                     }
 
-                    if (room.E() < room.K())
+                    if (room.Uniformity() < room.RequiredUniformity())
                     {
                         // Shown in percentage points. For example, (0.60 − 0.45) × 100 = 15.
-                        double deficit = (room.K() - room.E()) * 100;
-                        issues.Add(Strings.KZ() + room.E().ToString(Strings.aP()) + Strings.Kz() + room.K().ToString(Strings.aP()) + Strings.kA() + deficit.ToString(Strings.br()) + Strings.ka());
+                        double deficit = (room.RequiredUniformity() - room.Uniformity()) * 100;
+                        issues.Add(Strings.KZ() + room.Uniformity().ToString(Strings.aP()) + Strings.Kz() + room.RequiredUniformity().ToString(Strings.aP()) + Strings.kA() + deficit.ToString(Strings.br()) + Strings.ka());
                     }
 
-                    if (!room.v())
-                        issues.Add(Strings.jG() + room.T()?.ToString(Strings.Cb()) + Strings.jg() + $"{room.U()}" + Strings.kB());
+                    if (!room.GlareCompliant())
+                        issues.Add(Strings.jG() + room.GlareRating()?.ToString(Strings.Cb()) + Strings.jg() + $"{room.MaxGlare()}" + Strings.kB());
 
                     // The counter advances only for rooms with at least one listed issue, so the
                     // numbering has no gaps when a failed room has none of these three issues.
                     if (issues.Any())
                     {
-                        document.Add(new Paragraph(idx + Strings.kb() + $"{room.a()}" + Strings.kC() + string.Join(Strings.kc(), issues) + Strings.JR(), normalFont));
+                        document.Add(new Paragraph(idx + Strings.kb() + $"{room.RoomName()}" + Strings.kC() + string.Join(Strings.kc(), issues) + Strings.JR(), normalFont));
                         idx++;
                     }
                 }
@@ -817,9 +817,9 @@ namespace App.Folders
                 int idx = 1;
                 foreach (var room in lowUniformityRooms)
                 {
-                    document.Add(new Paragraph($"{idx}" + Strings.kb() + $"{room.a()}" + Strings.kE() +
-                        Strings.ke() + room.c().ToString(Strings.br()) + Strings.kF() +
-                        Strings.kf() + room.E().ToString(Strings.aP()) + Strings.kG() + room.K().ToString(Strings.aP()) + Strings.kg() +
+                    document.Add(new Paragraph($"{idx}" + Strings.kb() + $"{room.RoomName()}" + Strings.kE() +
+                        Strings.ke() + room.Illuminance().ToString(Strings.br()) + Strings.kF() +
+                        Strings.kf() + room.Uniformity().ToString(Strings.aP()) + Strings.kG() + room.RequiredUniformity().ToString(Strings.aP()) + Strings.kg() +
                         Strings.kH(), normalFont));
                     idx++;
                 }
@@ -881,7 +881,7 @@ namespace App.Folders
 
         private PdfPCell CreateHeaderCell(string text)
         {
-            iFont headerFont = new iFont(boldFont.BaseFont, 10, iFont.NORMAL, BaseColor.WHITE);
+            iFont headerFont = new iFont(boldFont.BaseFont, 10, iFont.NORMAL, BaseColor.White);
             return new PdfPCell(new Phrase(text, headerFont))
             {
                 BackgroundColor = primaryColor,
@@ -914,7 +914,7 @@ namespace App.Folders
             {
                 // A null status shows the grey CF text, the same text FormatIndexValue uses for
                 // "not applicable".
-                hCell = new PdfPCell(new Phrase(Strings.CF(), new iFont(normalFont.BaseFont, 9, iFont.NORMAL, BaseColor.GRAY)));
+                hCell = new PdfPCell(new Phrase(Strings.CF(), new iFont(normalFont.BaseFont, 9, iFont.NORMAL, BaseColor.Gray)));
             }
 
             hCell.HorizontalAlignment = Element.ALIGN_CENTER;

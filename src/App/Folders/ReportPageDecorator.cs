@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.CompilerServices;
 using Antennas;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -33,7 +34,7 @@ namespace App.Folders
             _documentName = documentName;
             
             BaseFont baseFontFooter = PdfReport.LoadBaseFont(Strings.Jj(), Strings.JK());
-            _footerFont = new Font(baseFontFooter, 8f, Font.NORMAL, BaseColor.GRAY);
+            _footerFont = new Font(baseFontFooter, 8f, Font.NORMAL, BaseColor.Gray);
             _footerBaseFont = baseFontFooter;
             
             _captionBaseFont = PdfReport.LoadBaseFont(Strings.Jk(), Strings.JL());
@@ -42,12 +43,28 @@ namespace App.Folders
             // is not embedded.
             try
             {
-                _titleBaseFont = BaseFont.CreateFont(ThemeHelper.ResourcePath, Strings.Jl(), true);
+                _titleBaseFont = BaseFont.CreateFont(TitleFontPath(), Strings.Jl(), true);
             }
             catch
             {
                 _titleBaseFont = BaseFont.CreateFont(Strings.JL(), Strings.Jl(), false);
             }
+        }
+
+        /// <summary>
+        /// ThemeHelper is a WPF class: it is read only here, inside the callers' try blocks, so the
+        /// report is still written where WPF is absent (the fallbacks then apply).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string TitleFontPath()
+        {
+            return ThemeHelper.ResourcePath;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string LogoPath()
+        {
+            return ThemeHelper.DataPath;
         }
 
         /// <summary>
@@ -113,9 +130,10 @@ namespace App.Folders
                 // The logo is optional. If the file is missing, logoWidth stays 40 and the title
                 // is placed as if a square logo were there. Any image error is ignored and the
                 // rest of the header is still drawn.
-                if (File.Exists(ThemeHelper.DataPath))
+                string logoPath = LogoPath();
+                if (File.Exists(logoPath))
                 {
-                    Image logo = Image.GetInstance(ThemeHelper.DataPath);
+                    Image logo = Image.GetInstance(logoPath);
                     // Keeps the aspect ratio at 40 pt height: a 200×100 image becomes 80 pt wide.
                     logoWidth = logo.Width * (logoSize / logo.Height);
                     logo.ScaleToFit(logoWidth, logoSize);
@@ -159,7 +177,7 @@ namespace App.Folders
             float rightLineEndX = rightX - rightMargin - rightTextWidth - 12f;
 
             pdfContentByte.SetLineWidth(1f);
-            pdfContentByte.SetColorStroke(BaseColor.BLACK);
+            pdfContentByte.SetColorStroke(BaseColor.Black);
             pdfContentByte.MoveTo(titleX, underlineY);
             pdfContentByte.LineTo(rightLineEndX, underlineY);
             pdfContentByte.Stroke();

@@ -59,7 +59,7 @@ namespace App.Folders
             LightingCalculator def = new LightingCalculator();
             // The PrimaryValue() of a default-constructed LightingCalculator is passed as
             // workPlaneHeight.
-            return this.CalculateRoomWithParameters(room, def, def.PrimaryValue());
+            return this.CalculateRoomWithParameters(room, def, def.PrimaryValue);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace App.Folders
             if (luminaires.Count == 0)
             {
                 FileLogger.Warning(LogCategory, "AVERTISSEMENT: 0 luminaire trouvé pour " + room.Name);
-                result.EstimatedLux(0);
+                result.AverageIlluminance(0);
                 result.UniformityRatio(0);
                 result.TotalPower(0);
                 result.IsCompliant(false);
@@ -121,7 +121,7 @@ namespace App.Folders
 
             // Revit coordinates are in feet, so metres are multiplied by 3.28084. Example: 0.5 m
             // becomes 1.64 ft.
-            double gridSpacing = parameters.Area() * 3.28084;
+            double gridSpacing = parameters.Area * 3.28084;
             double workPlaneOffset = workPlaneHeight * 3.28084;
 
             FileLogger.Debug(LogCategory, "Démarrage de la simulation d'éclairement");
@@ -139,22 +139,22 @@ namespace App.Folders
 
             if (result.MeasurePoints().Count > 0)
             {
-                result.EstimatedLux(result.MeasurePoints().Average(p => p.Lux()));
+                result.AverageIlluminance(result.MeasurePoints().Average(p => p.Lux()));
                 result.TargetIlluminance(result.MeasurePoints().Min(p => p.Lux()));
                 result.MinimumIlluminance(result.MeasurePoints().Max(p => p.Lux()));
                 // Uo is the minimum divided by the average, using the values stored just above.
                 // Example: 300 / 500 = 0.6.
-                result.UniformityRatio(result.TargetIlluminance() / result.EstimatedLux());
+                result.UniformityRatio(result.TargetIlluminance() / result.AverageIlluminance());
                 result.LocalUniformity(CalculateUniformity(result.MeasurePoints(), gridSpacing));
 
-                FileLogger.Info(LogCategory, $"Eclairement moyen: {result.EstimatedLux():F0} lx, min: {result.TargetIlluminance():F0} lx, max: {result.MinimumIlluminance():F0} lx, Uo: {result.UniformityRatio():F2}, Ud: {result.LocalUniformity():F2}");
+                FileLogger.Info(LogCategory, $"Eclairement moyen: {result.AverageIlluminance():F0} lx, min: {result.TargetIlluminance():F0} lx, max: {result.MinimumIlluminance():F0} lx, Uo: {result.UniformityRatio():F2}, Ud: {result.LocalUniformity():F2}");
             }
             else
             {
                 // Estimation simplifiée si aucun point n'a pu être calculé
                 if (result.RoomArea() > 0)
                 {
-                    result.EstimatedLux(EstimateAverageLux(totalFlux, result.RoomArea()));
+                    result.AverageIlluminance(EstimateAverageLux(totalFlux, result.RoomArea()));
                 }
                 // When no grid point survived, uniformity is set to a fixed 0.7.
                 result.UniformityRatio(0.7);
@@ -163,7 +163,7 @@ namespace App.Folders
 
             // Compliance depends only on the average reaching 500 lx. Uniformity and glare play no
             // part in it.
-            result.IsCompliant(result.EstimatedLux() >= 500);
+            result.IsCompliant(result.AverageIlluminance() >= 500);
             result.ComplianceStatus(result.IsCompliant() ? "CONFORME" : "NON CONFORME");
 
             FileLogger.Debug(LogCategory, "Analyse terminée pour " + room.Name);
@@ -190,13 +190,13 @@ namespace App.Folders
 
             // Radiosité (réflexions des parois) si activée
             List<SurfacePatch> patches = null;
-            if (parameters.IsOutdoor())
+            if (parameters.IsOutdoor)
             {
                 try
                 {
                     var sw = Stopwatch.StartNew();
                     var solver = new RadiosityCalculator(42);
-                    patches = solver.CreatePatches(roomBb, parameters.Reserve(), parameters);
+                    patches = solver.CreatePatches(roomBb, parameters.Reserve, parameters);
                     // Each patch's emission has to be set before SolveRadiosity. The emission
                     // already includes the maintenance factor, so the radiosity-based indirect
                     // light is not multiplied by it again.
@@ -206,7 +206,7 @@ namespace App.Folders
                     long formFactorMs = sw.ElapsedMilliseconds;
                     solver.SolveRadiosity(patches, formFactors);
 
-                    FileLogger.Debug(LogCategory, $"Radiosité: {patches.Count} patchs (taille {parameters.Reserve():F2} m), émission {emissionMs} ms, facteurs de forme {formFactorMs - emissionMs} ms, résolution {sw.ElapsedMilliseconds - formFactorMs} ms");
+                    FileLogger.Debug(LogCategory, $"Radiosité: {patches.Count} patchs (taille {parameters.Reserve:F2} m), émission {emissionMs} ms, facteurs de forme {formFactorMs - emissionMs} ms, résolution {sw.ElapsedMilliseconds - formFactorMs} ms");
                 }
                 catch (Exception ex)
                 {
@@ -219,7 +219,7 @@ namespace App.Folders
 
             // The indirect factor applies only when radiosity was requested (IsOutdoor()) but
             // produced no patches. When IsOutdoor() is false, there is no indirect light at all.
-            double indirectFactor = parameters.IsOutdoor() && patches == null ? CalculateIndirectFactor(room, parameters) : 0;
+            double indirectFactor = parameters.IsOutdoor && patches == null ? CalculateIndirectFactor(room, parameters) : 0;
 
             LogInfo(string.Empty);
             LogInfo("========================================");
@@ -232,8 +232,8 @@ namespace App.Folders
             LogInfo($"Pas de grille: {gridSpacing:F2}ft ({gridSpacing * 0.3048:F2}m)");
 
             // Hours() is taken in metres as the margin kept from each wall.
-            double wallOffset = parameters.Hours() * 3.28084;
-            LogInfo($"Marge aux murs: {wallOffset:F2}ft ({parameters.Hours():F2}m)");
+            double wallOffset = parameters.Hours * 3.28084;
+            LogInfo($"Marge aux murs: {wallOffset:F2}ft ({parameters.Hours:F2}m)");
             LogInfo($"Nombre de luminaires: {lights.Count}");
             LogInfo(string.Empty);
 
@@ -394,7 +394,7 @@ namespace App.Folders
                         LogInfo("Méthode indirecte: " + method);
                         LogInfo($"Indirect: {indirectLux:F2} lx");
                         LogInfo($"Total: {pointLux:F2} lx");
-                        LogInfo($"Réflectances: {parameters.Altitude():F2} / {parameters.Temperature():F2} / {parameters.Humidity():F2}");
+                        LogInfo($"Réflectances: {parameters.Altitude:F2} / {parameters.Temperature:F2} / {parameters.Humidity:F2}");
                     }
 
                     var point = new PointPair();
@@ -464,7 +464,7 @@ namespace App.Folders
             {
                 // Floor and ceiling patches are skipped. Patches with zero reflectance are skipped
                 // too, which avoids dividing by zero on the next line.
-                if (patch.GetFace() == BoxFace.Floor || patch.GetFace() == BoxFace.Ceiling || patch.GetReflectance() <= 0) continue;
+                if (patch.GetFace() == LightingKind.EQ || patch.GetFace() == LightingKind.Eq || patch.GetReflectance() <= 0) continue;
 
                 // Incident irradiance is recovered as radiosity divided by reflectance. Example:
                 // radiosity 40, reflectance 0.5 and emission 50 give an irradiance of 80 and a
@@ -502,7 +502,7 @@ namespace App.Folders
                 return;
             }
 
-            var sources = new List<Element>();
+            var sources = new List<LightSource>();
             foreach (var fi in lights)
             {
                 XYZ location = (fi.Location as LocationPoint)?.Point;
@@ -520,13 +520,13 @@ namespace App.Folders
 
                 // When Units() reports GainUnit.Degrees, the three dimensions are scaled by 0.3048
                 // (feet to metres). Otherwise they are used as read.
-                double unitFactor = ies.Units() == AntennaPattern.GainUnit.Degrees ? 0.3048 : 1.0;
-                double width = Math.Abs(ies.Gain()) * unitFactor;
-                double length = Math.Abs(ies.Beamwidth()) * unitFactor;
-                double height = Math.Abs(ies.Tilt()) * unitFactor;
+                double unitFactor = ies.Units == AntennaPattern.GainUnit.Degrees ? 0.3048 : 1.0;
+                double width = Math.Abs(ies.Gain) * unitFactor;
+                double length = Math.Abs(ies.Beamwidth) * unitFactor;
+                double height = Math.Abs(ies.Tilt) * unitFactor;
                 // A negative Gain() together with a negative Beamwidth() marks a circular source.
                 // In that case the area test uses the width alone.
-                bool circular = ies.Gain() < 0 && ies.Beamwidth() < 0;
+                bool circular = ies.Gain < 0 && ies.Beamwidth < 0;
                 if ((circular ? width : width * length) <= 1e-6)
                 {
                     _glareError = "UGR indisponible: surface lumineuse nulle";
@@ -537,7 +537,7 @@ namespace App.Folders
                 XYZ axis = fi.GetTransform().BasisX;
                 // The length, width and height are passed as WidthFactor, Size and Coefficient
                 // respectively. All positions are converted to metres.
-                sources.Add(new Element
+                sources.Add(new LightSource
                 {
                     PositionX = location.X * 0.3048,
                     PositionY = location.Y * 0.3048,
@@ -689,10 +689,10 @@ namespace App.Folders
                     LogInfo($"IES: Fichier chargé: {record != null}");
                     if (record != null)
                     {
-                        LogInfo($"IES: Angles verticaux: {record.AzimuthAngles()?.Count ?? 0}");
-                        LogInfo($"IES: Angles horizontaux: {record.ElevationAngles()?.Count ?? 0}");
-                        LogInfo($"IES: Flux: {record.Span():F0} lm");
-                        LogInfo($"IES: Intensité max: {record.MaxGain():F0} cd");
+                        LogInfo($"IES: Angles verticaux: {record.AzimuthAngles?.Count ?? 0}");
+                        LogInfo($"IES: Angles horizontaux: {record.ElevationAngles?.Count ?? 0}");
+                        LogInfo($"IES: Flux: {record.Span:F0} lm");
+                        LogInfo($"IES: Intensité max: {record.MaxGain:F0} cd");
                         LogInfo("IES: Profil associé au type '" + typeName + "'");
                         typeInfo.iesData = record;
                         return typeInfo;
@@ -729,8 +729,8 @@ namespace App.Folders
                                 LogInfo($"IES: Fichier chargé: {record != null}");
                                 if (record != null)
                                 {
-                                    LogInfo($"IES: Angles verticaux: {record.AzimuthAngles()?.Count ?? 0}");
-                                    LogInfo($"IES: Flux: {record.Span():F0} lm");
+                                    LogInfo($"IES: Angles verticaux: {record.AzimuthAngles?.Count ?? 0}");
+                                    LogInfo($"IES: Flux: {record.Span:F0} lm");
                                     LogInfo("IES: Profil associé au type '" + typeName + "' (paramètre Revit)");
                                     typeInfo.iesData = record;
                                     return typeInfo;
@@ -760,16 +760,16 @@ namespace App.Folders
         private double GetInterpolatedIntensity(AntennaPattern.PatternRecord ies, double theta, double gamma = 0)
         {
             if (ies == null) { LogInfo("NO IES within GetInterpolatedIntensity"); return 0; }
-            if (ies.GainTable() == null || ies.GainTable().Count == 0) { LogInfo("NO MATRIX within GetInterpolatedIntensity"); return 0; }
+            if (ies.GainTable == null || ies.GainTable.Count == 0) { LogInfo("NO MATRIX within GetInterpolatedIntensity"); return 0; }
 
-            int gIdx = FindClosestIndex(ies.ElevationAngles(), gamma);
+            int gIdx = FindClosestIndex(ies.ElevationAngles, gamma);
 
             int low = 0, high = 0;
             // AzimuthAngles() is expected in ascending order. The loop finds the first pair that
             // brackets theta.
-            for (int i = 0; i < ies.AzimuthAngles().Count - 1; i++)
+            for (int i = 0; i < ies.AzimuthAngles.Count - 1; i++)
             {
-                if (theta >= ies.AzimuthAngles()[i] && theta <= ies.AzimuthAngles()[i + 1])
+                if (theta >= ies.AzimuthAngles[i] && theta <= ies.AzimuthAngles[i + 1])
                 {
                     low = i; high = i + 1;
                     break;
@@ -777,18 +777,18 @@ namespace App.Folders
             }
 
             // Angles outside the table take the nearest end value instead of being extrapolated.
-            if (theta < ies.AzimuthAngles()[0]) return ies.GainTable()[gIdx][0] * ies.Factor();
-            if (theta > ies.AzimuthAngles()[ies.AzimuthAngles().Count - 1]) return ies.GainTable()[gIdx][ies.AzimuthAngles().Count - 1] * ies.Factor();
+            if (theta < ies.AzimuthAngles[0]) return ies.GainTable[gIdx][0] * ies.Factor;
+            if (theta > ies.AzimuthAngles[ies.AzimuthAngles.Count - 1]) return ies.GainTable[gIdx][ies.AzimuthAngles.Count - 1] * ies.Factor;
 
-            double a1 = ies.AzimuthAngles()[low];
-            double a2 = ies.AzimuthAngles()[high];
-            double v1 = ies.GainTable()[gIdx][low];
-            double v2 = ies.GainTable()[gIdx][high];
+            double a1 = ies.AzimuthAngles[low];
+            double a2 = ies.AzimuthAngles[high];
+            double v1 = ies.GainTable[gIdx][low];
+            double v2 = ies.GainTable[gIdx][high];
 
             // Example: entries of 800 cd at 30° and 600 cd at 40° give 700 cd at 35°, before
             // multiplying by Factor().
             double t = (theta - a1) / (a2 - a1);
-            return (v1 + t * (v2 - v1)) * ies.Factor();
+            return (v1 + t * (v2 - v1)) * ies.Factor;
         }
 
         private int FindClosestIndex(List<double> angles, double target)
@@ -946,7 +946,7 @@ namespace App.Folders
         /// </summary>
         private double CalculateIndirectFactor(Room room, LightingCalculator parameters)
         {
-            if (!parameters.IsOutdoor()) return 0;
+            if (!parameters.IsOutdoor) return 0;
 
             var bb = room.get_BoundingBox(null);
             if (bb == null) return 0;
@@ -960,7 +960,7 @@ namespace App.Folders
             double roomIndex = length * width / ((length + width) * height);
             // Altitude(), Temperature() and Humidity() are weighted 0.3 / 0.5 / 0.2. Example: 0.7,
             // 0.5 and 0.2 give 0.21 + 0.25 + 0.04 = 0.5.
-            double reflectance = parameters.Altitude() * 0.3 + parameters.Temperature() * 0.5 + parameters.Humidity() * 0.2;
+            double reflectance = parameters.Altitude * 0.3 + parameters.Temperature * 0.5 + parameters.Humidity * 0.2;
 
             double utilisation;
             // The pieces join continuously at K = 0.6, 1, 2 and 3 (0.45, 0.53, 0.65, 0.73). Above
@@ -1111,11 +1111,11 @@ namespace App.Folders
                     var iesProfile = AntennaPattern.Load(iesPath);
                     // The flux, power and efficacy come from Span(), Step() and Ratio() and are
                     // truncated to whole numbers.
-                    info.FluxLumineux = (int)iesProfile.Span();
-                    info.Puissance = (int)iesProfile.Step();
-                    info.Efficacite = (int)iesProfile.Ratio();
-                    if (!string.IsNullOrEmpty(iesProfile.Manufacturer())) info.Fabricant = iesProfile.Manufacturer();
-                    if (!string.IsNullOrEmpty(iesProfile.Model())) info.Reference = iesProfile.Model();
+                    info.FluxLumineux = (int)iesProfile.Span;
+                    info.Puissance = (int)iesProfile.Step;
+                    info.Efficacite = (int)iesProfile.Ratio;
+                    if (!string.IsNullOrEmpty(iesProfile.Manufacturer)) info.Fabricant = iesProfile.Manufacturer;
+                    if (!string.IsNullOrEmpty(iesProfile.Model)) info.Reference = iesProfile.Model;
 
                     foundInIES = true;
                     info.TypeLuminaire = "Bake";

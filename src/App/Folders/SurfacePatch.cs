@@ -57,4 +57,23 @@ namespace App.Folders
         private double emission;
         private double radiosity;
     }
+
+    /// <summary>
+    /// The face of the room box a patch lies on, as RadiosityCalculator assigns them.
+    /// </summary>
+    public enum LightingKind
+    {
+        /// <summary>Floor (minimum Z).</summary>
+        EQ,
+        /// <summary>Ceiling (maximum Z).</summary>
+        Eq,
+        /// <summary>Wall at maximum Y.</summary>
+        ER,
+        /// <summary>Wall at minimum Y.</summary>
+        Er,
+        /// <summary>Wall at maximum X.</summary>
+        ES,
+        /// <summary>Wall at minimum X.</summary>
+        Es
+    }
 }

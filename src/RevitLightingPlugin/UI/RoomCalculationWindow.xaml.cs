@@ -568,4 +568,12 @@ namespace RevitLightingPlugin.UI
             },
         };
     }
+
+    public enum RoomCategory
+    {
+        Office,
+        Commercial,
+        Industry,
+        Healthcare
+    }
 }
