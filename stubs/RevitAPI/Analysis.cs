@@ -100,7 +100,6 @@ namespace Autodesk.Revit.DB.Analysis
 		{
 			View = view;
 			NumberOfMeasurements = numberOfMeasurements;
-			MeasurementNames = Enumerable.Range(1, numberOfMeasurements).Select(i => "Measurement " + i).ToList();
 		}
 
 		/// <summary>The view's manager, or null.</summary>
@@ -122,9 +121,9 @@ namespace Autodesk.Revit.DB.Analysis
 
 		public View View { get; }
 		public int NumberOfMeasurements { get; }
-		public IReadOnlyList<string> MeasurementNames { get; private set; }
-		public bool LegendShowConfigurationName { get; set; } = true;
-		public bool LegendShowDescription { get; set; } = true;
+		public IReadOnlyList<string> MeasurementNames { get; private set; } = new List<string>();
+		public bool LegendShowConfigurationName { get; set; }
+		public bool LegendShowDescription { get; set; }
 		public ElementId LegendTextTypeId { get; set; } = ElementId.InvalidElementId;
 
 		/// <summary>The primitives added since the last <see cref="Clear"/>.</summary>
@@ -191,7 +190,7 @@ namespace Autodesk.Revit.DB.Analysis
 
 	public class AnalysisDisplayColoredSurfaceSettings
 	{
-		public bool ShowGridLines { get; set; } = true;
+		public bool ShowGridLines { get; set; }
 	}
 
 	public class AnalysisDisplayColorEntry
@@ -211,8 +210,8 @@ namespace Autodesk.Revit.DB.Analysis
 		private List<AnalysisDisplayColorEntry> intermediateColors = new List<AnalysisDisplayColorEntry>();
 
 		public AnalysisDisplayStyleColorSettingsType ColorSettingsType { get; set; } = AnalysisDisplayStyleColorSettingsType.GradientColor;
-		public Color MinColor { get; set; } = new Color(0, 0, 255);
-		public Color MaxColor { get; set; } = new Color(255, 0, 0);
+		public Color MinColor { get; set; }
+		public Color MaxColor { get; set; }
 
 		public void SetIntermediateColors(IList<AnalysisDisplayColorEntry> entries)
 		{
@@ -226,10 +225,10 @@ namespace Autodesk.Revit.DB.Analysis
 	{
 		public ElementId TextTypeId { get; set; } = ElementId.InvalidElementId;
 		public ElementId HeadingTextTypeId { get; set; } = ElementId.InvalidElementId;
-		public bool ShowLegend { get; set; } = true;
-		public int NumberOfSteps { get; set; } = 10;
-		public bool ShowDataDescription { get; set; } = true;
-		public bool ShowDataName { get; set; } = true;
+		public bool ShowLegend { get; set; }
+		public int NumberOfSteps { get; set; }
+		public bool ShowDataDescription { get; set; }
+		public bool ShowDataName { get; set; }
 		public double Rounding { get; set; }
 	}
 
