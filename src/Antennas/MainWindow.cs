@@ -11,14 +11,13 @@ using Microsoft.Win32;
 namespace Antennas
 {
 	/// <summary>
-	/// The folder settings of FolderSettings (the primary and secondary folder lists, file
-	/// pairing) and a scan of those folders. Every change is saved at once by FolderSettings.
+	/// The folder settings of FolderSettings (the primary and secondary folder lists) and a scan
+	/// of those folders. Every change is saved at once by FolderSettings.
 	/// </summary>
 	public class MainWindow : Window
 	{
 		private readonly ListBox primaryList = new ListBox { Height = 150 };
 		private readonly ListBox secondaryList = new ListBox { Height = 150 };
-		private readonly CheckBox matchBox = new CheckBox { Content = "Pair the files of the two lists when scanning", Margin = new Thickness(0, 10, 0, 0) };
 		private readonly ProgressBar progressBar = new ProgressBar { Height = 8, Margin = new Thickness(0, 10, 0, 4), Minimum = 0, Maximum = 1 };
 		private readonly TextBlock statusText = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 11 };
 		private readonly List<Button> actionButtons = new List<Button>();
@@ -41,13 +40,6 @@ namespace Antennas
 			ThemeHelper.ApplyTextForeground(body);
 			body.Children.Add(BuildFolderSection("Primary folders", primaryList, path => FolderSettings.GetInstance().AddDirectory(path), path => FolderSettings.GetInstance().RemoveDirectory(path)));
 			body.Children.Add(BuildFolderSection("Secondary folders", secondaryList, path => FolderSettings.GetInstance().AddExcludedDirectory(path), path => FolderSettings.GetInstance().RemoveExcludedDirectory(path)));
-			ThemeHelper.StyleCheckBox(matchBox);
-			matchBox.Click += (s, e) =>
-			{
-				FolderSettings.GetInstance().GetSettings().Dimensions.MatchFiles = matchBox.IsChecked == true;
-				FolderSettings.GetInstance().Save();
-			};
-			body.Children.Add(matchBox);
 			body.Children.Add(progressBar);
 			statusText.Foreground = new SolidColorBrush(ThemeHelper.TextSecondary);
 			body.Children.Add(statusText);
@@ -129,13 +121,12 @@ namespace Antennas
 			return section;
 		}
 
-		/// <summary>Shows the saved lists and pairing choice.</summary>
+		/// <summary>Shows the saved lists.</summary>
 		private void Refresh()
 		{
 			ProjectData settings = FolderSettings.GetInstance().GetSettings();
 			primaryList.ItemsSource = new List<string>(settings.Report.Headers);
 			secondaryList.ItemsSource = new List<string>(settings.Report.Footers);
-			matchBox.IsChecked = settings.Dimensions.MatchFiles;
 		}
 
 		private void OnReset(object sender, RoutedEventArgs e)
@@ -188,7 +179,6 @@ namespace Antennas
 			{
 				button.IsEnabled = !busy;
 			}
-			matchBox.IsEnabled = !busy;
 		}
 
 		/// <summary>

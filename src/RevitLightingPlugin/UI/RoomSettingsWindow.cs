@@ -90,12 +90,10 @@ namespace RevitLightingPlugin.UI
 				{
 					previous.TryGetValue(room.Id, out before);
 				}
-				// Only plans of the room's own level show the room; a plan without a level is kept.
-				IEnumerable<View> roomPlans = plans.Where(v => v.GenLevel == null || v.GenLevel.Id == room.LevelId);
 				rows.Add(new RoomRow
 				{
 					Room = room,
-					Plan = CreateCombo(roomPlans, before?.PlanId()),
+					Plan = CreateCombo(plans, before?.PlanId()),
 					ThreeD = CreateCombo(threeDViews, before?.ViewId())
 				});
 			}
