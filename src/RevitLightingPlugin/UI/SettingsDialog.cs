@@ -112,14 +112,7 @@ namespace RevitLightingPlugin.UI
 			Grid.SetRow(scrollViewer, 1);
 			mainGrid.Children.Add(scrollViewer);
 
-			StackPanel buttonPanel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(15) };
-			Button okButton = new Button { Content = "OK", Width = 100, Height = 32, Margin = new Thickness(0, 0, 10, 0), IsDefault = true };
-			ThemeHelper.StyleButton(okButton, true);
-			okButton.Click += OnOk;
-			buttonPanel.Children.Add(okButton);
-			Button cancelButton = new Button { Content = "Cancel", Width = 100, Height = 32, IsCancel = true };
-			ThemeHelper.StyleButton(cancelButton, false);
-			buttonPanel.Children.Add(cancelButton);
+			StackPanel buttonPanel = ThemeHelper.CreateOkCancelRow(OnOk);
 			Grid.SetRow(buttonPanel, 2);
 			mainGrid.Children.Add(buttonPanel);
 
