@@ -70,7 +70,7 @@ namespace Antennas
                 // On an empty list Average throws InvalidOperationException. The catch below then
                 // wraps it, and no file is written.
                 html.AppendLine($"        <p><strong>Средняя мощность на помещение:</strong> {results.Average(r => r.PowerDensity()):F2} Вт/м²</p>");
-                html.AppendLine($"        <p><strong>Средняя освещенность:</strong> {results.Sum(r => r.AverageIlluminance()):F1} лк</p>");
+                html.AppendLine($"        <p><strong>Средняя освещенность:</strong> {results.Average(r => r.AverageIlluminance()):F1} лк</p>");
                 html.AppendLine("    </div>");
 
                 // Таблица результатов
