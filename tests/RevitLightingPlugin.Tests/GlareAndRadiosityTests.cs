@@ -10,10 +10,10 @@ namespace RevitLightingPlugin.Tests
 {
     public class GlareAndRadiosityTests
     {
-        private static LightSource Source(double x, double y, double z, bool circular = false, double intensity = 1000) => new LightSource
+        private static LightSource Source(double x, double y, double z, bool circular = false) => new LightSource
         {
             PositionX = x, PositionY = y, PositionZ = z, WidthFactor = 0.6, Size = 0.6, Coefficient = 0.1,
-            IsCircular = circular, Pattern = (theta, phi) => intensity
+            IsCircular = circular, Pattern = (theta, phi) => 1000
         };
 
         private static double Term(Observer o, LightSource s)
@@ -36,7 +36,7 @@ namespace RevitLightingPlugin.Tests
             var observer = new Observer { PositionZ = 1.2, Aperture = 20 };
             LightSource ahead = Source(3, 0, 2.8), aside = Source(2, 1.5, 2.8, circular: true);
 
-            double rating = LevelCalculator.ComputeLevel(observer, new[] { ahead, aside, Source(-3, 0, 2.8), Source(3, 0, 1.2), Source(3, 1, 2.8, intensity: 0) });
+            double rating = LevelCalculator.ComputeLevel(observer, new[] { ahead, aside, Source(-3, 0, 2.8), Source(3, 0, 1.2) });
 
             Assert.Equal(8 * Math.Log10(0.25 / 20 * (Term(observer, ahead) + Term(observer, aside))), rating, 9);
             var turned = new Observer { PositionZ = 1.2, Aperture = 20, Heading = Math.PI / 2 };

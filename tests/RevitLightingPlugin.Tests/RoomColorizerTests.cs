@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Antennas;
 using App.Folders;
@@ -10,18 +11,19 @@ using Xunit;
 
 namespace RevitLightingPlugin.Tests
 {
-    public class RoomColorizerTests
+    public class RoomColorizerTests : IDisposable
     {
         private readonly Document doc = new Document("P");
         private readonly Level level = new Level("L1", 0.0);
         private readonly Room roomA, roomB;
         private readonly List<(Room, ReviewItem)> items;
+        private readonly string folder = TestModel.NewFolder();
 
         public RoomColorizerTests()
         {
             roomA = TestModel.AddRoom(doc, level, "A", 0);
             roomB = TestModel.AddRoom(doc, level, "B", 20);
-            string ies = TestModel.WriteIes(TestModel.NewFolder(), "a.ies", "0 30 60 90", "6000 4800 2000 0");
+            string ies = TestModel.WriteIes(folder, "a.ies", "0 30 60 90", "6000 4800 2000 0");
             FamilySymbol type = TestModel.AddType(doc, "RlpPanel", "Panel", new Parameter("IES File", ies));
             TestModel.AddFixture(doc, type, TestModel.Side / 2, TestModel.Side / 2, roomA);
             TestModel.AddFixture(doc, type, 20 + TestModel.Side / 2, TestModel.Side / 2, roomB);
@@ -29,6 +31,8 @@ namespace RevitLightingPlugin.Tests
             var calculator = new RoomLightingCalculator(doc);
             items = new List<(Room, ReviewItem)> { (roomA, Review(calculator, roomA, 300, 0.0, 0.8, 4.0)), (roomB, Review(calculator, roomB, 500, 0.8)) };
         }
+
+        public void Dispose() => Directory.Delete(folder, true);
 
         private static ReviewItem Review(RoomLightingCalculator calculator, Room room, double required, params double[] heights)
         {
