@@ -171,9 +171,6 @@ namespace Autodesk.Revit.UI
 			get => (ImageSource)largeImage;
 			set => largeImage = value;
 		}
-
-		internal object RawImage => image;
-		internal object RawLargeImage => largeImage;
 	}
 
 	public class RibbonItem
@@ -194,29 +191,13 @@ namespace Autodesk.Revit.UI
 	/// <summary>A button on a panel; a host creates <see cref="ClassName"/> from <see cref="AssemblyName"/> to run it.</summary>
 	public class PushButton : RibbonItem
 	{
-		private object image, largeImage;
-
 		internal PushButton(PushButtonData data) : base(data.Name, data.Text, data.ToolTip)
 		{
 			AssemblyName = data.AssemblyName;
 			ClassName = data.ClassName;
-			image = data.RawImage;
-			largeImage = data.RawLargeImage;
 		}
 
 		public string AssemblyName { get; }
 		public string ClassName { get; set; }
-
-		public ImageSource Image
-		{
-			get => (ImageSource)image;
-			set => image = value;
-		}
-
-		public ImageSource LargeImage
-		{
-			get => (ImageSource)largeImage;
-			set => largeImage = value;
-		}
 	}
 }
