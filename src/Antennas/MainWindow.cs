@@ -21,6 +21,7 @@ namespace Antennas
 		private readonly ProgressBar progressBar = new ProgressBar { Height = 8, Margin = new Thickness(0, 10, 0, 4), Minimum = 0, Maximum = 1 };
 		private readonly TextBlock statusText = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 11 };
 		private readonly List<Button> actionButtons = new List<Button>();
+		private readonly CheckBox matchBox = new CheckBox { Content = "Pair primary and secondary files in a scan", Margin = new Thickness(0, 4, 0, 0) };
 
 		public MainWindow()
 		{
@@ -40,6 +41,13 @@ namespace Antennas
 			ThemeHelper.ApplyTextForeground(body);
 			body.Children.Add(BuildFolderSection("Primary folders", primaryList, path => FolderSettings.GetInstance().AddDirectory(path), path => FolderSettings.GetInstance().RemoveDirectory(path)));
 			body.Children.Add(BuildFolderSection("Secondary folders", secondaryList, path => FolderSettings.GetInstance().AddExcludedDirectory(path), path => FolderSettings.GetInstance().RemoveExcludedDirectory(path)));
+			ThemeHelper.StyleCheckBox(matchBox);
+			matchBox.Click += (s, e) =>
+			{
+				FolderSettings.GetInstance().GetSettings().Dimensions.MatchFiles = matchBox.IsChecked == true;
+				FolderSettings.GetInstance().Save();
+			};
+			body.Children.Add(matchBox);
 			body.Children.Add(progressBar);
 			statusText.Foreground = new SolidColorBrush(ThemeHelper.TextSecondary);
 			body.Children.Add(statusText);
@@ -121,12 +129,13 @@ namespace Antennas
 			return section;
 		}
 
-		/// <summary>Shows the saved lists.</summary>
+		/// <summary>Shows the saved lists and pairing setting.</summary>
 		private void Refresh()
 		{
 			ProjectData settings = FolderSettings.GetInstance().GetSettings();
 			primaryList.ItemsSource = new List<string>(settings.Report.Headers);
 			secondaryList.ItemsSource = new List<string>(settings.Report.Footers);
+			matchBox.IsChecked = settings.Dimensions.MatchFiles;
 		}
 
 		private void OnReset(object sender, RoutedEventArgs e)
@@ -179,6 +188,7 @@ namespace Antennas
 			{
 				button.IsEnabled = !busy;
 			}
+			matchBox.IsEnabled = !busy;
 		}
 
 		/// <summary>

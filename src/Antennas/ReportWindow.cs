@@ -240,9 +240,9 @@ namespace Antennas
 
             // 計算總體統計
             int goodCount = results.Count(r => r.IsCompliant());
-            double avgIlluminance = results.Sum(r => r.AverageIlluminance());
+            double avgIlluminance = results.Count > 0 ? results.Average(r => r.AverageIlluminance()) : 0;
             double totalPoints = results.Sum(r => r.PowerDensity());
-            // The guard shows 0 instead of dividing when the illuminance sum is zero or negative,
+            // The guard shows 0 instead of dividing when the average illuminance is zero or negative,
             // which includes an empty result list.
             double avgUniformity = avgIlluminance > 0 ? totalPoints / avgIlluminance : 0;
 

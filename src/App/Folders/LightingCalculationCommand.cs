@@ -138,13 +138,23 @@ namespace App.Folders
 								activity = selectedActivities[room.Id];
 								FileLogger.Debug(Strings.Nt(), Strings.nH() + activity.DisplayName + Strings.nh() + activity.RequiredLux + Strings.nI());
 							}
+							// The room's own factor and working-plane height, when it has them.
+							LightingCalculator roomSettings = settings;
+							if (activity != null && activity.MaintenanceFactor.HasValue)
+							{
+								roomSettings = roomSettings.WithReflectance(activity.MaintenanceFactor.Value);
+							}
+							if (activity != null && (activity.WorkPlaneHeight.HasValue || activity.IncludeFloor))
+							{
+								roomSettings = roomSettings.WithValues(activity.WorkPlaneHeight ?? settings.PrimaryValue, activity.IncludeFloor);
+							}
 
 							ReviewItem item = new ReviewItem();
 							item.RoomName(room.Name);
 							item.RoomNumber(room.Number);
-							item.CellArea(settings.Area);
-							item.Hours(settings.Hours);
-							item.EffectiveFactor(settings.EffectiveFactor());
+							item.CellArea(roomSettings.Area);
+							item.Hours(roomSettings.Hours);
+							item.EffectiveFactor(roomSettings.EffectiveFactor());
 							Parameter areaParameter = room.get_Parameter(BuiltInParameter.ROOM_AREA);
 							if (areaParameter != null && areaParameter.HasValue)
 							{
@@ -163,11 +173,11 @@ namespace App.Folders
 							item.Criteria(new List<Criterion>());
 							// Each working height adds one Criterion. A height whose summary is
 							// null adds nothing.
-							foreach (double height in settings.Values)
+							foreach (double height in roomSettings.Values)
 							{
 								FileLogger.Debug(Strings.Nt(), Strings.ni() + height.ToString(Strings.aP()) + Strings.Gx());
 
-								LightingSummary summary = calculator.CalculateRoomWithParameters(room, settings, height);
+								LightingSummary summary = calculator.CalculateRoomWithParameters(room, roomSettings, height);
 								if (summary != null)
 								{
 									string diagramPath = null;
@@ -180,7 +190,7 @@ namespace App.Folders
 											// Without an activity, 500 lux is the required level
 											// here and in every check below.
 											int requiredLux = activity != null ? activity.RequiredLux : 500;
-											RoomDiagramRenderer.RenderRoomDiagram(room, summary.MeasurePoints(), requiredLux, diagramPath, settings.Area, settings.Hours);
+											RoomDiagramRenderer.RenderRoomDiagram(room, summary.MeasurePoints(), requiredLux, diagramPath, roomSettings.Area, roomSettings.Hours);
 										}
 										catch
 										{
@@ -261,7 +271,7 @@ namespace App.Folders
 								}
 							}
 
-							// Room-level values copy the first height in settings.Values. With
+							// Room-level values copy the first height in roomSettings.Values. With
 							// no criteria they keep their defaults.
 							if (item.Criteria().Count > 0)
 							{
@@ -336,7 +346,7 @@ namespace App.Folders
 								item.PowerDensity(item.TotalPower() / item.RoomArea());
 							}
 							// Energy is computed even when the area is zero.
-							item.Energy(EnergyCalculator.Calculate(item.TotalPower(), item.RoomArea(), settings));
+							item.Energy(EnergyCalculator.Calculate(item.TotalPower(), item.RoomArea(), roomSettings));
 							roomStopwatch.Stop();
 							FileLogger.LogDuration(Strings.nm() + room.Name, roomStopwatch.Elapsed);
 							reviewItems.Add(item);
