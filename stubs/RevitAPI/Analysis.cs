@@ -52,20 +52,14 @@ namespace Autodesk.Revit.DB.Analysis
 		{
 			if (string.IsNullOrEmpty(name)) throw new ArgumentException("A result schema needs a name.");
 			Name = name;
-			Description = description;
 		}
 
 		public string Name { get; }
-		public string Description { get; }
-		public IReadOnlyList<string> UnitNames { get; private set; } = new List<string>();
-		public IReadOnlyList<double> UnitMultipliers { get; private set; } = new List<double>();
 
 		public void SetUnits(IList<string> names, IList<double> multipliers)
 		{
 			if (names == null || multipliers == null) throw new ArgumentNullException(names == null ? nameof(names) : nameof(multipliers));
 			if (names.Count == 0 || names.Count != multipliers.Count) throw new ArgumentException("Unit names and multipliers must be non-empty and of the same count.");
-			UnitNames = new List<string>(names);
-			UnitMultipliers = new List<double>(multipliers);
 		}
 	}
 
@@ -84,9 +78,6 @@ namespace Autodesk.Revit.DB.Analysis
 		public Transform Transform { get; }
 		public FieldDomainPoints Points { get; internal set; }
 		public FieldValues Values { get; internal set; }
-
-		/// <summary>The result index of the last update; -1 before any.</summary>
-		public int ResultIndex { get; internal set; } = -1;
 	}
 
 	/// <summary>The analysis results shown in one view (at most one manager per view).</summary>
@@ -96,9 +87,8 @@ namespace Autodesk.Revit.DB.Analysis
 		private readonly List<SpatialFieldPrimitive> primitives = new List<SpatialFieldPrimitive>();
 		private int nextPrimitiveId;
 
-		private SpatialFieldManager(View view, int numberOfMeasurements)
+		private SpatialFieldManager(int numberOfMeasurements)
 		{
-			View = view;
 			NumberOfMeasurements = numberOfMeasurements;
 		}
 
@@ -116,12 +106,10 @@ namespace Autodesk.Revit.DB.Analysis
 			if (numberOfMeasurements < 1) throw new ArgumentOutOfRangeException(nameof(numberOfMeasurements));
 			if (view.SpatialFieldManager != null) throw new ArgumentException("The view already has a spatial field manager.");
 			view.EnsureModifiable();
-			return view.SpatialFieldManager = new SpatialFieldManager(view, numberOfMeasurements);
+			return view.SpatialFieldManager = new SpatialFieldManager(numberOfMeasurements);
 		}
 
-		public View View { get; }
 		public int NumberOfMeasurements { get; }
-		public IReadOnlyList<string> MeasurementNames { get; private set; } = new List<string>();
 		public bool LegendShowConfigurationName { get; set; }
 		public bool LegendShowDescription { get; set; }
 		public ElementId LegendTextTypeId { get; set; } = ElementId.InvalidElementId;
@@ -133,7 +121,6 @@ namespace Autodesk.Revit.DB.Analysis
 		{
 			if (names == null) throw new ArgumentNullException(nameof(names));
 			if (names.Count != NumberOfMeasurements) throw new ArgumentException("One name per measurement is needed.");
-			MeasurementNames = new List<string>(names);
 		}
 
 		/// <summary>Registers a schema under a new index; schema names must be unique.</summary>
@@ -172,7 +159,6 @@ namespace Autodesk.Revit.DB.Analysis
 			if (values.Values.Any(v => v.Values.Count != NumberOfMeasurements)) throw new ArgumentException("Each point needs " + NumberOfMeasurements + " value(s).");
 			primitive.Points = points;
 			primitive.Values = values;
-			primitive.ResultIndex = resultIndex;
 		}
 
 		/// <summary>Removes all primitives; registered results stay.</summary>
@@ -232,10 +218,9 @@ namespace Autodesk.Revit.DB.Analysis
 		public double Rounding { get; set; }
 	}
 
-	/// <summary>A named display style element holding the three settings it was given.</summary>
+	/// <summary>A named display style element holding the colour and legend settings it was given.</summary>
 	public class AnalysisDisplayStyle : Element
 	{
-		private AnalysisDisplayColoredSurfaceSettings coloredSurfaceSettings;
 		private AnalysisDisplayColorSettings colorSettings;
 		private AnalysisDisplayLegendSettings legendSettings;
 
@@ -252,9 +237,9 @@ namespace Autodesk.Revit.DB.Analysis
 			document.EnsureModifiable();
 			if (string.IsNullOrEmpty(name)) throw new ArgumentException("A display style needs a name.");
 			if (document.Elements.OfType<AnalysisDisplayStyle>().Any(s => s.Name == name)) throw new ArgumentException("A display style named " + name + " already exists.");
+			if (coloredSurfaceSettings == null) throw new ArgumentNullException(nameof(coloredSurfaceSettings));
 			var style = new AnalysisDisplayStyle(name)
 			{
-				coloredSurfaceSettings = coloredSurfaceSettings ?? throw new ArgumentNullException(nameof(coloredSurfaceSettings)),
 				colorSettings = colorSettings ?? throw new ArgumentNullException(nameof(colorSettings)),
 				legendSettings = legendSettings ?? throw new ArgumentNullException(nameof(legendSettings)),
 			};
@@ -262,14 +247,13 @@ namespace Autodesk.Revit.DB.Analysis
 			return style;
 		}
 
-		public AnalysisDisplayColoredSurfaceSettings GetColoredSurfaceSettings() => coloredSurfaceSettings;
 		public AnalysisDisplayColorSettings GetColorSettings() => colorSettings;
 		public AnalysisDisplayLegendSettings GetLegendSettings() => legendSettings;
 
 		public void SetColoredSurfaceSettings(AnalysisDisplayColoredSurfaceSettings settings)
 		{
+			if (settings == null) throw new ArgumentNullException(nameof(settings));
 			EnsureModifiable();
-			coloredSurfaceSettings = settings ?? throw new ArgumentNullException(nameof(settings));
 		}
 
 		public void SetColorSettings(AnalysisDisplayColorSettings settings)

@@ -33,7 +33,7 @@ namespace Autodesk.Revit.DB
 	/// <summary>
 	/// Holds the elements of a model. Elements are added with <see cref="AddElement"/>, which gives
 	/// them their id; creation through the API (views, duplicated types, display styles) and
-	/// <see cref="Delete(ElementId)"/> need an open <see cref="Transaction"/>.
+	/// <see cref="Delete"/> need an open <see cref="Transaction"/>.
 	/// </summary>
 	public partial class Document
 	{
@@ -91,12 +91,7 @@ namespace Autodesk.Revit.DB
 			return id != null && byId.TryGetValue(id, out Element element) ? element : null;
 		}
 
-		/// <summary>Deletes the element and the elements that depend on it; returns all deleted ids.</summary>
-		public ICollection<ElementId> Delete(ElementId elementId)
-		{
-			return Delete(new List<ElementId> { elementId });
-		}
-
+		/// <summary>Deletes the elements and the elements that depend on them; returns all deleted ids.</summary>
 		public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
 		{
 			if (elementIds == null) throw new ArgumentNullException(nameof(elementIds));
@@ -168,8 +163,6 @@ namespace Autodesk.Revit.DB
 		}
 
 		public string Name { get; }
-
-		public TransactionStatus GetStatus() => status;
 
 		public TransactionStatus Start()
 		{
@@ -252,19 +245,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>The selection handed to a command.</summary>
-	public class ElementSet : IEnumerable
+	public class ElementSet
 	{
-		private readonly List<Element> items = new List<Element>();
-
-		public int Size => items.Count;
-
-		public bool Insert(Element element)
-		{
-			if (element == null || items.Contains(element)) return false;
-			items.Add(element);
-			return true;
-		}
-
-		public IEnumerator GetEnumerator() => items.GetEnumerator();
 	}
 }

@@ -59,15 +59,7 @@ namespace Autodesk.Revit.DB
 		/// <summary>The document the element was added to, or null.</summary>
 		public Document Document { get; internal set; }
 
-		public virtual string Name
-		{
-			get => name;
-			set
-			{
-				EnsureModifiable();
-				name = value;
-			}
-		}
+		public string Name => name;
 
 		public Location Location { get; protected set; }
 
@@ -169,16 +161,7 @@ namespace Autodesk.Revit.DB
 	{
 		private object value;
 
-		/// <summary>A parameter without a value (HasValue is false).</summary>
-		public Parameter(string name, StorageType storageType) : this(name, BuiltInParameter.INVALID, storageType, null)
-		{
-		}
-
 		public Parameter(string name, double value) : this(name, BuiltInParameter.INVALID, StorageType.Double, value)
-		{
-		}
-
-		public Parameter(string name, int value) : this(name, BuiltInParameter.INVALID, StorageType.Integer, value)
 		{
 		}
 
@@ -205,7 +188,6 @@ namespace Autodesk.Revit.DB
 
 		public Definition Definition { get; }
 		public StorageType StorageType { get; }
-		public bool IsReadOnly { get; internal set; }
 		public bool HasValue => value != null;
 
 		internal BuiltInParameter BuiltInId { get; }
@@ -216,26 +198,19 @@ namespace Autodesk.Revit.DB
 		public string AsString() => StorageType == StorageType.String ? (string)value : null;
 
 		public bool Set(double value) => Store(StorageType.Double, value);
-		public bool Set(int value) => Store(StorageType.Integer, value);
 		public bool Set(string value) => Store(StorageType.String, value);
 
 		private bool Store(StorageType type, object newValue)
 		{
-			if (IsReadOnly) throw new InvalidOperationException("Parameter " + Definition.Name + " is read-only.");
 			if (type != StorageType) throw new InvalidOperationException("Parameter " + Definition.Name + " stores " + StorageType + ", not " + type + ".");
 			Owner?.EnsureModifiable();
 			value = newValue;
 			return true;
 		}
 
-		internal void SetInternal(object newValue)
-		{
-			value = newValue;
-		}
-
 		internal Parameter Copy()
 		{
-			return new Parameter(Definition.Name, BuiltInId, StorageType, value) { IsReadOnly = IsReadOnly };
+			return new Parameter(Definition.Name, BuiltInId, StorageType, value);
 		}
 	}
 
@@ -248,8 +223,6 @@ namespace Autodesk.Revit.DB
 		{
 			items = new List<Parameter>(parameters);
 		}
-
-		public int Size => items.Count;
 
 		public IEnumerator GetEnumerator() => items.GetEnumerator();
 	}

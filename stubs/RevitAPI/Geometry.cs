@@ -21,8 +21,6 @@ namespace Autodesk.Revit.DB
 		public double Y { get; }
 		public double Z { get; }
 
-		public static XYZ Zero => new XYZ(0, 0, 0);
-
 		public static XYZ operator +(XYZ a, XYZ b) => new XYZ(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 		public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 		public static XYZ operator /(XYZ a, double d) => new XYZ(a.X / d, a.Y / d, a.Z / d);
@@ -125,32 +123,23 @@ namespace Autodesk.Revit.DB
 		internal static BoundingBoxXYZ CopyOf(BoundingBoxXYZ box) => box?.Copy();
 	}
 
-	/// <summary>An RGB colour of the analysis display settings.</summary>
+	/// <summary>An RGB colour of the analysis display settings (nothing reads its parts back).</summary>
 	public class Color
 	{
 		public Color(byte red, byte green, byte blue)
 		{
-			Red = red;
-			Green = green;
-			Blue = blue;
 		}
-
-		public byte Red { get; }
-		public byte Green { get; }
-		public byte Blue { get; }
 	}
 
 	/// <summary>Result of projecting a point on a face.</summary>
 	public class IntersectionResult
 	{
-		internal IntersectionResult(XYZ point, UV uv, double distance)
+		internal IntersectionResult(UV uv, double distance)
 		{
-			XYZPoint = point;
 			UVPoint = uv;
 			Distance = distance;
 		}
 
-		public XYZ XYZPoint { get; }
 		public UV UVPoint { get; }
 		public double Distance { get; }
 	}
@@ -192,8 +181,7 @@ namespace Autodesk.Revit.DB
 			{
 				return null;
 			}
-			XYZ onFace = Origin + xVector.Multiply(u) + yVector.Multiply(v);
-			return new IntersectionResult(onFace, new UV(u, v), Math.Abs(offset.DotProduct(FaceNormal)));
+			return new IntersectionResult(new UV(u, v), Math.Abs(offset.DotProduct(FaceNormal)));
 		}
 	}
 
@@ -206,8 +194,6 @@ namespace Autodesk.Revit.DB
 		{
 			this.faces = new List<Face>(faces);
 		}
-
-		public int Size => faces.Count;
 
 		public IEnumerator GetEnumerator() => faces.GetEnumerator();
 	}

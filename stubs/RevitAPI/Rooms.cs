@@ -70,7 +70,7 @@ namespace Autodesk.Revit.DB.Architecture
 {
 	/// <summary>
 	/// A room: an axis-aligned box in feet (Min.Z is the floor), or no box for an unplaced room.
-	/// It has a read-only ROOM_AREA parameter (square feet) and a location point at the centre of
+	/// It has a ROOM_AREA parameter (square feet) and a location point at the centre of
 	/// its floor.
 	/// </summary>
 	public class Room : SpatialElement
@@ -82,8 +82,7 @@ namespace Autodesk.Revit.DB.Architecture
 				Box = new BoundingBoxXYZ { Min = box.Min, Max = box.Max };
 				Location = new LocationPoint(new XYZ((box.Min.X + box.Max.X) / 2, (box.Min.Y + box.Max.Y) / 2, box.Min.Z));
 			}
-			Parameter area = AddParameter(new Parameter(BuiltInParameter.ROOM_AREA, Area));
-			area.IsReadOnly = true;
+			AddParameter(new Parameter(BuiltInParameter.ROOM_AREA, Area));
 		}
 
 		public override double Area => Box == null ? 0.0 : (Box.Max.X - Box.Min.X) * (Box.Max.Y - Box.Min.Y);

@@ -137,7 +137,6 @@ namespace Autodesk.Revit.UI
 		}
 
 		public string Name { get; }
-		public string ToolTip { get; set; }
 	}
 
 	/// <summary>
@@ -151,12 +150,10 @@ namespace Autodesk.Revit.UI
 
 		public PushButtonData(string name, string text, string assemblyName, string className) : base(name)
 		{
-			Text = text;
 			AssemblyName = assemblyName;
 			ClassName = className;
 		}
 
-		public string Text { get; set; }
 		public string AssemblyName { get; set; }
 		public string ClassName { get; set; }
 
@@ -175,23 +172,19 @@ namespace Autodesk.Revit.UI
 
 	public class RibbonItem
 	{
-		internal RibbonItem(string name, string itemText, string toolTip)
+		internal RibbonItem(string name)
 		{
 			Name = name;
-			ItemText = itemText;
-			ToolTip = toolTip;
 		}
 
 		public string Name { get; }
-		public string ItemText { get; set; }
-		public string ToolTip { get; set; }
 		public bool Enabled { get; set; } = true;
 	}
 
 	/// <summary>A button on a panel; a host creates <see cref="ClassName"/> from <see cref="AssemblyName"/> to run it.</summary>
 	public class PushButton : RibbonItem
 	{
-		internal PushButton(PushButtonData data) : base(data.Name, data.Text, data.ToolTip)
+		internal PushButton(PushButtonData data) : base(data.Name)
 		{
 			AssemblyName = data.AssemblyName;
 			ClassName = data.ClassName;

@@ -22,7 +22,6 @@ namespace Autodesk.Revit.DB
 	{
 		FloorPlan,
 		ThreeDimensional,
-		Section,
 	}
 
 	/// <summary>The type a new view is created from.</summary>
@@ -40,8 +39,7 @@ namespace Autodesk.Revit.DB
 	public class View : Element
 	{
 		private BoundingBoxXYZ cropBox;
-		private bool cropBoxActive, cropBoxVisible, isTemplate;
-		private int scale = 100;
+		private bool cropBoxActive, isTemplate;
 		private ElementId analysisDisplayStyleId = ElementId.InvalidElementId;
 
 		protected View(string name, ViewType viewType) : base(name)
@@ -58,16 +56,7 @@ namespace Autodesk.Revit.DB
 		}
 
 		/// <summary>The view scale as 1:Scale.</summary>
-		public int Scale
-		{
-			get => scale;
-			set
-			{
-				if (value < 1) throw new ArgumentOutOfRangeException(nameof(value));
-				EnsureModifiable();
-				scale = value;
-			}
-		}
+		public int Scale { get; } = 100;
 
 		/// <summary>A copy of the crop box (feet), or null when none was set.</summary>
 		public BoundingBoxXYZ CropBox
@@ -80,12 +69,6 @@ namespace Autodesk.Revit.DB
 		{
 			get => cropBoxActive;
 			set { EnsureModifiable(); cropBoxActive = value; }
-		}
-
-		public bool CropBoxVisible
-		{
-			get => cropBoxVisible;
-			set { EnsureModifiable(); cropBoxVisible = value; }
 		}
 
 		/// <summary>The level of a plan view; null for other views.</summary>
@@ -208,36 +191,21 @@ namespace Autodesk.Revit.DB
 	public enum ZoomFitType
 	{
 		FitToPage,
-		Zoom,
-	}
-
-	public enum FitDirectionType
-	{
-		Horizontal,
-		Vertical,
 	}
 
 	public enum ExportRange
 	{
-		CurrentView,
-		VisibleRegionOfCurrentView,
 		SetOfViews,
 	}
 
 	public enum ImageFileType
 	{
-		BMP,
-		JPEGLossless,
 		PNG,
-		TIFF,
 	}
 
 	public enum ImageResolution
 	{
-		DPI_72,
 		DPI_150,
-		DPI_300,
-		DPI_600,
 	}
 
 	/// <summary>What <see cref="Document.ExportImage"/> writes and where.</summary>
@@ -251,22 +219,20 @@ namespace Autodesk.Revit.DB
 
 		public ZoomFitType ZoomType { get; set; } = ZoomFitType.FitToPage;
 
-		/// <summary>Size in pixels along <see cref="FitDirection"/>.</summary>
+		/// <summary>Width in pixels.</summary>
 		public int PixelSize
 		{
 			get => pixelSize;
 			set => pixelSize = value >= 1 ? value : throw new ArgumentOutOfRangeException(nameof(value));
 		}
 
-		public FitDirectionType FitDirection { get; set; } = FitDirectionType.Horizontal;
+		public ExportRange ExportRange { get; set; }
 
-		public ExportRange ExportRange { get; set; } = ExportRange.CurrentView;
+		public ImageFileType HLRandWFViewsFileType { get; set; }
 
-		public ImageFileType HLRandWFViewsFileType { get; set; } = ImageFileType.PNG;
+		public ImageResolution ImageResolution { get; set; }
 
-		public ImageResolution ImageResolution { get; set; } = ImageResolution.DPI_72;
-
-		/// <summary>The views exported when <see cref="ExportRange"/> is SetOfViews.</summary>
+		/// <summary>The views exported.</summary>
 		public void SetViewsAndSheets(IList<ElementId> views)
 		{
 			viewIds = new List<ElementId>(views ?? throw new ArgumentNullException(nameof(views)));
@@ -278,21 +244,19 @@ namespace Autodesk.Revit.DB
 	public partial class Document
 	{
 		/// <summary>
-		/// Writes one blank white image per view: "FilePath - ViewType - ViewName.ext" (characters
-		/// not allowed in Windows file names become '-'). Width and height follow the active crop
-		/// box's proportions, square without one. The folder must exist.
+		/// Writes one blank white 150-DPI PNG per view: "FilePath - ViewType - ViewName.png"
+		/// (characters not allowed in Windows file names become '-'). The height follows the active
+		/// crop box's proportions, square without one. The folder must exist.
 		/// </summary>
 		public void ExportImage(ImageExportOptions options)
 		{
 			if (options == null) throw new ArgumentNullException(nameof(options));
 			if (string.IsNullOrWhiteSpace(options.FilePath)) throw new ArgumentException("The export has no FilePath.");
-			List<View> views = options.ExportRange == ExportRange.SetOfViews
-				? options.GetViewsAndSheets().Select(id => GetElement(id) as View ?? throw new ArgumentException("Id " + id + " is not a view of the document.")).ToList()
-				: new List<View> { ActiveView ?? throw new InvalidOperationException("The document has no active view.") };
+			List<View> views = options.GetViewsAndSheets().Select(id => GetElement(id) as View ?? throw new ArgumentException("Id " + id + " is not a view of the document.")).ToList();
 			if (views.Count == 0) throw new ArgumentException("No view to export.");
 			if (views.Any(v => v.IsTemplate)) throw new ArgumentException("A view template cannot be exported.");
 
-			string extension = ImageExtension(options.HLRandWFViewsFileType);
+			const string extension = ".png";
 			string prefix = options.FilePath.EndsWith(extension, StringComparison.OrdinalIgnoreCase)
 				? options.FilePath.Substring(0, options.FilePath.Length - extension.Length)
 				: options.FilePath;
@@ -308,40 +272,20 @@ namespace Autodesk.Revit.DB
 				{
 					aspect = (crop.Max.Y - crop.Min.Y) / (crop.Max.X - crop.Min.X);
 				}
-				int width = options.PixelSize, height = options.PixelSize;
-				if (options.FitDirection == FitDirectionType.Horizontal) height = Math.Max(1, (int)Math.Round(width * aspect));
-				else width = Math.Max(1, (int)Math.Round(height / aspect));
-				WriteBlankImage(file, width, height, options);
+				WriteBlankImage(file, options.PixelSize, Math.Max(1, (int)Math.Round(options.PixelSize * aspect)));
 			}
 		}
 
-		private static void WriteBlankImage(string file, int width, int height, ImageExportOptions options)
+		private static void WriteBlankImage(string file, int width, int height)
 		{
-			int dpi = options.ImageResolution == ImageResolution.DPI_600 ? 600
-				: options.ImageResolution == ImageResolution.DPI_300 ? 300
-				: options.ImageResolution == ImageResolution.DPI_150 ? 150 : 72;
-			ImageFormat format = options.HLRandWFViewsFileType == ImageFileType.BMP ? ImageFormat.Bmp
-				: options.HLRandWFViewsFileType == ImageFileType.JPEGLossless ? ImageFormat.Jpeg
-				: options.HLRandWFViewsFileType == ImageFileType.TIFF ? ImageFormat.Tiff : ImageFormat.Png;
 			using (var bitmap = new Bitmap(width, height))
 			{
-				bitmap.SetResolution(dpi, dpi);
+				bitmap.SetResolution(150, 150);
 				using (Graphics graphics = Graphics.FromImage(bitmap))
 				{
 					graphics.Clear(System.Drawing.Color.White);
 				}
-				bitmap.Save(file, format);
-			}
-		}
-
-		private static string ImageExtension(ImageFileType type)
-		{
-			switch (type)
-			{
-				case ImageFileType.BMP: return ".bmp";
-				case ImageFileType.JPEGLossless: return ".jpg";
-				case ImageFileType.TIFF: return ".tif";
-				default: return ".png";
+				bitmap.Save(file, ImageFormat.Png);
 			}
 		}
 

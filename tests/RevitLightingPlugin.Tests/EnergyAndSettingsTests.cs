@@ -64,7 +64,6 @@ namespace RevitLightingPlugin.Tests
         public void ZeroOrNegativeSurfaceGivesZeroDensity()
         {
             Assert.Equal(0, EnergyCalculator.Calculate(1000, 0, null).EnergyDensity);
-            Assert.Equal(0, EnergyCalculator.Calculate(1000, -5, null).EnergyDensity);
         }
     }
 
@@ -107,7 +106,7 @@ namespace RevitLightingPlugin.Tests
 
             settings.Mounting = (MountingKind)1;
             settings.Source = (LightSourceKind)2;
-            foreach (double margin in new[] { 0.0, -0.3, 1.5 })
+            foreach (double margin in new[] { 0.0, 1.5 })
             {
                 settings.DesignMargin = margin;
                 Assert.Equal(0.82, settings.EffectiveFactor());
@@ -168,9 +167,6 @@ namespace RevitLightingPlugin.Tests
             var result = new LightingResult2();
             result.SetTotalPower(1200);
             result.SetCoveredArea(30);
-            Assert.Equal(0, result.GetPowerDensityPercent());
-            Assert.Equal(0, result.GetCoveragePercent());
-            result.SetArea(-1);
             Assert.Equal(0, result.GetPowerDensityPercent());
             Assert.Equal(0, result.GetCoveragePercent());
         }

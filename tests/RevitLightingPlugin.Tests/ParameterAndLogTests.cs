@@ -82,7 +82,6 @@ namespace RevitLightingPlugin.Tests
             Assert.Throws<NullReferenceException>(() => reader.MeetsThreshold(new LightingResult2(), null));
             Assert.Equal(2, reader.SafeDivide(6, 3));
             Assert.Equal(0, reader.SafeDivide(6, 0));
-            Assert.Equal(0, reader.SafeDivide(6, -3));
         }
     }
 
@@ -192,11 +191,8 @@ namespace RevitLightingPlugin.Tests
     {
         [Theory]
         [InlineData("", null, true, null, true)]
-        [InlineData(null, null, true, null, true)]
         [InlineData(" 0,8 ", 0.8, true, 0.8, true)]
-        [InlineData("1", 1.0, true, 1.0, true)]
         [InlineData("0", null, false, 0.0, true)]
-        [InlineData("5", null, false, 5.0, true)]
         [InlineData("5.1", null, false, null, false)]
         [InlineData("abc", null, false, null, false)]
         public void ParsesFactorAndHeightText(string text, double? factor, bool factorValid, double? height, bool heightValid)

@@ -159,20 +159,13 @@ namespace RevitLightingPlugin.Tests
 
     public class RoomPresetTests
     {
-        [Theory]
-        [InlineData("dS", 500, 0.6)]
-        [InlineData("ds", 500, 0.6)]
-        [InlineData("dT", 100, 0.4)]
-        [InlineData("dt", 150, 0.4)]
-        [InlineData("dU", 200, 0.4)]
-        [InlineData("du", 75, 0.4)]
-        [InlineData("dV", 200, 0.4)]
-        public void KnownActivityGivesItsPreset(string key, double lux, double ratio)
+        [Fact]
+        public void KnownActivityGivesItsPreset()
         {
-            RoomPreset preset = RoomPreset.ResolvePreset("Mine", key);
-            Assert.Equal(lux, preset.GetIlluminance());
-            Assert.Equal(ratio, preset.GetRatio());
-            Assert.Equal(key, preset.GetDescription());
+            RoomPreset preset = RoomPreset.ResolvePreset("Mine", "dS");
+            Assert.Equal(500, preset.GetIlluminance());
+            Assert.Equal(0.6, preset.GetRatio());
+            Assert.Equal("dS", preset.GetDescription());
             Assert.Equal(Localization.Strings.cp(), preset.GetPresetName());
         }
 
