@@ -37,19 +37,8 @@ namespace Antennas
 
 		public HeaderDialog()
 		{
-			ThemeHelper.ApplyWindowChrome(this, 520, 520);
-			Title = "Report header";
 			// The catalogue of activities is that of EN 12464-1.
 			standardBox.Text = "EN 12464-1";
-
-			Grid mainGrid = new Grid();
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-
-			Border header = ThemeHelper.CreateHeaderRow("Report header", null, this);
-			Grid.SetRow(header, 0);
-			mainGrid.Children.Add(header);
 
 			// The labels are those PdfReport prints beside the same values on the cover page.
 			StackPanel fields = new StackPanel { Margin = new Thickness(20, 6, 20, 0) };
@@ -60,15 +49,7 @@ namespace Antennas
 			AddField(fields, Strings.BY(), reviewerBox);
 			AddField(fields, Strings.By(), standardBox);
 			AddField(fields, Strings.Bw(), projectNumberBox);
-			ScrollViewer scrollViewer = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = fields };
-			Grid.SetRow(scrollViewer, 1);
-			mainGrid.Children.Add(scrollViewer);
-
-			StackPanel buttonPanel = ThemeHelper.CreateOkCancelRow(OnOk);
-			Grid.SetRow(buttonPanel, 2);
-			mainGrid.Children.Add(buttonPanel);
-
-			Content = ThemeHelper.WrapInShadowCard(mainGrid, 490, 490);
+			ThemeHelper.LayOutDialog(this, 520, 520, "Report header", null, fields, ThemeHelper.CreateOkCancelRow(OnOk));
 			Loaded += (s, e) => projectNameBox.Focus();
 		}
 

@@ -25,18 +25,6 @@ namespace Antennas
 
 		public MainWindow()
 		{
-			ThemeHelper.ApplyWindowChrome(this, 860, 720);
-			Title = "Folder settings";
-
-			Grid mainGrid = new Grid();
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-
-			Border header = ThemeHelper.CreateHeaderRow("Folder settings", "Folders searched for data files", this);
-			Grid.SetRow(header, 0);
-			mainGrid.Children.Add(header);
-
 			StackPanel body = new StackPanel { Margin = new Thickness(20, 6, 20, 0) };
 			ThemeHelper.ApplyTextForeground(body);
 			body.Children.Add(BuildFolderSection("Primary folders", primaryList, path => FolderSettings.GetInstance().AddDirectory(path), path => FolderSettings.GetInstance().RemoveDirectory(path)));
@@ -51,9 +39,6 @@ namespace Antennas
 			body.Children.Add(progressBar);
 			statusText.Foreground = new SolidColorBrush(ThemeHelper.TextSecondary);
 			body.Children.Add(statusText);
-			ScrollViewer scrollViewer = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = body };
-			Grid.SetRow(scrollViewer, 1);
-			mainGrid.Children.Add(scrollViewer);
 
 			DockPanel buttonBar = new DockPanel { Margin = new Thickness(15), LastChildFill = false };
 			Button resetButton = CreateButton("Reset to defaults", false, OnReset);
@@ -68,10 +53,8 @@ namespace Antennas
 			Button scanButton = CreateButton("Scan", true, OnScan);
 			DockPanel.SetDock(scanButton, Dock.Right);
 			buttonBar.Children.Add(scanButton);
-			Grid.SetRow(buttonBar, 2);
-			mainGrid.Children.Add(buttonBar);
 
-			Content = ThemeHelper.WrapInShadowCard(mainGrid, 830, 690);
+			ThemeHelper.LayOutDialog(this, 860, 720, "Folder settings", "Folders searched for data files", body, buttonBar);
 			Refresh();
 		}
 

@@ -129,18 +129,6 @@ namespace RevitLightingPlugin.UI
 
 		private void BuildLayout(Document document)
 		{
-			ThemeHelper.ApplyWindowChrome(this, 900, 600);
-			Title = "Views per room";
-
-			Grid mainGrid = new Grid();
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-
-			Border header = ThemeHelper.CreateHeaderRow("Views per room", document.Title, this);
-			Grid.SetRow(header, 0);
-			mainGrid.Children.Add(header);
-
 			Grid table = new Grid { Margin = new Thickness(15, 10, 15, 0) };
 			ThemeHelper.ApplyTextForeground(table);
 			table.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(260) });
@@ -158,15 +146,7 @@ namespace RevitLightingPlugin.UI
 				AddCell(table, rows[i].Plan, i + 1, 1);
 				AddCell(table, rows[i].ThreeD, i + 1, 2);
 			}
-			ScrollViewer scrollViewer = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = table };
-			Grid.SetRow(scrollViewer, 1);
-			mainGrid.Children.Add(scrollViewer);
-
-			StackPanel buttonPanel = ThemeHelper.CreateOkCancelRow(OnOk);
-			Grid.SetRow(buttonPanel, 2);
-			mainGrid.Children.Add(buttonPanel);
-
-			Content = ThemeHelper.WrapInShadowCard(mainGrid, 870, 570);
+			ThemeHelper.LayOutDialog(this, 900, 600, "Views per room", document.Title, table, ThemeHelper.CreateOkCancelRow(OnOk));
 		}
 
 		private void OnOk(object sender, RoutedEventArgs e)

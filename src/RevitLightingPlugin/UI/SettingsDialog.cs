@@ -80,18 +80,6 @@ namespace RevitLightingPlugin.UI
 
 		private void BuildLayout(Document document)
 		{
-			ThemeHelper.ApplyWindowChrome(this, 560, 700);
-			Title = "Calculation settings";
-
-			Grid mainGrid = new Grid();
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-			mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-
-			Border header = ThemeHelper.CreateHeaderRow("Calculation settings", document?.Title, this);
-			Grid.SetRow(header, 0);
-			mainGrid.Children.Add(header);
-
 			Grid form = new Grid { Margin = new Thickness(20, 10, 20, 0) };
 			ThemeHelper.ApplyTextForeground(form);
 			form.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(250) });
@@ -108,15 +96,7 @@ namespace RevitLightingPlugin.UI
 			AddField(form, "Lighting control", controlBox);
 			AddField(form, "", emergencyBox);
 			AddField(form, "Scale", scaleBox);
-			ScrollViewer scrollViewer = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = form };
-			Grid.SetRow(scrollViewer, 1);
-			mainGrid.Children.Add(scrollViewer);
-
-			StackPanel buttonPanel = ThemeHelper.CreateOkCancelRow(OnOk);
-			Grid.SetRow(buttonPanel, 2);
-			mainGrid.Children.Add(buttonPanel);
-
-			Content = ThemeHelper.WrapInShadowCard(mainGrid, 530, 670);
+			ThemeHelper.LayOutDialog(this, 560, 700, "Calculation settings", document?.Title, form, ThemeHelper.CreateOkCancelRow(OnOk));
 		}
 
 		/// <summary>
