@@ -262,13 +262,14 @@ public class AntennaPattern
         {
             if (lines[i].Trim().StartsWith("[TILT]", StringComparison.OrdinalIgnoreCase))
             {
-                // "NONE" is matched case-sensitively. Lines up to the next blank line are skipped,
-                // and the index after that blank line is returned.
+                // "NONE" is matched case-sensitively. Blank lines after it are skipped, and the
+                // index of the next line with text, the first numeric parameter line, is returned.
                 if (lines[i].Contains("NONE"))
                 {
                     i++;
-                    while (i < lines.Length && !string.IsNullOrWhiteSpace(lines[i]))
+                    while (i < lines.Length && string.IsNullOrWhiteSpace(lines[i]))
                         i++;
+                    return i;
                 }
 
                 return i + 1;

@@ -50,8 +50,8 @@ namespace Antennas
                 double maxValue = Math.Max(aidePhotometrique, resultat);
                 // The taller bar fills 1/1.2 of the plot height, leaving room above it for its
                 // value label. Example: values 400 and 500 with chartHeight 260 give scale 260/600
-                // ≈ 0.433, so the bars are 173 and 216 px.
-                double scale = chartHeight / (maxValue * 1.2); // 20% de marge
+                // ≈ 0.433, so the bars are 173 and 216 px. Without a positive value there is no bar.
+                double scale = maxValue > 0 ? chartHeight / (maxValue * 1.2) : 0; // 20% de marge
 
                 // Barres
                 int barWidth = 120;
@@ -118,7 +118,7 @@ namespace Antennas
                 }
 
                 // Écart
-                double ecart = (resultat - aidePhotometrique) / resultat * 100;
+                double ecart = resultat != 0 ? (resultat - aidePhotometrique) / resultat * 100 : 0;
                 using (var ecartFont = new Font(FontFamily.GenericSansSerif, 10, FontStyle.Italic))
                 using (var ecartBrush = new SolidBrush(Color.FromArgb(40, 167, 69)))
                 {

@@ -82,7 +82,7 @@ namespace Antennas
                     DrawLegend(graphics, pattern);
 
                     // Сохраняем изображение
-                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filePath));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(filePath)));
                     // The directory is created just before this, so a missing folder does not make
                     // Save fail.
                     bitmap.Save(filePath, ImageFormat.Png);
@@ -151,8 +151,8 @@ namespace Antennas
                 // Labels are pushed past the radius into the outer margin so they do not overlap
                 // the grid.
                 g.DrawString("Y+", font, brush, centerX + radius + 5, centerY - 10);
-                g.DrawString("Y-", font, brush, centerX - 15, centerY + radius + 5);
-                g.DrawString("В (Вниз)", font, brush, centerX - radius - 35, centerY - 10);
+                g.DrawString("В (Вниз)", font, brush, centerX - 15, centerY + radius + 5);
+                g.DrawString("Y-", font, brush, centerX - radius - 35, centerY - 10);
             }
         }
 
@@ -331,7 +331,7 @@ namespace Antennas
                     }
 
                     // Сохраняем изображение
-                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filePath));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(filePath)));
                     bitmap.Save(filePath, ImageFormat.Png);
 
                     return filePath;

@@ -86,35 +86,37 @@ namespace Antennas
         private List<string> FindPrimaryFiles(string directory)
         {
             var files = new List<string>();
-            // GetFiles returns no partial result: one failure anywhere in the tree, such as an
-            // unreadable subfolder, leaves this folder contributing no files.
-            try
-            {
-                var found = System.IO.Directory.GetFiles(directory, Localization.Strings.ez(), System.IO.SearchOption.AllDirectories);
-                // No de-duplication: a folder listed twice, or nested inside another listed
-                // folder, adds its files again.
-                files.AddRange(found);
-            }
-            catch (Exception)
-            {
-            }
-
+            // No de-duplication: a folder listed twice, or nested inside another listed folder,
+            // adds its files again.
+            AddFiles(directory, Localization.Strings.ez(), files);
             return files;
         }
 
         private List<string> FindSecondaryFiles(string directory)
         {
             var files = new List<string>();
+            AddFiles(directory, Localization.Strings.FA(), files);
+            return files;
+        }
+
+        /// <summary>
+        /// Searches the folder and then each subfolder on its own, so a folder that cannot be read
+        /// loses only its own files; its error is logged.
+        /// </summary>
+        private static void AddFiles(string directory, string pattern, List<string> files)
+        {
             try
             {
-                var found = System.IO.Directory.GetFiles(directory, Localization.Strings.FA(), System.IO.SearchOption.AllDirectories);
-                files.AddRange(found);
+                files.AddRange(System.IO.Directory.GetFiles(directory, pattern));
+                foreach (string subdirectory in System.IO.Directory.GetDirectories(directory))
+                {
+                    AddFiles(subdirectory, pattern, files);
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                FileLogger.Warning(nameof(FileScanner), directory + ": " + ex.Message);
             }
-
-            return files;
         }
 
         private void OnProgressChanged(int current, int total, string currentItem)

@@ -131,8 +131,9 @@ namespace Antennas
                         // Draw coordinate axes
                         DrawAxes(g, project, dataWidth, dataHeight, minX, minY);
                         
-                        // Sort and draw quads (from back to front, for handling 3D occlusion)
-                        for (int y = yCount - 2; y >= 0; y--)
+                        // Sort and draw quads (from back to front, for handling 3D occlusion): rows
+                        // and columns of small Y and X lie at the back, higher on the screen.
+                        for (int y = 0; y < yCount - 1; y++)
                         {
                             for (int x = 0; x < xCount - 1; x++)
                             {
@@ -240,7 +241,7 @@ namespace Antennas
                         }
                         
                         // Save as PNG
-                        Directory.CreateDirectory(Path.GetDirectoryName(outputPath));
+                        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath)));
                         bitmap.Save(outputPath, System.Drawing.Imaging.ImageFormat.Png);
                         
                         return outputPath;

@@ -52,13 +52,13 @@ namespace Antennas
         /// <summary>
         /// Charge la base de données depuis le fichier JSON
         /// </summary>
-        private List<LuminaireInfo> LoadDatabase()
+        private List<LuminaireInfo> LoadDatabase(bool forWrite = false)
         {
             lock (_lock)
             {
                 // A missing, locked or unparsable file is logged and read as an empty list. Add
-                // and Remove then save what was loaded, so the file is rewritten from that empty
-                // list.
+                // and Remove would save that empty list over it, so for them the error reaches the
+                // caller and the file is left as it was.
                 try
                 {
                     string json = File.ReadAllText(_databasePath);
@@ -69,6 +69,7 @@ namespace Antennas
                 catch (Exception ex)
                 {
                     FileLogger.Error("ERREUR CHARGEMENT BDD", $"Erreur lecture fichier JSON: {_databasePath}{Localization.Strings.BG()}", ex);
+                    if (forWrite) throw;
                     return new List<LuminaireInfo>();
                 }
             }
@@ -135,7 +136,7 @@ namespace Antennas
         /// </summary>
         public void Add(LuminaireInfo luminaire)
         {
-            var luminaires = LoadDatabase();
+            var luminaires = LoadDatabase(true);
             
             // Générer un nouvel ID
             luminaire.Id = luminaires.Count == 0 ? 1 : luminaires.Max(l => l.Id) + 1;
@@ -174,7 +175,7 @@ namespace Antennas
         /// </summary>
         public void Remove(int id)
         {
-            var luminaires = LoadDatabase();
+            var luminaires = LoadDatabase(true);
             // Every entry with that id is removed. The file is rewritten even when none matched.
             luminaires.RemoveAll(l => l.Id == id);
             SaveDatabase(luminaires);

@@ -523,7 +523,7 @@ namespace Antennas
 
             TextBlock labelText = new TextBlock
             {
-                Text = label + ":",
+                Text = label,
                 FontWeight = System.Windows.FontWeights.SemiBold,
                 Width = 260,
                 Foreground = new SolidColorBrush(ThemeHelper.TextSecondary)

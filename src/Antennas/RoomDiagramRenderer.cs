@@ -227,7 +227,7 @@ namespace Antennas
                         }
 
                         // A failure creating the folder or saving returns null through the catch.
-                        Directory.CreateDirectory(Path.GetDirectoryName(outputPath));
+                        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath)));
                         bitmap.Save(outputPath, System.Drawing.Imaging.ImageFormat.Png);
                         return outputPath;
                     }
@@ -492,8 +492,8 @@ namespace Antennas
         }
 
         /// <summary>
-        /// Tests against the solid's axis-aligned bounding box, edges included; a null box counts
-        /// as outside.
+        /// Tests against the solid's axis-aligned bounding box, edges included, after its Transform
+        /// has placed the box in the model; a null box counts as outside.
         /// </summary>
         private static bool IsPointInSolid(XYZ point, Solid solid)
         {
@@ -504,9 +504,12 @@ namespace Antennas
                 var box = solid.GetBoundingBox();
                 if (box == null) return false;
 
-                return point.X >= box.Min.X && point.X <= box.Max.X &&
-                       point.Y >= box.Min.Y && point.Y <= box.Max.Y &&
-                       point.Z >= box.Min.Z && point.Z <= box.Max.Z;
+                Transform transform = box.Transform ?? Transform.Identity;
+                XYZ min = transform.OfPoint(box.Min);
+                XYZ max = transform.OfPoint(box.Max);
+                return point.X >= min.X && point.X <= max.X &&
+                       point.Y >= min.Y && point.Y <= max.Y &&
+                       point.Z >= min.Z && point.Z <= max.Z;
             }
             catch
             {

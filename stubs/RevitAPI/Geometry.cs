@@ -222,9 +222,11 @@ namespace Autodesk.Revit.DB
 
 		public FaceArray Faces { get; }
 
+		/// <summary>As in Revit, the box is given about the solid's centre; its Transform places it in the model.</summary>
 		public BoundingBoxXYZ GetBoundingBox()
 		{
-			return new BoundingBoxXYZ { Min = min, Max = max };
+			XYZ centre = (min + max) / 2;
+			return new BoundingBoxXYZ { Min = min - centre, Max = max - centre, Transform = Transform.CreateTranslation(centre) };
 		}
 	}
 }

@@ -49,11 +49,14 @@ namespace RevitLightingPlugin.Tests
             var repo = new LuminaireRepository();
             File.WriteAllText(DbPath, "{ not json");
             Assert.Empty(repo.GetAll());
-            repo.Add(new LuminaireInfo { Nom = "Only" });
-            Assert.Equal(1, Assert.Single(repo.GetAll()).Id);
+            Assert.ThrowsAny<JsonException>(() => repo.Add(new LuminaireInfo()));
+            Assert.ThrowsAny<JsonException>(() => repo.Remove(1));
+            Assert.Equal("{ not json", File.ReadAllText(DbPath));
 
             File.WriteAllText(DbPath, "null");
             Assert.Empty(repo.GetAll());
+            repo.Add(new LuminaireInfo { Nom = "Only" });
+            Assert.Equal(1, Assert.Single(repo.GetAll()).Id);
             File.WriteAllText(DbPath, string.Empty);
             Assert.Empty(new LuminaireRepository().GetAll());
         }
@@ -80,6 +83,11 @@ namespace RevitLightingPlugin.Tests
             Assert.Equal(Home, settings.GetSettings().Report.Headers[0]);
             Assert.Empty(settings.GetSettings().Report.Footers);
             Assert.Equal(settings.GetSettings().Report.Headers, OnDisk().Report.Headers);
+
+            File.WriteAllText(ConfigPath, string.Empty);
+            settings.Load();
+            Assert.Equal(Home, settings.GetSettings().Report.Headers[0]);
+            Assert.Equal(string.Empty, File.ReadAllText(ConfigPath));
 
             var stored = new ProjectData { ProjectName = "P2" };
             stored.Report.Footers.Add("/x");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -57,6 +58,18 @@ namespace RevitLightingPlugin.Tests
 
             Assert.Equal(0, Load("x", Strings.dr()).GetTargetLux());
             Assert.Equal(0, Load("4 250 x").GetTargetLux());
+
+            // The file's decimal dot holds where the culture writes a comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(4 * 2.5, Load(Strings.dr(), "4 2.5 x").GetArea());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Theory]

@@ -44,8 +44,6 @@ namespace RevitLightingPlugin.Tests
                 "[DATE] 2021-03-04",
                 "[FREQUENCYKEY] 2.4GHz",
                 "[TILT] NONE",
-                "7 7 7 7 7 7 7 7 7 7 7 7 7",
-                "",
                 "2 3000 2 2 3 1 1 0.6 0.5 0.1",
                 "0.95 1 40",
                 "0 90",

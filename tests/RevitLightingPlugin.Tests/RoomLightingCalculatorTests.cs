@@ -84,6 +84,15 @@ namespace RevitLightingPlugin.Tests
             Assert.Null(estimated.GlareRating());
             Assert.Equal("UGR indisponible: fichier IES manquant", estimated.Notes());
             Assert.NotEmpty(estimated.Samples());
+
+            // An estimated fixture whose light origin is 1 ft above the floor sends no negative light up
+            // to the walls, ceiling and working plane above it.
+            FamilySymbol linear = TestModel.AddType(doc, "RlpLinear", "Linear 20", new Parameter("LUMENS", 2.0));
+            Room low = TestModel.AddRoom(doc, level, "D", 60);
+            TestModel.AddFixture(doc, linear, Centre(low), TestModel.Side / 2, low).AddParameter(new Parameter("H_Fixture", 1.0));
+            LightingSummary below = calculator.CalculateRoomWithParameters(low, new LightingCalculator(), 0.8);
+            Assert.Equal(9, below.MeasurePoints().Count);
+            Assert.All(below.MeasurePoints(), p => Assert.True(p.Lux() >= 0, p.Lux().ToString()));
         }
 
         [Fact]
@@ -125,7 +134,10 @@ namespace RevitLightingPlugin.Tests
         {
             var calculator = new RoomLightingCalculator(doc);
             LightingSummary empty = calculator.CalculateRoomWithParameters(roomC, new LightingCalculator(), 0.8);
+            calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { IsOutdoor = false }, 0.8);
             LightingSummary abovePlane = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { IsOutdoor = false }, 4.0);
+            // Working plane above the light origin (9 ft) but inside the room: every point is kept and unlit.
+            LightingSummary unlit = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { IsOutdoor = false }, 2.9);
 
             Assert.Equal((0, 0.0, 0.0, false, "AUCUN LUMINAIRE"), (empty.LuminaireCount(), empty.AverageIlluminance(), empty.TotalPower(), empty.IsCompliant(), empty.ComplianceStatus()));
             Assert.Empty(empty.MeasurePoints());
@@ -135,6 +147,10 @@ namespace RevitLightingPlugin.Tests
             Assert.Empty(abovePlane.MeasurePoints());
             Assert.Equal(4000 * 0.7 / abovePlane.RoomArea(), abovePlane.AverageIlluminance(), 9);
             Assert.Equal((0.7, 0.7, false), (abovePlane.UniformityRatio(), abovePlane.LocalUniformity(), abovePlane.IsCompliant()));
+            Assert.Equal(0, abovePlane.MountingHeight());
+
+            Assert.Equal(9, unlit.MeasurePoints().Count);
+            Assert.Equal((0.0, 0.0, false), (unlit.AverageIlluminance(), unlit.UniformityRatio(), unlit.IsCompliant()));
         }
 
         [Fact]

@@ -298,7 +298,14 @@ namespace App.Folders
                 string sectionHeader = title != null 
                     ? Strings.JC() + title + Strings.Jc()
                     : Strings.it();
-                File.AppendAllText(_logFilePath, sectionHeader + Environment.NewLine, Encoding.UTF8);
+                try
+                {
+                    File.AppendAllText(_logFilePath, sectionHeader + Environment.NewLine, Encoding.UTF8);
+                }
+                catch
+                {
+                    // Logging errors are ignored, as for every other entry.
+                }
             }
         }
 

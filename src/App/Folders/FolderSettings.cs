@@ -102,7 +102,9 @@ namespace App.Folders
                 if (File.Exists(_configPath))
                 {
                     string json = File.ReadAllText(_configPath);
-                    _settings = Newtonsoft.Json.JsonConvert.DeserializeObject<ProjectData>(json);
+                    // An empty file deserialises to null: the defaults are then used in memory,
+                    // as for a file that cannot be read.
+                    _settings = Newtonsoft.Json.JsonConvert.DeserializeObject<ProjectData>(json) ?? CreateDefaultSettings();
                 }
                 else
                 {

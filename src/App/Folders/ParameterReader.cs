@@ -85,7 +85,8 @@ namespace App.Folders
                     if (int.TryParse(parts[0], out int parsedCount))
                         count = parsedCount;
 
-                    if (double.TryParse(parts[1], out double parsedValue))
+                    // The file writes decimals with a dot, whatever the machine's culture.
+                    if (double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double parsedValue))
                         unitValue = parsedValue;
 
                     result.SetArea(count * unitValue);

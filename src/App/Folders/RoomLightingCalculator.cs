@@ -130,8 +130,7 @@ namespace App.Folders
             FileLogger.Debug(LogCategory, $"Simulation terminée: {result.MeasurePoints().Count} points en {stopwatch.ElapsedMilliseconds} ms");
 
             // These fields are side effects of SimulateIlluminanceGrid, so they have to be read
-            // after the call above. _mountingHeight is only overwritten when at least one grid
-            // point was kept.
+            // after the call above. _mountingHeight stays 0 when no grid point was kept.
             result.MountingHeight(_mountingHeight);
             result.GlareRating(_glareRating);
             result.Notes(_glareError);
@@ -143,8 +142,8 @@ namespace App.Folders
                 result.TargetIlluminance(result.MeasurePoints().Min(p => p.Lux()));
                 result.MinimumIlluminance(result.MeasurePoints().Max(p => p.Lux()));
                 // Uo is the minimum divided by the average, using the values stored just above.
-                // Example: 300 / 500 = 0.6.
-                result.UniformityRatio(result.TargetIlluminance() / result.AverageIlluminance());
+                // Example: 300 / 500 = 0.6. Points that no luminaire lights give 0.
+                result.UniformityRatio(result.AverageIlluminance() > 0 ? result.TargetIlluminance() / result.AverageIlluminance() : 0);
                 result.LocalUniformity(CalculateUniformity(result.MeasurePoints(), gridSpacing));
 
                 FileLogger.Info(LogCategory, $"Eclairement moyen: {result.AverageIlluminance():F0} lx, min: {result.TargetIlluminance():F0} lx, max: {result.MinimumIlluminance():F0} lx, Uo: {result.UniformityRatio():F2}, Ud: {result.LocalUniformity():F2}");
@@ -178,6 +177,7 @@ namespace App.Folders
             var points = new List<PointPair>();
             // These fields are reset for every room, so values from an earlier room cannot leak
             // into this one.
+            _mountingHeight = 0;
             _glareRating = null;
             _glareError = null;
             _surfaceSamples = new List<SampleMetrics>();
@@ -809,7 +809,8 @@ namespace App.Folders
         /// </summary>
         private double EstimateIntensity(double flux, double theta, string lightingType = "General")
         {
-            double cosTheta = Math.Cos(theta * Math.PI / 180.0);
+            // Directions above the horizontal (theta over 90°) get no light, not a negative one.
+            double cosTheta = Math.Max(0.0, Math.Cos(theta * Math.PI / 180.0));
             double angleMax = 90.0; // Default broad
             double typeMultiplier = 1.0;
 
