@@ -173,6 +173,16 @@ namespace RevitLightingPlugin.Tests
                     // Every quad is at the design value, (150,255,0); the legend holds only one such row.
                     Assert.True(Img.Count(bmp, 150, 255, 0) > 20000);
                 }
+
+                // 2 x 2 quads; the nearest corner rises to 1000 lx, so its quad, at (255,69,0), reaches up over
+                // the far quad on screen. Drawn after it, that quad shows as much as when the far quad is left out.
+                var rising = Img.Grid(new[] { 0.0, 1, 2 }, new[] { 0.0, 1, 2 }, (x, y) => x == 2 && y == 2 ? 1000 : 0);
+                int Near(List<PointPair> pts)
+                {
+                    using (Bitmap bmp = Img.Load(HeatmapRenderer.RenderHeatmap(pts, "Office", 500, tmp[Guid.NewGuid() + ".png"], 700, 800)))
+                        return Img.Count(bmp, 255, 69, 0);
+                }
+                Assert.Equal(Near(rising.Skip(1).ToList()), Near(rising));
             }
         }
 
@@ -211,6 +221,17 @@ namespace RevitLightingPlugin.Tests
 
                 Assert.Equal(radar, ChartRenderer2.SaveRadarChart(profile, radar));
                 Assert.Equal(table, ChartRenderer2.SaveDataTable(profile, table));
+                // A bare file name is saved in the current folder.
+                string bare = Guid.NewGuid() + ".png";
+                try
+                {
+                    Assert.Equal(bare, ChartRenderer2.SaveRadarChart(profile, bare));
+                    Assert.True(File.Exists(bare));
+                }
+                finally
+                {
+                    File.Delete(bare);
+                }
 
                 using (Bitmap bmp = Img.Load(radar))
                 {
