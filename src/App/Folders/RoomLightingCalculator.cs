@@ -130,7 +130,8 @@ namespace App.Folders
             FileLogger.Debug(LogCategory, $"Simulation terminée: {result.MeasurePoints().Count} points en {stopwatch.ElapsedMilliseconds} ms");
 
             // These fields are side effects of SimulateIlluminanceGrid, so they have to be read
-            // after the call above. _mountingHeight stays 0 when no grid point was kept.
+            // after the call above. _mountingHeight stays 0 when no kept grid point gave a
+            // luminaire height.
             result.MountingHeight(_mountingHeight);
             result.GlareRating(_glareRating);
             result.Notes(_glareError);
