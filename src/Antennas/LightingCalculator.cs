@@ -17,34 +17,34 @@ namespace Antennas
             { 0.82, 0.8, 0.77, 0.7, 0.67 }
         };
 
-        public double Area { get; set; }
-        public List<double> Values { get; set; }
+        public double GridSpacing { get; set; }
+        public List<double> WorkPlaneHeights { get; set; }
 
-        public double PrimaryValue
+        public double PrimaryHeight
         {
             get
             {
                 // A null or empty list reads as 0 rather than throwing.
-                if (Values == null || Values.Count <= 0)
+                if (WorkPlaneHeights == null || WorkPlaneHeights.Count <= 0)
                 {
                     return 0d;
                 }
-                return Values[0];
+                return WorkPlaneHeights[0];
             }
             // Setting only replaces or adds the first element, so the list never grows past one
             // entry through this setter.
             set
             {
-                if (Values == null)
+                if (WorkPlaneHeights == null)
                 {
-                    Values = new List<double>();
+                    WorkPlaneHeights = new List<double>();
                 }
-                if (Values.Count > 0)
+                if (WorkPlaneHeights.Count > 0)
                 {
-                    Values[0] = value;
+                    WorkPlaneHeights[0] = value;
                     return;
                 }
-                Values.Add(value);
+                WorkPlaneHeights.Add(value);
             }
         }
 
@@ -52,70 +52,70 @@ namespace Antennas
         public string Description { get; set; }
         public double Reflectance { get; set; }
         public double Depreciation { get; set; }
-        public double DesignMargin { get; set; }
+        public double MaintenanceFactor { get; set; }
         public LightSourceKind Source { get; set; }
         public MountingKind Mounting { get; set; }
         public ControlKind Control { get; set; }
         public bool HasEmergency { get; set; }
-        public bool IsOutdoor { get; set; }
-        public double Altitude { get; set; }
-        public double Temperature { get; set; }
-        public double Humidity { get; set; }
-        public double Reserve { get; set; }
-        public double Hours { get; set; }
+        public bool UseRadiosity { get; set; }
+        public double CeilingReflectance { get; set; }
+        public double WallReflectance { get; set; }
+        public double FloorReflectance { get; set; }
+        public double PatchSize { get; set; }
+        public double WallMargin { get; set; }
         public int Stage { get; set; }
 
         public LightingCalculator()
         {
-            Area = 1d;
-            // Starts with one zero entry, so PrimaryValue reads 0 and a set overwrites it.
-            Values = new List<double> { 0d };
+            GridSpacing = 1d;
+            // Starts with one zero entry, so PrimaryHeight reads 0 and a set overwrites it.
+            WorkPlaneHeights = new List<double> { 0d };
             IsMetric = true;
             Description = Localization.Strings.cp();
             Reflectance = 300d;
             Depreciation = 0.4;
-            DesignMargin = DefaultCoefficient;
-            IsOutdoor = true;
-            Altitude = 0.7;
-            Temperature = 0.5;
-            Humidity = 0.2;
+            MaintenanceFactor = DefaultCoefficient;
+            UseRadiosity = true;
+            CeilingReflectance = 0.7;
+            WallReflectance = 0.5;
+            FloorReflectance = 0.2;
             Source = LightSourceKind.Led;
             Mounting = MountingKind.Recessed;
-            Reserve = 0.5;
-            Hours = 0d;
+            PatchSize = 0.5;
+            WallMargin = 0d;
         }
 
         public double EffectiveFactor()
         {
             // A margin in (0, 1] is used as is. Zero, negative or above 1 falls back to the table.
             // The default 0.9 passes, so the table is skipped by default.
-            if (DesignMargin > 0d && DesignMargin <= 1d)
+            if (MaintenanceFactor > 0d && MaintenanceFactor <= 1d)
             {
-                return DesignMargin;
+                return MaintenanceFactor;
             }
             return LookupCoefficient();
         }
 
-        public LightingCalculator WithReflectance(double value)
+        public LightingCalculator WithMaintenanceFactor(double value)
         {
-            // MemberwiseClone is shallow, so the copy shares the same Values list with the
+            // MemberwiseClone is shallow, so the copy shares the same WorkPlaneHeights list with the
             // original.
             LightingCalculator copy = (LightingCalculator)MemberwiseClone();
-            copy.DesignMargin = value;
+            copy.MaintenanceFactor = value;
             return copy;
         }
 
-        public LightingCalculator WithValues(double value, bool appendZero)
+        public LightingCalculator WithWorkPlaneHeight(double value, bool includeFloor)
         {
             LightingCalculator copy = (LightingCalculator)MemberwiseClone();
-            // The copy gets a new list, so the original's Values stay untouched. For example, 5
+            // The copy gets a new list, so the original's WorkPlaneHeights stay untouched. For example, 5
             // gives [5, 0] and 0.005 gives [0.005].
             List<double> values = new List<double> { value };
-            if (appendZero && value >= 0.01)
+            if (includeFloor && value >= 0.01)
             {
                 values.Add(0d);
             }
-            copy.Values = values;
+            copy.WorkPlaneHeights = values;
             return copy;
         }
 

@@ -50,13 +50,13 @@ namespace RevitLightingPlugin.Tests
         [Fact]
         public void EmergencyAveragesOneWithEffectiveFactor()
         {
-            var settings = new LightingCalculator { HasEmergency = true, DesignMargin = 0.6 };
+            var settings = new LightingCalculator { HasEmergency = true, MaintenanceFactor = 0.6 };
             LightingResult r = EnergyCalculator.Calculate(1000, 10, settings);
             Assert.Equal((1 + 0.6) / 2, r.EmergencyFactor, 9);
             Assert.Equal(1000 * r.EmergencyFactor * 2500 / 1000, r.EnergyConsumption, 9);
             Assert.Equal("Projecteur + état initial", r.Description);
 
-            settings.DesignMargin = 0;
+            settings.MaintenanceFactor = 0;
             Assert.Equal((1 + settings.LookupCoefficient()) / 2, EnergyCalculator.Calculate(1000, 10, settings).EmergencyFactor, 9);
         }
 
@@ -101,14 +101,14 @@ namespace RevitLightingPlugin.Tests
         {
             var settings = new LightingCalculator();
             Assert.Equal(LightingCalculator.DefaultCoefficient, settings.EffectiveFactor());
-            settings.DesignMargin = 1.0;
+            settings.MaintenanceFactor = 1.0;
             Assert.Equal(1.0, settings.EffectiveFactor());
 
             settings.Mounting = (MountingKind)1;
             settings.Source = (LightSourceKind)2;
             foreach (double margin in new[] { 0.0, 1.5 })
             {
-                settings.DesignMargin = margin;
+                settings.MaintenanceFactor = margin;
                 Assert.Equal(0.82, settings.EffectiveFactor());
             }
             settings.Mounting = (MountingKind)3;
@@ -118,33 +118,33 @@ namespace RevitLightingPlugin.Tests
         [Fact]
         public void CopiesChangeOnlyTheirOwnValues()
         {
-            var settings = new LightingCalculator { Description = "D", Values = new List<double> { 7 } };
-            LightingCalculator five = settings.WithValues(5, true);
-            Assert.Equal(new[] { 5.0, 0.0 }, five.Values);
-            Assert.Equal(5, five.PrimaryValue);
+            var settings = new LightingCalculator { Description = "D", WorkPlaneHeights = new List<double> { 7 } };
+            LightingCalculator five = settings.WithWorkPlaneHeight(5, true);
+            Assert.Equal(new[] { 5.0, 0.0 }, five.WorkPlaneHeights);
+            Assert.Equal(5, five.PrimaryHeight);
             Assert.Equal("D", five.Description);
-            Assert.Equal(new[] { 7.0 }, settings.Values);
-            Assert.Equal(new[] { 0.005 }, settings.WithValues(0.005, true).Values);
-            Assert.Equal(new[] { 5.0 }, settings.WithValues(5, false).Values);
+            Assert.Equal(new[] { 7.0 }, settings.WorkPlaneHeights);
+            Assert.Equal(new[] { 0.005 }, settings.WithWorkPlaneHeight(0.005, true).WorkPlaneHeights);
+            Assert.Equal(new[] { 5.0 }, settings.WithWorkPlaneHeight(5, false).WorkPlaneHeights);
 
-            LightingCalculator margin = settings.WithReflectance(0.7);
+            LightingCalculator margin = settings.WithMaintenanceFactor(0.7);
             Assert.Equal(0.7, margin.EffectiveFactor());
-            Assert.Equal(LightingCalculator.DefaultCoefficient, settings.DesignMargin);
-            Assert.Same(settings.Values, margin.Values);
+            Assert.Equal(LightingCalculator.DefaultCoefficient, settings.MaintenanceFactor);
+            Assert.Same(settings.WorkPlaneHeights, margin.WorkPlaneHeights);
         }
 
         [Fact]
-        public void PrimaryValueReadsAndWritesFirstEntry()
+        public void PrimaryHeightReadsAndWritesFirstEntry()
         {
-            var settings = new LightingCalculator { Values = null };
-            Assert.Equal(0, settings.PrimaryValue);
-            settings.PrimaryValue = 3;
-            Assert.Equal(new[] { 3.0 }, settings.Values);
-            settings.Values = new List<double> { 1, 2 };
-            settings.PrimaryValue = 9;
-            Assert.Equal(new[] { 9.0, 2.0 }, settings.Values);
-            settings.Values.Clear();
-            Assert.Equal(0, settings.PrimaryValue);
+            var settings = new LightingCalculator { WorkPlaneHeights = null };
+            Assert.Equal(0, settings.PrimaryHeight);
+            settings.PrimaryHeight = 3;
+            Assert.Equal(new[] { 3.0 }, settings.WorkPlaneHeights);
+            settings.WorkPlaneHeights = new List<double> { 1, 2 };
+            settings.PrimaryHeight = 9;
+            Assert.Equal(new[] { 9.0, 2.0 }, settings.WorkPlaneHeights);
+            settings.WorkPlaneHeights.Clear();
+            Assert.Equal(0, settings.PrimaryHeight);
         }
     }
 

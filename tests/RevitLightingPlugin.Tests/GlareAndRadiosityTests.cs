@@ -54,7 +54,7 @@ namespace RevitLightingPlugin.Tests
         public void PatchesTileEveryFaceWithClippedEdgesFacingInwards()
         {
             var box = new BoundingBoxXYZ { Min = new XYZ(0, 0, 0), Max = new XYZ(7, 5, 3) };
-            var settings = new LightingCalculator { Altitude = 0.7, Temperature = 0.5, Humidity = 0.2 };
+            var settings = new LightingCalculator { CeilingReflectance = 0.7, WallReflectance = 0.5, FloorReflectance = 0.2 };
 
             List<SurfacePatch> patches = new RadiosityCalculator().CreatePatches(box, 0.6096, settings);
 

@@ -40,7 +40,7 @@ namespace RevitLightingPlugin.Tests
         [Fact]
         public void GridIlluminanceOfTwoRoomsFollowsProfileOrEstimate()
         {
-            var settings = new LightingCalculator { IsOutdoor = false, DesignMargin = 0.8 };
+            var settings = new LightingCalculator { UseRadiosity = false, MaintenanceFactor = 0.8 };
             var calculator = new RoomLightingCalculator(doc);
             LightingSummary a = calculator.CalculateRoomWithParameters(roomA, settings, 0.8);
             LightingSummary b = calculator.CalculateRoomWithParameters(roomB, settings, 0.8);
@@ -71,7 +71,7 @@ namespace RevitLightingPlugin.Tests
         public void RadiosityAddsReflectedLightAndGivesGlareOnlyWithProfiles()
         {
             var calculator = new RoomLightingCalculator(doc);
-            LightingSummary off = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { IsOutdoor = false }, 0.8);
+            LightingSummary off = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { UseRadiosity = false }, 0.8);
             LightingSummary on = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator(), 0.8);
             LightingSummary estimated = calculator.CalculateRoomWithParameters(roomB, new LightingCalculator(), 0.8);
 
@@ -102,7 +102,7 @@ namespace RevitLightingPlugin.Tests
             FamilySymbol type = TestModel.AddType(doc, "RlpCut", "Cut", new Parameter("IES File", truncated));
             Room room = TestModel.AddRoom(doc, level, "D", 60);
             TestModel.AddFixture(doc, type, Centre(room), TestModel.Side / 2, room);
-            var settings = new LightingCalculator { Altitude = 0.8, Temperature = 0.4, Humidity = 0.1 };
+            var settings = new LightingCalculator { CeilingReflectance = 0.8, WallReflectance = 0.4, FloorReflectance = 0.1 };
 
             LightingSummary s = new RoomLightingCalculator(doc).CalculateRoomWithParameters(room, settings, 0.8);
 
@@ -121,8 +121,8 @@ namespace RevitLightingPlugin.Tests
         public void WallMarginNarrowsTheGridDownToOneCentredPoint()
         {
             var calculator = new RoomLightingCalculator(doc);
-            LightingSummary half = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { IsOutdoor = false, Hours = 0.5 }, 0.8);
-            LightingSummary wide = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { IsOutdoor = false, Hours = 2 }, 0.8);
+            LightingSummary half = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { UseRadiosity = false, WallMargin = 0.5 }, 0.8);
+            LightingSummary wide = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { UseRadiosity = false, WallMargin = 2 }, 0.8);
 
             AssertGrid(half, roomA, 0.8, 2, Step);
             AssertGrid(wide, roomA, 0.8, 1, TestModel.Side / 2);
@@ -134,10 +134,10 @@ namespace RevitLightingPlugin.Tests
         {
             var calculator = new RoomLightingCalculator(doc);
             LightingSummary empty = calculator.CalculateRoomWithParameters(roomC, new LightingCalculator(), 0.8);
-            calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { IsOutdoor = false }, 0.8);
-            LightingSummary abovePlane = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { IsOutdoor = false }, 4.0);
+            calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { UseRadiosity = false }, 0.8);
+            LightingSummary abovePlane = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { UseRadiosity = false }, 4.0);
             // Working plane above the light origin (9 ft) but inside the room: every point is kept and unlit.
-            LightingSummary unlit = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { IsOutdoor = false }, 2.9);
+            LightingSummary unlit = calculator.CalculateRoomWithParameters(roomA, new LightingCalculator { UseRadiosity = false }, 2.9);
 
             Assert.Equal((0, 0.0, 0.0, false, "AUCUN LUMINAIRE"), (empty.LuminaireCount(), empty.AverageIlluminance(), empty.TotalPower(), empty.IsCompliant(), empty.ComplianceStatus()));
             Assert.Empty(empty.MeasurePoints());

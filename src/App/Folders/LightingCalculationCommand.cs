@@ -72,7 +72,7 @@ namespace App.Folders
 				}
 				LightingCalculator settings = settingsDialog.GetResult();
 				double baseValue = settingsDialog.GetBaseValue();
-				FileLogger.Info(Strings.Nt(), Strings.nA() + settings.Area + Strings.na() + string.Join(Strings.nB(), settings.Values) + Strings.nb() + baseValue.ToString(Strings.aP()));
+				FileLogger.Info(Strings.Nt(), Strings.nA() + settings.GridSpacing + Strings.na() + string.Join(Strings.nB(), settings.WorkPlaneHeights) + Strings.nb() + baseValue.ToString(Strings.aP()));
 
 				FileLogger.Debug(Strings.Nt(), Strings.nC());
 				RoomSettingsWindow roomSettingsWindow = new RoomSettingsWindow(document, selectedRooms, null);
@@ -142,18 +142,18 @@ namespace App.Folders
 							LightingCalculator roomSettings = settings;
 							if (activity != null && activity.MaintenanceFactor.HasValue)
 							{
-								roomSettings = roomSettings.WithReflectance(activity.MaintenanceFactor.Value);
+								roomSettings = roomSettings.WithMaintenanceFactor(activity.MaintenanceFactor.Value);
 							}
 							if (activity != null && (activity.WorkPlaneHeight.HasValue || activity.IncludeFloor))
 							{
-								roomSettings = roomSettings.WithValues(activity.WorkPlaneHeight ?? settings.PrimaryValue, activity.IncludeFloor);
+								roomSettings = roomSettings.WithWorkPlaneHeight(activity.WorkPlaneHeight ?? settings.PrimaryHeight, activity.IncludeFloor);
 							}
 
 							ReviewItem item = new ReviewItem();
 							item.RoomName(room.Name);
 							item.RoomNumber(room.Number);
-							item.CellArea(roomSettings.Area);
-							item.Hours(roomSettings.Hours);
+							item.CellArea(roomSettings.GridSpacing);
+							item.Hours(roomSettings.WallMargin);
 							item.EffectiveFactor(roomSettings.EffectiveFactor());
 							Parameter areaParameter = room.get_Parameter(BuiltInParameter.ROOM_AREA);
 							if (areaParameter != null && areaParameter.HasValue)
@@ -173,7 +173,7 @@ namespace App.Folders
 							item.Criteria(new List<Criterion>());
 							// Each working height adds one Criterion. A height whose summary is
 							// null adds nothing.
-							foreach (double height in roomSettings.Values)
+							foreach (double height in roomSettings.WorkPlaneHeights)
 							{
 								FileLogger.Debug(Strings.Nt(), Strings.ni() + height.ToString(Strings.aP()) + Strings.Gx());
 
@@ -190,7 +190,7 @@ namespace App.Folders
 											// Without an activity, 500 lux is the required level
 											// here and in every check below.
 											int requiredLux = activity != null ? activity.RequiredLux : 500;
-											RoomDiagramRenderer.RenderRoomDiagram(room, summary.MeasurePoints(), requiredLux, diagramPath, roomSettings.Area, roomSettings.Hours);
+											RoomDiagramRenderer.RenderRoomDiagram(room, summary.MeasurePoints(), requiredLux, diagramPath, roomSettings.GridSpacing, roomSettings.WallMargin);
 										}
 										catch
 										{
@@ -271,7 +271,7 @@ namespace App.Folders
 								}
 							}
 
-							// Room-level values copy the first height in roomSettings.Values. With
+							// Room-level values copy the first height in roomSettings.WorkPlaneHeights. With
 							// no criteria they keep their defaults.
 							if (item.Criteria().Count > 0)
 							{

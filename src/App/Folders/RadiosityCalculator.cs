@@ -37,32 +37,32 @@ namespace App.Folders
             this.AddFaceGrid(list, minX, maxX, minY, maxY,
                 (u, v) => new XYZ(u, v, minZ),
                 new XYZ(0.0, 0.0, 1.0), new XYZ(1.0, 0.0, 0.0), new XYZ(0.0, 1.0, 0.0),
-                patchSizeFt, calculator.Humidity, LightingKind.EQ);
+                patchSizeFt, calculator.FloorReflectance, LightingKind.EQ);
 
             this.AddFaceGrid(list, minX, maxX, minY, maxY,
                 (u, v) => new XYZ(u, v, maxZ),
                 new XYZ(0.0, 0.0, -1.0), new XYZ(1.0, 0.0, 0.0), new XYZ(0.0, 1.0, 0.0),
-                patchSizeFt, calculator.Altitude, LightingKind.Eq);
+                patchSizeFt, calculator.CeilingReflectance, LightingKind.Eq);
 
             this.AddFaceGrid(list, minX, maxX, minZ, maxZ,
                 (u, v) => new XYZ(u, minY, v),
                 new XYZ(0.0, 1.0, 0.0), new XYZ(1.0, 0.0, 0.0), new XYZ(0.0, 0.0, 1.0),
-                patchSizeFt, calculator.Temperature, LightingKind.Er);
+                patchSizeFt, calculator.WallReflectance, LightingKind.Er);
 
             this.AddFaceGrid(list, minX, maxX, minZ, maxZ,
                 (u, v) => new XYZ(u, maxY, v),
                 new XYZ(0.0, -1.0, 0.0), new XYZ(1.0, 0.0, 0.0), new XYZ(0.0, 0.0, 1.0),
-                patchSizeFt, calculator.Temperature, LightingKind.ER);
+                patchSizeFt, calculator.WallReflectance, LightingKind.ER);
 
             this.AddFaceGrid(list, minY, maxY, minZ, maxZ,
                 (u, v) => new XYZ(minX, u, v),
                 new XYZ(1.0, 0.0, 0.0), new XYZ(0.0, 1.0, 0.0), new XYZ(0.0, 0.0, 1.0),
-                patchSizeFt, calculator.Temperature, LightingKind.Es);
+                patchSizeFt, calculator.WallReflectance, LightingKind.Es);
 
             this.AddFaceGrid(list, minY, maxY, minZ, maxZ,
                 (u, v) => new XYZ(maxX, u, v),
                 new XYZ(-1.0, 0.0, 0.0), new XYZ(0.0, 1.0, 0.0), new XYZ(0.0, 0.0, 1.0),
-                patchSizeFt, calculator.Temperature, LightingKind.ES);
+                patchSizeFt, calculator.WallReflectance, LightingKind.ES);
 
             return list;
         }

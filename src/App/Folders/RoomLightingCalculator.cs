@@ -57,9 +57,9 @@ namespace App.Folders
         public LightingSummary CalculateRoom(Room room)
         {
             LightingCalculator def = new LightingCalculator();
-            // The PrimaryValue() of a default-constructed LightingCalculator is passed as
+            // The PrimaryHeight of a default-constructed LightingCalculator is passed as
             // workPlaneHeight.
-            return this.CalculateRoomWithParameters(room, def, def.PrimaryValue);
+            return this.CalculateRoomWithParameters(room, def, def.PrimaryHeight);
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace App.Folders
 
             // Revit coordinates are in feet, so metres are multiplied by 3.28084. Example: 0.5 m
             // becomes 1.64 ft.
-            double gridSpacing = parameters.Area * 3.28084;
+            double gridSpacing = parameters.GridSpacing * 3.28084;
             double workPlaneOffset = workPlaneHeight * 3.28084;
 
             FileLogger.Debug(LogCategory, "Démarrage de la simulation d'éclairement");
@@ -191,13 +191,13 @@ namespace App.Folders
 
             // Radiosité (réflexions des parois) si activée
             List<SurfacePatch> patches = null;
-            if (parameters.IsOutdoor)
+            if (parameters.UseRadiosity)
             {
                 try
                 {
                     var sw = Stopwatch.StartNew();
                     var solver = new RadiosityCalculator(42);
-                    patches = solver.CreatePatches(roomBb, parameters.Reserve, parameters);
+                    patches = solver.CreatePatches(roomBb, parameters.PatchSize, parameters);
                     // Each patch's emission has to be set before SolveRadiosity. The emission
                     // already includes the maintenance factor, so the radiosity-based indirect
                     // light is not multiplied by it again.
@@ -207,7 +207,7 @@ namespace App.Folders
                     long formFactorMs = sw.ElapsedMilliseconds;
                     solver.SolveRadiosity(patches, formFactors);
 
-                    FileLogger.Debug(LogCategory, $"Radiosité: {patches.Count} patchs (taille {parameters.Reserve:F2} m), émission {emissionMs} ms, facteurs de forme {formFactorMs - emissionMs} ms, résolution {sw.ElapsedMilliseconds - formFactorMs} ms");
+                    FileLogger.Debug(LogCategory, $"Radiosité: {patches.Count} patchs (taille {parameters.PatchSize:F2} m), émission {emissionMs} ms, facteurs de forme {formFactorMs - emissionMs} ms, résolution {sw.ElapsedMilliseconds - formFactorMs} ms");
                 }
                 catch (Exception ex)
                 {
@@ -218,9 +218,9 @@ namespace App.Folders
                 }
             }
 
-            // The indirect factor applies only when radiosity was requested (IsOutdoor()) but
-            // produced no patches. When IsOutdoor() is false, there is no indirect light at all.
-            double indirectFactor = parameters.IsOutdoor && patches == null ? CalculateIndirectFactor(room, parameters) : 0;
+            // The indirect factor applies only when radiosity was requested (UseRadiosity) but
+            // produced no patches. When UseRadiosity is false, there is no indirect light at all.
+            double indirectFactor = parameters.UseRadiosity && patches == null ? CalculateIndirectFactor(room, parameters) : 0;
 
             LogInfo(string.Empty);
             LogInfo("========================================");
@@ -233,8 +233,8 @@ namespace App.Folders
             LogInfo($"Pas de grille: {gridSpacing:F2}ft ({gridSpacing * 0.3048:F2}m)");
 
             // Hours() is taken in metres as the margin kept from each wall.
-            double wallOffset = parameters.Hours * 3.28084;
-            LogInfo($"Marge aux murs: {wallOffset:F2}ft ({parameters.Hours:F2}m)");
+            double wallOffset = parameters.WallMargin * 3.28084;
+            LogInfo($"Marge aux murs: {wallOffset:F2}ft ({parameters.WallMargin:F2}m)");
             LogInfo($"Nombre de luminaires: {lights.Count}");
             LogInfo(string.Empty);
 
@@ -395,7 +395,7 @@ namespace App.Folders
                         LogInfo("Méthode indirecte: " + method);
                         LogInfo($"Indirect: {indirectLux:F2} lx");
                         LogInfo($"Total: {pointLux:F2} lx");
-                        LogInfo($"Réflectances: {parameters.Altitude:F2} / {parameters.Temperature:F2} / {parameters.Humidity:F2}");
+                        LogInfo($"Réflectances: {parameters.CeilingReflectance:F2} / {parameters.WallReflectance:F2} / {parameters.FloorReflectance:F2}");
                     }
 
                     var point = new PointPair();
@@ -948,7 +948,7 @@ namespace App.Folders
         /// </summary>
         private double CalculateIndirectFactor(Room room, LightingCalculator parameters)
         {
-            if (!parameters.IsOutdoor) return 0;
+            if (!parameters.UseRadiosity) return 0;
 
             var bb = room.get_BoundingBox(null);
             if (bb == null) return 0;
@@ -962,7 +962,7 @@ namespace App.Folders
             double roomIndex = length * width / ((length + width) * height);
             // Altitude(), Temperature() and Humidity() are weighted 0.3 / 0.5 / 0.2. Example: 0.7,
             // 0.5 and 0.2 give 0.21 + 0.25 + 0.04 = 0.5.
-            double reflectance = parameters.Altitude * 0.3 + parameters.Temperature * 0.5 + parameters.Humidity * 0.2;
+            double reflectance = parameters.CeilingReflectance * 0.3 + parameters.WallReflectance * 0.5 + parameters.FloorReflectance * 0.2;
 
             double utilisation;
             // The pieces join continuously at K = 0.6, 1, 2 and 3 (0.45, 0.53, 0.65, 0.73). Above

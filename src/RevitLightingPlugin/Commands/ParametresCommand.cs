@@ -69,7 +69,7 @@ namespace RevitLightingPlugin.Commands
 				LightingSession.SetSettings(settingsDialog.GetResult());
 				LightingSession.SetScale(settingsDialog.GetBaseValue());
 				LightingSession.SetRoomEntries(roomSettingsWindow.Results());
-				FileLogger.Info(Strings.ns(), Strings.nV() + selectedRooms.Count + Strings.nv() + Strings.nW() + settingsDialog.GetResult().Area + Strings.Gx());
+				FileLogger.Info(Strings.ns(), Strings.nV() + selectedRooms.Count + Strings.nv() + Strings.nW() + settingsDialog.GetResult().GridSpacing + Strings.Gx());
 				// Marked ready only after every session value above has been stored.
 				Application.SetCalculReady(true);
 				MessageDialog.ShowMessage(Strings.nw(), Strings.nX(), Strings.nx() + selectedRooms.Count + Strings.nY() + Strings.ny(), Strings.q());

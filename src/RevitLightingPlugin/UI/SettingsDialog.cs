@@ -35,20 +35,20 @@ namespace RevitLightingPlugin.UI
 
 		public SettingsDialog(Document document, LightingCalculator settings, double? scale)
 		{
-			// WithReflectance with the same margin is a plain copy; OnOk gives the copy its own
-			// Values list, so the original list is never changed.
-			result = settings != null ? settings.WithReflectance(settings.DesignMargin) : new LightingCalculator();
+			// WithMaintenanceFactor with the same factor is a plain copy; OnOk gives the copy its own
+			// WorkPlaneHeights list, so the original list is never changed.
+			result = settings != null ? settings.WithMaintenanceFactor(settings.MaintenanceFactor) : new LightingCalculator();
 			baseValue = scale ?? 1.0;
 
-			spacingBox = CreateTextBox(Format(result.Area));
-			heightsBox = CreateTextBox(string.Join("; ", (result.Values ?? new List<double>()).Select(Format)));
-			wallMarginBox = CreateTextBox(Format(result.Hours));
-			factorBox = CreateTextBox(Format(result.DesignMargin));
-			radiosityBox = CreateCheckBox("Radiosity (inter-reflections)", result.IsOutdoor);
-			patchBox = CreateTextBox(Format(result.Reserve));
-			ceilingBox = CreateTextBox(Format(result.Altitude));
-			wallsBox = CreateTextBox(Format(result.Temperature));
-			floorBox = CreateTextBox(Format(result.Humidity));
+			spacingBox = CreateTextBox(Format(result.GridSpacing));
+			heightsBox = CreateTextBox(string.Join("; ", (result.WorkPlaneHeights ?? new List<double>()).Select(Format)));
+			wallMarginBox = CreateTextBox(Format(result.WallMargin));
+			factorBox = CreateTextBox(Format(result.MaintenanceFactor));
+			radiosityBox = CreateCheckBox("Radiosity (inter-reflections)", result.UseRadiosity);
+			patchBox = CreateTextBox(Format(result.PatchSize));
+			ceilingBox = CreateTextBox(Format(result.CeilingReflectance));
+			wallsBox = CreateTextBox(Format(result.WallReflectance));
+			floorBox = CreateTextBox(Format(result.FloorReflectance));
 			controlBox = new ComboBox { Height = 26, Margin = new Thickness(0, 4, 0, 4), VerticalContentAlignment = VerticalAlignment.Center };
 			ThemeHelper.StyleComboBox(controlBox);
 			foreach (ControlKind kind in Enum.GetValues(typeof(ControlKind)))
@@ -59,7 +59,7 @@ namespace RevitLightingPlugin.UI
 			emergencyBox = CreateCheckBox("Emergency lighting", result.HasEmergency);
 			scaleBox = CreateTextBox(Format(baseValue));
 
-			patchBox.IsEnabled = result.IsOutdoor;
+			patchBox.IsEnabled = result.UseRadiosity;
 			radiosityBox.Checked += (s, e) => patchBox.IsEnabled = true;
 			radiosityBox.Unchecked += (s, e) => patchBox.IsEnabled = false;
 
@@ -111,7 +111,7 @@ namespace RevitLightingPlugin.UI
 			double factor = Read(factorBox, "Maintenance factor", v => v > 0 && v <= 1, "above 0 and at most 1", problems);
 			// The patch size is only used, and only editable, with radiosity on.
 			bool radiosity = radiosityBox.IsChecked == true;
-			double patch = radiosity ? Read(patchBox, "Radiosity patch size", v => v > 0, "above 0", problems) : result.Reserve;
+			double patch = radiosity ? Read(patchBox, "Radiosity patch size", v => v > 0, "above 0", problems) : result.PatchSize;
 			double ceiling = Read(ceilingBox, "Ceiling reflectance", v => v >= 0 && v <= 1, "between 0 and 1", problems);
 			double walls = Read(wallsBox, "Wall reflectance", v => v >= 0 && v <= 1, "between 0 and 1", problems);
 			double floor = Read(floorBox, "Floor reflectance", v => v >= 0 && v <= 1, "between 0 and 1", problems);
@@ -145,15 +145,15 @@ namespace RevitLightingPlugin.UI
 				return;
 			}
 
-			result.Area = spacing;
-			result.Values = heights;
-			result.Hours = wallMargin;
-			result.DesignMargin = factor;
-			result.IsOutdoor = radiosity;
-			result.Reserve = patch;
-			result.Altitude = ceiling;
-			result.Temperature = walls;
-			result.Humidity = floor;
+			result.GridSpacing = spacing;
+			result.WorkPlaneHeights = heights;
+			result.WallMargin = wallMargin;
+			result.MaintenanceFactor = factor;
+			result.UseRadiosity = radiosity;
+			result.PatchSize = patch;
+			result.CeilingReflectance = ceiling;
+			result.WallReflectance = walls;
+			result.FloorReflectance = floor;
 			result.Control = (ControlKind)controlBox.SelectedItem;
 			result.HasEmergency = emergencyBox.IsChecked == true;
 			baseValue = scale;
