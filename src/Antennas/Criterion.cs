@@ -14,11 +14,11 @@ namespace Antennas
         public double Illuminance() { return this.illuminance; }
         public void Illuminance(double value) { this.illuminance = value; }
 
-        public double TargetIlluminance() { return this.targetIlluminance; }
-        public void TargetIlluminance(double value) { this.targetIlluminance = value; }
-
         public double MinimumIlluminance() { return this.minimumIlluminance; }
         public void MinimumIlluminance(double value) { this.minimumIlluminance = value; }
+
+        public double MaximumIlluminance() { return this.maximumIlluminance; }
+        public void MaximumIlluminance(double value) { this.maximumIlluminance = value; }
 
         public double Uniformity() { return this.uniformity; }
         public void Uniformity(double value) { this.uniformity = value; }
@@ -40,8 +40,8 @@ namespace Antennas
 
         private double height;
         private double illuminance;
-        private double targetIlluminance;
         private double minimumIlluminance;
+        private double maximumIlluminance;
         private double uniformity;
         private double uniformityRatio;
         private string diagramPath;

@@ -356,11 +356,11 @@ namespace Antennas
 
             AddStatCell(statsGrid, 0, 0, "平均照度", $"{result.AverageIlluminance():F1} 尺燭光");
             AddStatCell(statsGrid, 1, 0, "平均光通量", $"{result.Illuminance():F1} 流明");
-            AddStatCell(statsGrid, 2, 0, "最大照度", $"{result.MinimumIlluminance():F1}");
+            AddStatCell(statsGrid, 2, 0, "最大照度", $"{result.MaximumIlluminance():F1}");
             AddStatCell(statsGrid, 3, 0, "分析點數", result.Criteria().Count.ToString());
 
             AddStatCell(statsGrid, 0, 1, "實際採樣點", $"{result.LuminaireCount()}");
-            AddStatCell(statsGrid, 1, 1, "最小照度", $"{result.TargetIlluminance():F1}");
+            AddStatCell(statsGrid, 1, 1, "最小照度", $"{result.MinimumIlluminance():F1}");
             AddStatCell(statsGrid, 2, 1, "光通量密度", $"{result.PowerDensity():F2} 流明/平方米");
             AddStatCell(statsGrid, 3, 1, "發光效率", $"{result.TotalPower():F1} lm/W");
 

@@ -5,8 +5,7 @@ namespace Antennas
 {
     /// <summary>
     /// One checked room, built by LightingCalculationCommand: its values are those of the first
-    /// working-plane height. TargetIlluminance holds the grid minimum and MinimumIlluminance the
-    /// maximum, as the calculator writes them.
+    /// working-plane height.
     /// </summary>
     public class ReviewItem
     {
@@ -55,11 +54,11 @@ namespace Antennas
         public double AverageIlluminance() { return this.averageIlluminance; }
         public void AverageIlluminance(double value) { this.averageIlluminance = value; }
 
-        public double TargetIlluminance() { return this.targetIlluminance; }
-        public void TargetIlluminance(double value) { this.targetIlluminance = value; }
-
         public double MinimumIlluminance() { return this.minimumIlluminance; }
         public void MinimumIlluminance(double value) { this.minimumIlluminance = value; }
+
+        public double MaximumIlluminance() { return this.maximumIlluminance; }
+        public void MaximumIlluminance(double value) { this.maximumIlluminance = value; }
 
         public double Uniformity() { return this.uniformity; }
         public void Uniformity(double value) { this.uniformity = value; }
@@ -130,8 +129,8 @@ namespace Antennas
         private double effectiveFactor;
         private double illuminance;
         private double averageIlluminance;
-        private double targetIlluminance;
         private double minimumIlluminance;
+        private double maximumIlluminance;
         private double uniformity;
         private double uniformityRatio;
         private double requiredIlluminance;

@@ -63,8 +63,8 @@ namespace RevitLightingPlugin.Tests
                 var c = new Criterion();
                 c.Height(h);
                 c.Illuminance(lux);
-                c.TargetIlluminance(lux);
                 c.MinimumIlluminance(lux);
+                c.MaximumIlluminance(lux);
                 c.Uniformity(uniformity);
                 c.UniformityRatio(1);
                 c.DiagramPath(RoomDiagramRenderer.RenderRoomDiagram(room, points, required, tmp[$"d{name}{h}.png"]));

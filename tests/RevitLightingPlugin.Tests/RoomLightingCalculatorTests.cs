@@ -233,8 +233,8 @@ namespace RevitLightingPlugin.Tests
                 if (near.Count >= 4) local = Math.Min(local, expected[i] / near.Average(j => expected[j]));
             }
             Assert.Equal(avg, s.AverageIlluminance(), 6);
-            Assert.Equal(expected.Min(), s.TargetIlluminance(), 6);
-            Assert.Equal(expected.Max(), s.MinimumIlluminance(), 6);
+            Assert.Equal(expected.Min(), s.MinimumIlluminance(), 6);
+            Assert.Equal(expected.Max(), s.MaximumIlluminance(), 6);
             Assert.Equal(expected.Min() / avg, s.UniformityRatio(), 9);
             Assert.Equal(local, s.LocalUniformity(), 9);
             Assert.True(local < 1);

@@ -217,8 +217,8 @@ namespace App.Folders
 									Criterion criterion = new Criterion();
 									criterion.Height(height);
 									criterion.Illuminance(summary.AverageIlluminance());
-									criterion.TargetIlluminance(summary.TargetIlluminance());
 									criterion.MinimumIlluminance(summary.MinimumIlluminance());
+									criterion.MaximumIlluminance(summary.MaximumIlluminance());
 									criterion.Uniformity(summary.LocalUniformity());
 									criterion.UniformityRatio(summary.UniformityRatio());
 									criterion.DiagramPath(diagramPath);
@@ -277,8 +277,8 @@ namespace App.Folders
 							{
 								Criterion firstCriterion = item.Criteria()[0];
 								item.Illuminance(firstCriterion.Illuminance());
-								item.TargetIlluminance(firstCriterion.TargetIlluminance());
 								item.MinimumIlluminance(firstCriterion.MinimumIlluminance());
+								item.MaximumIlluminance(firstCriterion.MaximumIlluminance());
 								item.Uniformity(firstCriterion.Uniformity());
 								item.UniformityRatio(firstCriterion.UniformityRatio());
 								item.HeatmapPath(firstCriterion.HeatmapPath());

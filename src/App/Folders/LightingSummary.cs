@@ -18,8 +18,6 @@ namespace App.Folders
 
         public double AreaWidth { get; set; }
 
-        public double MaximumIlluminance { get; set; }
-
         /// <summary>
         /// Nullable, so "no reference value" (null) stays distinct from a reference value of zero.
         /// </summary>
@@ -78,14 +76,11 @@ namespace App.Folders
         public List<SampleMetrics> Samples() { return this.samples; }
         public void Samples(List<SampleMetrics> value) { this.samples = value; }
 
-        /// <summary>
-        /// The calculator writes the grid minimum here, and the maximum into MinimumIlluminance.
-        /// </summary>
-        public double TargetIlluminance() { return this.targetIlluminance; }
-        public void TargetIlluminance(double value) { this.targetIlluminance = value; }
-
         public double MinimumIlluminance() { return this.minimumIlluminance; }
         public void MinimumIlluminance(double value) { this.minimumIlluminance = value; }
+
+        public double MaximumIlluminance() { return this.maximumIlluminance; }
+        public void MaximumIlluminance(double value) { this.maximumIlluminance = value; }
 
         /// <summary>
         /// Samples, Luminaires and MeasurePoints are initialised here, so a new summary starts with
@@ -108,7 +103,7 @@ namespace App.Folders
         private double? glareRating;
         private string notes;
         private List<SampleMetrics> samples = new List<SampleMetrics>();
-        private double targetIlluminance;
         private double minimumIlluminance;
+        private double maximumIlluminance;
     }
 }

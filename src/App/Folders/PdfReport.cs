@@ -545,8 +545,8 @@ namespace App.Folders
                     this.AddCheckRow(table5, Strings.bx(), criterion.Illuminance().ToString(Strings.br()) + Strings.bY(), Status(criterion.Illuminance() >= room.RequiredIlluminance()));
                     // These two rows only report values and always pass, unless Status blanks
                     // them.
-                    this.AddCheckRow(table5, Strings.jv(), criterion.TargetIlluminance().ToString(Strings.br()) + Strings.bY(), Status(true));
-                    this.AddCheckRow(table5, Strings.jW(), criterion.MinimumIlluminance().ToString(Strings.br()) + Strings.bY(), Status(true));
+                    this.AddCheckRow(table5, Strings.jv(), criterion.MinimumIlluminance().ToString(Strings.br()) + Strings.bY(), Status(true));
+                    this.AddCheckRow(table5, Strings.jW(), criterion.MaximumIlluminance().ToString(Strings.br()) + Strings.bY(), Status(true));
                     this.AddCheckRow(table5, Strings.jw(), criterion.Uniformity().ToString(Strings.aP()), Status(criterion.Uniformity() >= room.RequiredUniformity()));
                     // The 0.6 limit is fixed here, while uniformity is checked against room.RequiredUniformity() in
                     // the row above.
@@ -565,8 +565,8 @@ namespace App.Folders
                 table5.AddCell(CreateHeaderCell(Strings.jD()));
 
                 this.AddCheckRow(table5, Strings.bx(), room.Illuminance().ToString(Strings.br()) + Strings.bY(), (bool?)(room.Illuminance() >= room.RequiredIlluminance()));
-                this.AddCheckRow(table5, Strings.jv(), room.TargetIlluminance().ToString(Strings.br()) + Strings.bY(), (bool?)true);
-                this.AddCheckRow(table5, Strings.jW(), room.MinimumIlluminance().ToString(Strings.br()) + Strings.bY(), (bool?)true);
+                this.AddCheckRow(table5, Strings.jv(), room.MinimumIlluminance().ToString(Strings.br()) + Strings.bY(), (bool?)true);
+                this.AddCheckRow(table5, Strings.jW(), room.MaximumIlluminance().ToString(Strings.br()) + Strings.bY(), (bool?)true);
                 this.AddCheckRow(table5, Strings.jw(), room.Uniformity().ToString(Strings.aP()), (bool?)(room.Uniformity() >= room.RequiredUniformity()));
                 this.AddCheckRow(table5, Strings.jX(), room.UniformityRatio().ToString(Strings.aP()), (bool?)(room.UniformityRatio() >= 0.6));
                 document.Add(table5);

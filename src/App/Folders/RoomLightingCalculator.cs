@@ -140,14 +140,14 @@ namespace App.Folders
             if (result.MeasurePoints().Count > 0)
             {
                 result.AverageIlluminance(result.MeasurePoints().Average(p => p.Lux()));
-                result.TargetIlluminance(result.MeasurePoints().Min(p => p.Lux()));
-                result.MinimumIlluminance(result.MeasurePoints().Max(p => p.Lux()));
+                result.MinimumIlluminance(result.MeasurePoints().Min(p => p.Lux()));
+                result.MaximumIlluminance(result.MeasurePoints().Max(p => p.Lux()));
                 // Uo is the minimum divided by the average, using the values stored just above.
                 // Example: 300 / 500 = 0.6. Points that no luminaire lights give 0.
-                result.UniformityRatio(result.AverageIlluminance() > 0 ? result.TargetIlluminance() / result.AverageIlluminance() : 0);
+                result.UniformityRatio(result.AverageIlluminance() > 0 ? result.MinimumIlluminance() / result.AverageIlluminance() : 0);
                 result.LocalUniformity(CalculateUniformity(result.MeasurePoints(), gridSpacing));
 
-                FileLogger.Info(LogCategory, $"Eclairement moyen: {result.AverageIlluminance():F0} lx, min: {result.TargetIlluminance():F0} lx, max: {result.MinimumIlluminance():F0} lx, Uo: {result.UniformityRatio():F2}, Ud: {result.LocalUniformity():F2}");
+                FileLogger.Info(LogCategory, $"Eclairement moyen: {result.AverageIlluminance():F0} lx, min: {result.MinimumIlluminance():F0} lx, max: {result.MaximumIlluminance():F0} lx, Uo: {result.UniformityRatio():F2}, Ud: {result.LocalUniformity():F2}");
             }
             else
             {
