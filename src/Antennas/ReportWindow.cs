@@ -436,7 +436,7 @@ namespace Antennas
                     var stepColor = step.IsCompliant() ? ThemeHelper.SuccessGreen : ThemeHelper.DangerRed;
                     TextBlock stepText = new TextBlock
                     {
-                        Text = $"  指標 {step.Height():F1}: 照度={step.Illuminance():F1}, CU={step.Uniformity():F2}, 面積={result.CellArea():F1}",
+                        Text = $"  指標 {step.Height():F1}: 照度={step.Illuminance():F1}, CU={step.Uniformity():F2}, 面積={result.GridSpacing():F1}",
                         Margin = new Thickness(10, 2, 0, 2),
                         FontSize = 11,
                         Foreground = new SolidColorBrush(stepColor)

@@ -39,11 +39,11 @@ namespace Antennas
         public double RoomHeight() { return this.roomHeight; }
         public void RoomHeight(double value) { this.roomHeight = value; }
 
-        public double CellArea() { return this.cellArea; }
-        public void CellArea(double value) { this.cellArea = value; }
+        public double GridSpacing() { return this.gridSpacing; }
+        public void GridSpacing(double value) { this.gridSpacing = value; }
 
-        public double Hours() { return this.hours; }
-        public void Hours(double value) { this.hours = value; }
+        public double WallMargin() { return this.wallMargin; }
+        public void WallMargin(double value) { this.wallMargin = value; }
 
         public double EffectiveFactor() { return this.effectiveFactor; }
         public void EffectiveFactor(double value) { this.effectiveFactor = value; }
@@ -124,8 +124,8 @@ namespace Antennas
         private string glareNote;
         private double roomArea;
         private double roomHeight;
-        private double cellArea;
-        private double hours;
+        private double gridSpacing;
+        private double wallMargin;
         private double effectiveFactor;
         private double illuminance;
         private double averageIlluminance;

@@ -51,7 +51,7 @@ namespace RevitLightingPlugin.Tests
             var item = new ReviewItem();
             item.RoomName(name);
             item.RoomNumber(number);
-            item.CellArea(1.0);
+            item.GridSpacing(1.0);
             item.RoomArea(20);
             item.RoomHeight(3);
             item.EffectiveFactor(0.9);

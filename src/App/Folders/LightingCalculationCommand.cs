@@ -152,8 +152,8 @@ namespace App.Folders
 							ReviewItem item = new ReviewItem();
 							item.RoomName(room.Name);
 							item.RoomNumber(room.Number);
-							item.CellArea(roomSettings.GridSpacing);
-							item.Hours(roomSettings.WallMargin);
+							item.GridSpacing(roomSettings.GridSpacing);
+							item.WallMargin(roomSettings.WallMargin);
 							item.EffectiveFactor(roomSettings.EffectiveFactor());
 							Parameter areaParameter = room.get_Parameter(BuiltInParameter.ROOM_AREA);
 							if (areaParameter != null && areaParameter.HasValue)

@@ -317,7 +317,7 @@ namespace App.Folders
 
             // Levels are de-duplicated and sorted. With no rooms, no row is added. With one value,
             // that value is shown instead of a range.
-            var levels = rooms.Select(r => r.Hours()).Distinct().OrderBy(v => v).ToList();
+            var levels = rooms.Select(r => r.WallMargin()).Distinct().OrderBy(v => v).ToList();
             if (levels.Count == 1)
                 this.AddValueRow(overview, Strings.ja(), levels[0].ToString(Strings.aP()) + Strings.Fd());
             else if (levels.Count > 1)
@@ -424,7 +424,7 @@ namespace App.Folders
                 // Each criterion gets two pages, one per image, each with a fresh section title.
                 document.NewPage();
                 this.AddSectionTitle(Strings.jj());
-                document.Add(new Paragraph(room.RoomName() + Strings.jK() + speedDisplay + Strings.jk() + room.CellArea().ToString(Strings.aP()) + Strings.jL(), normalFont));
+                document.Add(new Paragraph(room.RoomName() + Strings.jK() + speedDisplay + Strings.jk() + room.GridSpacing().ToString(Strings.aP()) + Strings.jL(), normalFont));
 
                 // A missing path or file prints a note instead of the image. The catch below does
                 // the same for an image that cannot be loaded, so one bad image does not stop the
@@ -482,8 +482,8 @@ namespace App.Folders
 
             this.AddValueRow(table2, Strings.bX(), room.RoomArea().ToString(Strings.aP()) + Strings.bq());
             this.AddValueRow(table2, Strings.jQ(), room.RoomHeight().ToString(Strings.aP()) + Strings.Fd());
-            if (room.Hours() > 0)
-                this.AddValueRow(table2, Strings.jq(), room.Hours().ToString(Strings.aP()) + Strings.Fd());
+            if (room.WallMargin() > 0)
+                this.AddValueRow(table2, Strings.jq(), room.WallMargin().ToString(Strings.aP()) + Strings.Fd());
 
             // A null k() is replaced by p() before the Jr pattern is stripped.
             string expression = Regex.Replace(room.ActivityName() ?? Strings.p(), Strings.jR(), Strings.p());
@@ -525,9 +525,9 @@ namespace App.Folders
                     string speedDisplay = criterion.Height() >= 0.01 ? criterion.Height().ToString(Strings.aP()) + Strings.Fd() : Strings.jJ();
                     document.Add(new Paragraph(Strings.jT() + speedDisplay, boldFont));
 
-                    if (room.Hours() > 0.001)
+                    if (room.WallMargin() > 0.001)
                     {
-                        document.Add(new Paragraph(Strings.jt() + room.Hours().ToString(Strings.aP()) + Strings.Fd(), normalFont) { SpacingAfter = 2 });
+                        document.Add(new Paragraph(Strings.jt() + room.WallMargin().ToString(Strings.aP()) + Strings.Fd(), normalFont) { SpacingAfter = 2 });
                     }
                     if (isZeroSpeed)
                     {
