@@ -40,8 +40,7 @@ namespace App.Folders
 				FileLogger.Info(Strings.Nt(), Strings.Nv() + document.Title);
 				FileLogger.Debug(Strings.Nt(), Strings.NW());
 				RoomSelectionDialog selectionDialog = new RoomSelectionDialog(document, null, null, null);
-				bool? flag = selectionDialog.ShowDialog();
-				if (flag != true)
+				if (selectionDialog.ShowDialog() != true)
 				{
 					FileLogger.Warning(Strings.Nt(), Strings.Nw());
 					FileLogger.LogValue(Strings.Nu(), Strings.NV(), Strings.NX());
@@ -63,21 +62,19 @@ namespace App.Folders
 
 				FileLogger.Debug(Strings.Nt(), Strings.NZ());
 				SettingsDialog settingsDialog = new SettingsDialog(document, null, null);
-				flag = settingsDialog.ShowDialog();
-				if (flag != true)
+				if (settingsDialog.ShowDialog() != true)
 				{
 					FileLogger.Warning(Strings.Nt(), Strings.Nz());
 					FileLogger.LogValue(Strings.Nu(), Strings.NV(), Strings.NX());
 					return Result.Cancelled;
 				}
 				LightingCalculator settings = settingsDialog.GetResult();
-				double baseValue = settingsDialog.GetBaseValue();
-				FileLogger.Info(Strings.Nt(), Strings.nA() + settings.GridSpacing + Strings.na() + string.Join(Strings.nB(), settings.WorkPlaneHeights) + Strings.nb() + baseValue.ToString(Strings.aP()));
+				double scale = settingsDialog.GetScale();
+				FileLogger.Info(Strings.Nt(), Strings.nA() + settings.GridSpacing + Strings.na() + string.Join(Strings.nB(), settings.WorkPlaneHeights) + Strings.nb() + scale.ToString(Strings.aP()));
 
 				FileLogger.Debug(Strings.Nt(), Strings.nC());
 				RoomSettingsWindow roomSettingsWindow = new RoomSettingsWindow(document, selectedRooms, null);
-				flag = roomSettingsWindow.ShowDialog();
-				if (flag != true)
+				if (roomSettingsWindow.ShowDialog() != true)
 				{
 					FileLogger.Warning(Strings.Nt(), Strings.nc());
 					FileLogger.LogValue(Strings.Nu(), Strings.NV(), Strings.NX());
@@ -116,8 +113,7 @@ namespace App.Folders
 							planId = roomViews[room.Id].PlanId();
 							viewId = roomViews[room.Id].ViewId();
 						}
-						ExportResult exportResult = exporter.ExportRoomWithViews(room, planId, viewId);
-						exportsByRoom[room.Id] = exportResult;
+						exportsByRoom[room.Id] = exporter.ExportRoomWithViews(room, planId, viewId);
 					}
 					FileLogger.WriteSection(Strings.lr());
 					FileLogger.Info(Strings.Nt(), Strings.nG() + selectedRooms.Count + Strings.nd());

@@ -232,7 +232,7 @@ namespace App.Folders
             LogInfo($"Plan de travail: Z sol {roomBb.Min.Z:F2}ft + {workPlaneOffset:F2}ft = {roomBb.Min.Z + workPlaneOffset:F2}ft ({(roomBb.Min.Z + workPlaneOffset) * 0.3048:F2}m)");
             LogInfo($"Pas de grille: {gridSpacing:F2}ft ({gridSpacing * 0.3048:F2}m)");
 
-            // Hours() is taken in metres as the margin kept from each wall.
+            // WallMargin is taken in metres as the margin kept from each wall.
             double wallOffset = parameters.WallMargin * 3.28084;
             LogInfo($"Marge aux murs: {wallOffset:F2}ft ({parameters.WallMargin:F2}m)");
             LogInfo($"Nombre de luminaires: {lights.Count}");

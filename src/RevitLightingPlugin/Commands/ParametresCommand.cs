@@ -27,8 +27,7 @@ namespace RevitLightingPlugin.Commands
 				// Each dialog is pre-filled from the session, so running the command again edits
 				// the earlier choices.
 				RoomSelectionDialog selectionDialog = new RoomSelectionDialog(document, LightingSession.GetRooms(), LightingSession.GetActivityTypes(), LightingSession.GetSettings());
-				bool? flag = selectionDialog.ShowDialog();
-				if (flag != true)
+				if (selectionDialog.ShowDialog() != true)
 				{
 					FileLogger.Warning(Strings.ns(), Strings.nt());
 					return Result.Cancelled;
@@ -43,20 +42,18 @@ namespace RevitLightingPlugin.Commands
 				}
 
 				SettingsDialog settingsDialog = new SettingsDialog(document, LightingSession.GetSettings(), LightingSession.GetScale());
-				flag = settingsDialog.ShowDialog();
-				if (flag != true)
+				if (settingsDialog.ShowDialog() != true)
 				{
 					FileLogger.Warning(Strings.ns(), Strings.nU());
 					return Result.Cancelled;
 				}
-				// The settings result is tagged with the activity name and index chosen in the
+				// The settings result is tagged with the category name and index chosen in the
 				// room dialog.
-				settingsDialog.GetResult().Description = selectionDialog.SelectedActivityName();
-				settingsDialog.GetResult().Stage = selectionDialog.SelectedActivityIndex();
+				settingsDialog.GetResult().Description = selectionDialog.SelectedCategoryName();
+				settingsDialog.GetResult().Stage = selectionDialog.SelectedCategoryIndex();
 
 				RoomSettingsWindow roomSettingsWindow = new RoomSettingsWindow(document, selectedRooms, LightingSession.GetRoomEntries());
-				flag = roomSettingsWindow.ShowDialog();
-				if (flag != true)
+				if (roomSettingsWindow.ShowDialog() != true)
 				{
 					FileLogger.Warning(Strings.ns(), Strings.nu());
 					return Result.Cancelled;
@@ -67,7 +64,7 @@ namespace RevitLightingPlugin.Commands
 				LightingSession.SetRooms(selectedRooms);
 				LightingSession.SetActivityTypes(selectedActivities);
 				LightingSession.SetSettings(settingsDialog.GetResult());
-				LightingSession.SetScale(settingsDialog.GetBaseValue());
+				LightingSession.SetScale(settingsDialog.GetScale());
 				LightingSession.SetRoomEntries(roomSettingsWindow.Results());
 				FileLogger.Info(Strings.ns(), Strings.nV() + selectedRooms.Count + Strings.nv() + Strings.nW() + settingsDialog.GetResult().GridSpacing + Strings.Gx());
 				// Marked ready only after every session value above has been stored.

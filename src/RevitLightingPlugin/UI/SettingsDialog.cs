@@ -18,7 +18,7 @@ namespace RevitLightingPlugin.UI
 	public class SettingsDialog : Window
 	{
 		private readonly LightingCalculator result;
-		private double baseValue;
+		private double scale;
 
 		private readonly TextBox spacingBox;
 		private readonly TextBox heightsBox;
@@ -38,7 +38,7 @@ namespace RevitLightingPlugin.UI
 			// WithMaintenanceFactor with the same factor is a plain copy; OnOk gives the copy its own
 			// WorkPlaneHeights list, so the original list is never changed.
 			result = settings != null ? settings.WithMaintenanceFactor(settings.MaintenanceFactor) : new LightingCalculator();
-			baseValue = scale ?? 1.0;
+			this.scale = scale ?? 1.0;
 
 			spacingBox = CreateTextBox(Format(result.GridSpacing));
 			heightsBox = CreateTextBox(string.Join("; ", (result.WorkPlaneHeights ?? new List<double>()).Select(Format)));
@@ -57,7 +57,7 @@ namespace RevitLightingPlugin.UI
 			}
 			controlBox.SelectedItem = result.Control;
 			emergencyBox = CreateCheckBox("Emergency lighting", result.HasEmergency);
-			scaleBox = CreateTextBox(Format(baseValue));
+			scaleBox = CreateTextBox(Format(this.scale));
 
 			patchBox.IsEnabled = result.UseRadiosity;
 			radiosityBox.Checked += (s, e) => patchBox.IsEnabled = true;
@@ -73,9 +73,9 @@ namespace RevitLightingPlugin.UI
 		}
 
 		/// <summary>The scale; 1.0 when none was given.</summary>
-		public double GetBaseValue()
+		public double GetScale()
 		{
-			return baseValue;
+			return scale;
 		}
 
 		private void BuildLayout(Document document)
@@ -156,7 +156,7 @@ namespace RevitLightingPlugin.UI
 			result.FloorReflectance = floor;
 			result.Control = (ControlKind)controlBox.SelectedItem;
 			result.HasEmergency = emergencyBox.IsChecked == true;
-			baseValue = scale;
+			this.scale = scale;
 			DialogResult = true;
 		}
 
