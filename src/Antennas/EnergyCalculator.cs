@@ -70,33 +70,33 @@ namespace Antennas
         /// Calcule la consommation et la densité énergétique
         /// </summary>
         public static LightingResult Calculate(
-            double dureeUtilisation,
+            double totalPower,
             double surface,
-            LightingCalculator param)
+            LightingCalculator settings)
         {
-            // A null param counts as stage 0, and negative stages are clamped to 0 before the cast
+            // A null settings counts as stage 0, and negative stages are clamped to 0 before the cast
             // to PowerClass.
-            int stage = Math.Max(0, param?.Stage ?? 0);
-            ControlKind control = param?.Control ?? ControlKind.Standard;
+            int stage = Math.Max(0, settings?.Stage ?? 0);
+            ControlKind control = settings?.Control ?? ControlKind.Standard;
             PowerProfile profile = GetPowerProfile((PowerClass)stage);
             double dimmingFactor = GetDimmingCurve(GetControlFactor(control), profile.MinDimming);
-            double state = param?.EffectiveFactor() ?? 0.8;
+            double effectiveFactor = settings?.EffectiveFactor() ?? 0.8;
             // With emergency on, the factor is the average of 1 and the effective factor. The
             // default 0.8 gives 0.9.
-            double refFactor = param?.HasEmergency == true ? (1.0 + state) / 2.0 : 1.0;
-            // Both wattages are scaled by the same dimming factor. Example: default profile with
-            // the default control factor 1 gives a curve of 1+0.2-0.2 = 1. Then 1000 h gives
+            double emergencyFactor = settings?.HasEmergency == true ? (1.0 + effectiveFactor) / 2.0 : 1.0;
+            // Both hour figures are scaled by the same dimming factor. Example: default profile with
+            // the default control factor 1 gives a curve of 1+0.2-0.2 = 1. Then 1000 W gives
             // 1000*(2250+250)/1000 = 2500, or 2250 with emergency at 0.9.
-            double consumption = dureeUtilisation * refFactor * (profile.MaxWatts * dimmingFactor * 1d + profile.MinWatts * dimmingFactor) / 1000;
+            double consumption = totalPower * emergencyFactor * (profile.DaytimeHours * dimmingFactor + profile.NightHours * dimmingFactor) / 1000;
 
             return new LightingResult
             {
                 ProfileName = profile.Name,
-                Description = GetTypeLabel(control) + (param?.HasEmergency == true ? " + état initial" : string.Empty),
-                MaxWatts = profile.MaxWatts,
-                MinWatts = profile.MinWatts,
+                Description = GetTypeLabel(control) + (settings?.HasEmergency == true ? " + état initial" : string.Empty),
+                DaytimeHours = profile.DaytimeHours,
+                NightHours = profile.NightHours,
                 DimmingFactor = dimmingFactor,
-                EmergencyFactor = refFactor,
+                EmergencyFactor = emergencyFactor,
                 MaintenanceFactor = 1.0,
                 EnergyConsumption = consumption,
                 EnergyDensity = surface > 0 ? consumption / surface : 0
@@ -106,15 +106,15 @@ namespace Antennas
         private struct PowerProfile
         {
             public string Name;
-            public double MaxWatts;
-            public double MinWatts;
+            public double DaytimeHours;
+            public double NightHours;
             public double MinDimming;
 
-            public PowerProfile(string name, double maxWatts, double minWatts, double minDimming)
+            public PowerProfile(string name, double daytimeHours, double nightHours, double minDimming)
             {
                 Name = name;
-                MaxWatts = maxWatts;
-                MinWatts = minWatts;
+                DaytimeHours = daytimeHours;
+                NightHours = nightHours;
                 MinDimming = minDimming;
             }
         }

@@ -33,11 +33,9 @@ namespace Antennas
         public ScanResult ScanFiles()
         {
             ProjectData settings = FolderSettings.GetInstance().GetSettings();
-            var newResult = new ScanResult();
+            var result = new ScanResult();
             
-            newResult.ScanTime(System.DateTime.Now.ToString(Localization.Strings.eE()));
-
-            var result = newResult;
+            result.ScanTime(System.DateTime.Now.ToString(Localization.Strings.eE()));
 
             // One step per configured folder, so progress reaches total even when some folders are
             // missing.

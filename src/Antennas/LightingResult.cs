@@ -9,9 +9,9 @@ namespace Antennas
 
         public string Description { get; set; }
 
-        public double MaxWatts { get; set; }
+        public double DaytimeHours { get; set; }
 
-        public double MinWatts { get; set; }
+        public double NightHours { get; set; }
 
         public double DimmingFactor { get; set; }
 

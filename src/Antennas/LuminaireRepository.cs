@@ -111,7 +111,7 @@ namespace Antennas
             };
 
             // Seeded fittings have no Revit family or IES file; both paths are empty strings.
-            var luminaireInfoList = luminaires.Select(l => new LuminaireInfo
+            return luminaires.Select(l => new LuminaireInfo
             {
                 Id = idCounter++,
                 Fabricant = l.Fab,
@@ -127,8 +127,6 @@ namespace Antennas
                 CategorieUsage = l.Cat,
                 IndiceProtection = l.IP
             }).ToList();
-
-            return luminaireInfoList;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace Antennas
 			StackPanel body = new StackPanel { Margin = new Thickness(20, 6, 20, 0) };
 			ThemeHelper.ApplyTextForeground(body);
 			body.Children.Add(BuildFolderSection("Primary folders", primaryList, path => FolderSettings.GetInstance().AddDirectory(path), path => FolderSettings.GetInstance().RemoveDirectory(path)));
-			body.Children.Add(BuildFolderSection("Secondary folders", secondaryList, path => FolderSettings.GetInstance().AddExcludedDirectory(path), path => FolderSettings.GetInstance().RemoveExcludedDirectory(path)));
+			body.Children.Add(BuildFolderSection("Secondary folders", secondaryList, path => FolderSettings.GetInstance().AddSecondaryDirectory(path), path => FolderSettings.GetInstance().RemoveSecondaryDirectory(path)));
 			ThemeHelper.StyleCheckBox(matchBox);
 			matchBox.Click += (s, e) =>
 			{

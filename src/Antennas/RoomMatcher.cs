@@ -9,24 +9,19 @@ namespace Antennas
 	{
 		public static Dictionary<string, string> MatchFiles(List<string> sources, List<string> targets)
 		{
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			using (List<string>.Enumerator enumerator = sources.GetEnumerator())
+			Dictionary<string, string> matches = new Dictionary<string, string>();
+			foreach (string source in sources)
 			{
-				while (enumerator.MoveNext())
+				string sourceName = Normalize(Path.GetFileNameWithoutExtension(source));
+				// The first target that passes IsSimilar wins, not the closest one. A repeated
+				// source path overwrites its earlier entry.
+				string match = targets.FirstOrDefault(candidate => IsSimilar(sourceName, Normalize(Path.GetFileNameWithoutExtension(candidate))));
+				if (match != null)
 				{
-					string text = enumerator.Current;
-					string text2 = Path.GetFileNameWithoutExtension(text);
-					text2 = Normalize(text2);
-					// The first target that passes IsSimilar wins, not the closest one. A repeated
-					// source path overwrites its earlier entry.
-					string text3 = targets.FirstOrDefault((string candidate) => IsSimilar(text2, Normalize(Path.GetFileNameWithoutExtension(candidate))));
-					if (text3 != null)
-					{
-						dictionary[text] = text3;
-					}
+					matches[source] = match;
 				}
 			}
-			return dictionary;
+			return matches;
 		}
 
 		private static string Normalize(string value)
@@ -52,11 +47,11 @@ namespace Antennas
 			{
 				return true;
 			}
-			int num = LevenshteinDistance(first, second);
-			int num2 = Math.Max(first.Length, second.Length);
+			int distance = LevenshteinDistance(first, second);
+			int maxLength = Math.Max(first.Length, second.Length);
 			// Similarity is 1 minus distance over the longer length. For example, distance 2 over
 			// length 10 gives 0.8, which just passes.
-			return 1.0 - (double)num / (double)num2 >= 0.8;
+			return 1.0 - (double)distance / maxLength >= 0.8;
 		}
 
 		/// <summary>
@@ -65,44 +60,42 @@ namespace Antennas
 		/// </summary>
 		private static int LevenshteinDistance(string first, string second)
 		{
-			int[,] array = new int[first.Length + 1, second.Length + 1];
+			int[,] distances = new int[first.Length + 1, second.Length + 1];
 			for (int i = 0; i <= first.Length; i++)
 			{
-				array[i, 0] = i;
+				distances[i, 0] = i;
 			}
 			for (int j = 0; j <= second.Length; j++)
 			{
-				array[0, j] = j;
+				distances[0, j] = j;
 			}
 			for (int k = 1; k <= second.Length; k++)
 			{
 				for (int l = 1; l <= first.Length; l++)
 				{
-					int num = ((first[l - 1] != second[k - 1]) ? 1 : 0);
-					array[l, k] = Math.Min(Math.Min(array[l - 1, k] + 1, array[l, k - 1] + 1), array[l - 1, k - 1] + num);
+					int cost = ((first[l - 1] != second[k - 1]) ? 1 : 0);
+					distances[l, k] = Math.Min(Math.Min(distances[l - 1, k] + 1, distances[l, k - 1] + 1), distances[l - 1, k - 1] + cost);
 				}
 			}
-			return array[first.Length, second.Length];
+			return distances[first.Length, second.Length];
 		}
 
 		public static string FindBestMatch(string source, List<string> candidates)
 		{
-			string name = Path.GetFileNameWithoutExtension(source);
-			string text = Normalize(name);
+			string sourceName = Normalize(Path.GetFileNameWithoutExtension(source));
 			string result = null;
-			double num = 0.0;
+			double bestSimilarity = 0.0;
 			foreach (string candidate in candidates)
 			{
-				string name2 = Path.GetFileNameWithoutExtension(candidate);
-				name2 = Normalize(name2);
-				int num2 = LevenshteinDistance(text, name2);
-				int num3 = Math.Max(text.Length, name2.Length);
-				double num4 = 1.0 - (double)num2 / (double)num3;
+				string candidateName = Normalize(Path.GetFileNameWithoutExtension(candidate));
+				int distance = LevenshteinDistance(sourceName, candidateName);
+				int maxLength = Math.Max(sourceName.Length, candidateName.Length);
+				double similarity = 1.0 - (double)distance / maxLength;
 				// Strict > keeps the earliest candidate on a tie. If nothing reaches 0.8, null is
 				// returned.
-				if (num4 > num && num4 >= 0.8)
+				if (similarity > bestSimilarity && similarity >= 0.8)
 				{
-					num = num4;
+					bestSimilarity = similarity;
 					result = candidate;
 				}
 			}

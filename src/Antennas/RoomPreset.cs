@@ -68,9 +68,7 @@ namespace Antennas
 		{
 			// Each key is also its preset's description, so a hit returns a preset described by
 			// its own key.
-			Dictionary<string, RoomPreset> dictionary = new Dictionary<string, RoomPreset>();
-			Dictionary<string, RoomPreset> dictionary2 = dictionary;
-			string key = Localization.Strings.dS();
+			Dictionary<string, RoomPreset> presets = new Dictionary<string, RoomPreset>();
 			RoomPreset preset = new RoomPreset();
 			preset.SetPresetName(Localization.Strings.cp());
 			preset.SetDescription(Localization.Strings.dS());
@@ -79,68 +77,55 @@ namespace Antennas
 			preset.SetIlluminance(500.0);
 			preset.SetRatio(0.6);
 			// Add throws if two localized keys are equal, so all seven keys must stay distinct.
-			dictionary2.Add(key, preset);
-			Dictionary<string, RoomPreset> dictionary3 = dictionary;
-			string key2 = Localization.Strings.ds();
+			presets.Add(Localization.Strings.dS(), preset);
 			RoomPreset preset2 = new RoomPreset();
 			preset2.SetPresetName(Localization.Strings.cp());
 			preset2.SetDescription(Localization.Strings.ds());
 			preset2.SetIlluminance(500.0);
 			preset2.SetRatio(0.6);
-			dictionary3.Add(key2, preset2);
-			Dictionary<string, RoomPreset> dictionary4 = dictionary;
-			string key3 = Localization.Strings.dT();
+			presets.Add(Localization.Strings.ds(), preset2);
 			RoomPreset preset3 = new RoomPreset();
 			preset3.SetPresetName(Localization.Strings.cp());
 			preset3.SetDescription(Localization.Strings.dT());
 			preset3.SetIlluminance(100.0);
 			preset3.SetRatio(0.4);
-			dictionary4.Add(key3, preset3);
-			Dictionary<string, RoomPreset> dictionary5 = dictionary;
-			string key4 = Localization.Strings.dt();
+			presets.Add(Localization.Strings.dT(), preset3);
 			RoomPreset preset4 = new RoomPreset();
 			preset4.SetPresetName(Localization.Strings.cp());
 			preset4.SetDescription(Localization.Strings.dt());
 			preset4.SetIlluminance(150.0);
 			preset4.SetRatio(0.4);
-			dictionary5.Add(key4, preset4);
-			Dictionary<string, RoomPreset> dictionary6 = dictionary;
-			string key5 = Localization.Strings.dU();
+			presets.Add(Localization.Strings.dt(), preset4);
 			RoomPreset preset5 = new RoomPreset();
 			preset5.SetPresetName(Localization.Strings.cp());
 			preset5.SetDescription(Localization.Strings.dU());
 			preset5.SetIlluminance(200.0);
 			preset5.SetRatio(0.4);
-			dictionary6.Add(key5, preset5);
-			Dictionary<string, RoomPreset> dictionary7 = dictionary;
-			string key6 = Localization.Strings.du();
+			presets.Add(Localization.Strings.dU(), preset5);
 			RoomPreset preset6 = new RoomPreset();
 			preset6.SetPresetName(Localization.Strings.cp());
 			preset6.SetDescription(Localization.Strings.du());
 			preset6.SetIlluminance(75.0);
 			preset6.SetRatio(0.4);
-			dictionary7.Add(key6, preset6);
-			Dictionary<string, RoomPreset> dictionary8 = dictionary;
-			string key7 = Localization.Strings.dV();
+			presets.Add(Localization.Strings.du(), preset6);
 			RoomPreset preset7 = new RoomPreset();
 			preset7.SetPresetName(Localization.Strings.cp());
 			preset7.SetDescription(Localization.Strings.dV());
 			preset7.SetIlluminance(200.0);
 			preset7.SetRatio(0.4);
-			dictionary8.Add(key7, preset7);
-			Dictionary<string, RoomPreset> dictionary9 = dictionary;
-			if (dictionary9.ContainsKey(activityKey))
+			presets.Add(Localization.Strings.dV(), preset7);
+			if (presets.ContainsKey(activityKey))
 			{
-				return dictionary9[activityKey];
+				return presets[activityKey];
 			}
 			// Unknown activities fall back to 300 and 0.4, the constructor defaults, and keep the
 			// caller's name and key.
-			RoomPreset preset8 = new RoomPreset();
-			preset8.SetPresetName(presetName);
-			preset8.SetDescription(activityKey);
-			preset8.SetIlluminance(300.0);
-			preset8.SetRatio(0.4);
-			return preset8;
+			RoomPreset fallback = new RoomPreset();
+			fallback.SetPresetName(presetName);
+			fallback.SetDescription(activityKey);
+			fallback.SetIlluminance(300.0);
+			fallback.SetRatio(0.4);
+			return fallback;
 		}
 	}
 }

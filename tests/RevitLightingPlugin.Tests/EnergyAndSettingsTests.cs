@@ -30,8 +30,8 @@ namespace RevitLightingPlugin.Tests
             var settings = new LightingCalculator { Stage = stage, Control = ControlKind.PlateeLongue };
             LightingResult r = EnergyCalculator.Calculate(200, 10, settings);
             Assert.Equal(name, r.ProfileName);
-            Assert.Equal(max, r.MaxWatts);
-            Assert.Equal(min, r.MinWatts);
+            Assert.Equal(max, r.DaytimeHours);
+            Assert.Equal(min, r.NightHours);
             Assert.Equal(dimming, r.DimmingFactor, 9);
             Assert.Equal(200 * (max + min) * dimming / 1000, r.EnergyConsumption, 9);
         }

@@ -110,13 +110,13 @@ namespace RevitLightingPlugin.Tests
             foreach (string path in new[] { dir, dir, missing, null })
             {
                 settings.AddDirectory(path);
-                settings.AddExcludedDirectory(path);
+                settings.AddSecondaryDirectory(path);
             }
             Assert.Equal(new[] { Home, dir }, OnDisk().Report.Headers);
             Assert.Equal(new[] { dir }, OnDisk().Report.Footers);
 
             settings.RemoveDirectory(dir);
-            settings.RemoveExcludedDirectory(dir);
+            settings.RemoveSecondaryDirectory(dir);
             settings.RemoveDirectory(missing);
             Assert.Equal(new[] { Home }, OnDisk().Report.Headers);
             Assert.Empty(OnDisk().Report.Footers);

@@ -12,8 +12,7 @@ namespace App.Folders
 	{
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
-			Result result = Result.Succeeded;
-			return result;
+			return Result.Succeeded;
 		}
 	}
 }

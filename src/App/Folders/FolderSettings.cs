@@ -19,7 +19,7 @@ namespace App.Folders
     /// </remarks>
     public class FolderSettings
     {
-        #region 1. 配置属性
+        #region 配置属性
         /// <summary>
         /// 单例实例
         /// </summary>
@@ -170,13 +170,13 @@ namespace App.Folders
         {
             // This is the same application-data folder the constructor creates, so this entry
             // exists on disk.
-            string defaultCacheFolder = Path.Combine(
+            string appDataFolder = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), 
                 Strings.EA()
             );
             
             var settings = new ProjectData();
-            settings.Report.Headers.Add(defaultCacheFolder);
+            settings.Report.Headers.Add(appDataFolder);
             
             string defaultFileServerFolder = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), 
@@ -274,12 +274,12 @@ namespace App.Folders
         }
 
         /// <summary>
-        /// 添加排除目录
+        /// 添加次要目录
         /// </summary>
         /// <param name="path">路径</param>
-        public void AddExcludedDirectory(string path)
+        public void AddSecondaryDirectory(string path)
         {
-            // Same rules as AddDirectory, applied to the excluded list.
+            // Same rules as AddDirectory, applied to the secondary list.
             if (!string.IsNullOrEmpty(path) && Directory.Exists(path))
             {
                 if (!_settings.Report.Footers.Contains(path))
@@ -291,10 +291,10 @@ namespace App.Folders
         }
 
         /// <summary>
-        /// 移除排除目录
+        /// 移除次要目录
         /// </summary>
         /// <param name="path">路径</param>
-        public void RemoveExcludedDirectory(string path)
+        public void RemoveSecondaryDirectory(string path)
         {
             if (_settings.Report.Footers.Contains(path))
             {

@@ -612,7 +612,7 @@ namespace App.Folders
 
             this.AddValueRow(resTable, Strings.Ka(), result.ProfileName);
             this.AddValueRow(resTable, Strings.KB(), result.Description);
-            this.AddValueRow(resTable, Strings.Kb(), result.MaxWatts.ToString(Strings.br()) + Strings.KC() + result.MinWatts.ToString(Strings.br()) + Strings.Kc());
+            this.AddValueRow(resTable, Strings.Kb(), result.DaytimeHours.ToString(Strings.br()) + Strings.KC() + result.NightHours.ToString(Strings.br()) + Strings.Kc());
             this.AddValueRow(resTable, Strings.KD(), result.DimmingFactor.ToString(Strings.aP()));
             this.AddValueRow(resTable, Strings.Kd(), result.EmergencyFactor.ToString(Strings.aP()));
             this.AddValueRow(resTable, Strings.KE(), result.MaintenanceFactor.ToString(Strings.aP()));
