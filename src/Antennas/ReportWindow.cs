@@ -405,7 +405,7 @@ namespace Antennas
                 {
                     TextBlock sampleText = new TextBlock
                     {
-                        Text = $"  點 {samplesToShow.IndexOf(sample) + 1}: {sample.YCoordinate} 尺燭光,  資訊: {sample.MaxLux},   CandelaPoint: X = {sample.Lux:F2}, Y = {sample.MinLux:F2}",
+                        Text = $"  點 {samplesToShow.IndexOf(sample) + 1}: {sample.Value} 尺燭光,  資訊: {sample.PositionZ},   CandelaPoint: X = {sample.PositionX:F2}, Y = {sample.PositionY:F2}",
                         Margin = new Thickness(10, 2, 0, 2),
                         FontSize = 11,
                         Foreground = new SolidColorBrush(ThemeHelper.TextPrimary)

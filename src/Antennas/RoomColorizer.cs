@@ -292,11 +292,11 @@ namespace Antennas
                 List<Autodesk.Revit.DB.Analysis.ValueAtPoint> values = new List<Autodesk.Revit.DB.Analysis.ValueAtPoint>();
                 foreach (SampleMetrics sample in samples)
                 {
-                    if (sample.AverageLux * normal.X + sample.UniformityRatio * normal.Y + sample.XCoordinate * normal.Z > -0.9)
+                    if (sample.NormalX * normal.X + sample.NormalY * normal.Y + sample.NormalZ * normal.Z > -0.9)
                     {
                         continue;
                     }
-                    XYZ samplePoint = new XYZ(sample.Lux, sample.MinLux, sample.MaxLux);
+                    XYZ samplePoint = new XYZ(sample.PositionX, sample.PositionY, sample.PositionZ);
                     // Only samples within 0.5 ft of the face plane are kept.
                     if (Math.Abs((samplePoint - face.Origin).DotProduct(normal)) > 0.5)
                     {
@@ -306,7 +306,7 @@ namespace Antennas
                     if (!(projection == null) && !(projection.Distance > 0.5))
                     {
                         points.Add(projection.UVPoint);
-                        values.Add(new Autodesk.Revit.DB.Analysis.ValueAtPoint(new List<double> { sample.YCoordinate }));
+                        values.Add(new Autodesk.Revit.DB.Analysis.ValueAtPoint(new List<double> { sample.Value }));
                     }
                 }
                 if (points.Count >= 3)

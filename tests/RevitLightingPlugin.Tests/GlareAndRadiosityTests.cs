@@ -12,7 +12,7 @@ namespace RevitLightingPlugin.Tests
     {
         private static LightSource Source(double x, double y, double z, bool circular = false) => new LightSource
         {
-            PositionX = x, PositionY = y, PositionZ = z, WidthFactor = 0.6, Size = 0.6, Coefficient = 0.1,
+            PositionX = x, PositionY = y, PositionZ = z, Length = 0.6, Width = 0.6, Height = 0.1,
             IsCircular = circular, Pattern = (theta, phi) => 1000
         };
 
@@ -25,29 +25,29 @@ namespace RevitLightingPlugin.Tests
             double position = Math.Exp((35.2 - 0.31889 * a - 1.22 * Math.Exp(-2 * a / 9)) * 1e-3 * b + (21 + 0.26667 * a - 0.002963 * a * a) * 1e-5 * b * b);
             double cos = rz / dist, sin = Math.Sqrt(1 - cos * cos), phi = Math.Atan2(-ry, -rx);
             double seen = s.IsCircular
-                ? Math.PI * s.Size * s.Size / 4 * cos + s.Coefficient * s.Size * sin
-                : s.WidthFactor * s.Size * cos + s.Coefficient * (s.Size * Math.Abs(sin * Math.Cos(phi)) + s.WidthFactor * Math.Abs(sin * Math.Sin(phi)));
+                ? Math.PI * s.Width * s.Width / 4 * cos + s.Height * s.Width * sin
+                : s.Length * s.Width * cos + s.Height * (s.Width * Math.Abs(sin * Math.Cos(phi)) + s.Length * Math.Abs(sin * Math.Sin(phi)));
             return 1000.0 * 1000.0 / (seen * dist * dist) / (position * position);
         }
 
         [Fact]
         public void GlareRatingSumsTheSourcesAheadOfTheObserver()
         {
-            var observer = new Observer { PositionZ = 1.2, Aperture = 20 };
+            var observer = new Observer { PositionZ = 1.2, BackgroundLuminance = 20 };
             LightSource ahead = Source(3, 0, 2.8), aside = Source(2, 1.5, 2.8, circular: true);
 
-            double rating = LevelCalculator.ComputeLevel(observer, new[] { ahead, aside, Source(-3, 0, 2.8), Source(3, 0, 1.2) });
+            double rating = LevelCalculator.ComputeGlareRating(observer, new[] { ahead, aside, Source(-3, 0, 2.8), Source(3, 0, 1.2) });
 
             Assert.Equal(8 * Math.Log10(0.25 / 20 * (Term(observer, ahead) + Term(observer, aside))), rating, 9);
-            var turned = new Observer { PositionZ = 1.2, Aperture = 20, Heading = Math.PI / 2 };
-            Assert.Equal(8 * Math.Log10(0.25 / 20 * Term(observer, ahead)), LevelCalculator.ComputeLevel(turned, new[] { Source(0, 3, 2.8) }), 9);
+            var turned = new Observer { PositionZ = 1.2, BackgroundLuminance = 20, Heading = Math.PI / 2 };
+            Assert.Equal(8 * Math.Log10(0.25 / 20 * Term(observer, ahead)), LevelCalculator.ComputeGlareRating(turned, new[] { Source(0, 3, 2.8) }), 9);
         }
 
         [Fact]
         public void GlareRatingIsNaNWithoutBackgroundAndZeroWithoutSourceAhead()
         {
-            Assert.True(double.IsNaN(LevelCalculator.ComputeLevel(new Observer { PositionZ = 1.2 }, new[] { Source(3, 0, 2.8) })));
-            Assert.Equal(0, LevelCalculator.ComputeLevel(new Observer { PositionZ = 1.2, Aperture = 20 }, new[] { Source(-3, 0, 2.8), Source(3, 0, 1.2) }));
+            Assert.True(double.IsNaN(LevelCalculator.ComputeGlareRating(new Observer { PositionZ = 1.2 }, new[] { Source(3, 0, 2.8) })));
+            Assert.Equal(0, LevelCalculator.ComputeGlareRating(new Observer { PositionZ = 1.2, BackgroundLuminance = 20 }, new[] { Source(-3, 0, 2.8), Source(3, 0, 1.2) }));
         }
 
         [Fact]

@@ -84,7 +84,7 @@ namespace RevitLightingPlugin.Tests
                 Assert.Equal(points.Select(p => (Math.Round(p.Y() - min.Y, 9), Math.Round(p.X() - min.X, 9))),
                     ((FieldDomainPointsByUV)floor.Points).Points.Select(uv => (Math.Round(uv.U, 9), Math.Round(uv.V, 9))));
                 Assert.Equal(4, own.Count(p => Math.Abs(((PlanarFace)p.Face).FaceNormal.Z) < 0.1));
-                Assert.All(own.Where(p => p != floor).SelectMany(p => p.Values.Values), v => Assert.Contains(v.Values.Single(), item.Samples().Select(s => s.YCoordinate)));
+                Assert.All(own.Where(p => p != floor).SelectMany(p => p.Values.Values), v => Assert.Contains(v.Values.Single(), item.Samples().Select(s => s.Value)));
             }
             var style = (AnalysisDisplayStyle)doc.GetElement(plan.AnalysisDisplayStyleId);
             Assert.Equal(new[] { 250.0, 400.0, 500.0, 650.0 }, style.GetColorSettings().GetIntermediateColors().Select(c => c.Value));

@@ -63,7 +63,7 @@ namespace RevitLightingPlugin.Tests
             Assert.Equal((false, "NON CONFORME"), (b.IsCompliant(), b.ComplianceStatus()));
             Assert.Equal(TestModel.FixtureTop * 0.3048, a.MountingHeight(), 9);
             Assert.Null(a.GlareRating());
-            Assert.Equal("UGR indisponible: radiosité désactivée", a.Notes());
+            Assert.Equal("UGR indisponible: radiosité désactivée", a.GlareNote());
             Assert.Empty(a.Samples());
         }
 
@@ -78,11 +78,11 @@ namespace RevitLightingPlugin.Tests
             Assert.Equal(9, on.MeasurePoints().Count);
             Assert.All(Enumerable.Range(0, 9), i => Assert.True(on.MeasurePoints()[i].Lux() > off.MeasurePoints()[i].Lux()));
             Assert.True(on.GlareRating() >= 0);
-            Assert.Null(on.Notes());
+            Assert.Null(on.GlareNote());
             Assert.NotEmpty(on.Samples());
-            Assert.All(on.Samples(), s => Assert.True((s.Lux == 0 || s.Lux == TestModel.Side || s.MinLux == 0 || s.MinLux == TestModel.Side) && s.YCoordinate > 0));
+            Assert.All(on.Samples(), s => Assert.True((s.PositionX == 0 || s.PositionX == TestModel.Side || s.PositionY == 0 || s.PositionY == TestModel.Side) && s.Value > 0));
             Assert.Null(estimated.GlareRating());
-            Assert.Equal("UGR indisponible: fichier IES manquant", estimated.Notes());
+            Assert.Equal("UGR indisponible: fichier IES manquant", estimated.GlareNote());
             Assert.NotEmpty(estimated.Samples());
 
             // An estimated fixture whose light origin is 1 ft above the floor sends no negative light up
@@ -114,7 +114,7 @@ namespace RevitLightingPlugin.Tests
             Assert.Equal(9, s.MeasurePoints().Count);
             Assert.All(s.MeasurePoints(), p => Assert.Equal(Direct(p, 0.9, (Centre(room), TestModel.Side / 2, cut)) * (1 + factor), p.Lux(), 6));
             Assert.Empty(s.Samples());
-            Assert.Equal("UGR indisponible: radiosité désactivée", s.Notes());
+            Assert.Equal("UGR indisponible: radiosité désactivée", s.GlareNote());
         }
 
         [Fact]
@@ -142,7 +142,7 @@ namespace RevitLightingPlugin.Tests
             Assert.Equal((0, 0.0, 0.0, false, "AUCUN LUMINAIRE"), (empty.LuminaireCount(), empty.AverageIlluminance(), empty.TotalPower(), empty.IsCompliant(), empty.ComplianceStatus()));
             Assert.Empty(empty.MeasurePoints());
             Assert.Null(empty.GlareRating());
-            Assert.Null(empty.Notes());
+            Assert.Null(empty.GlareNote());
 
             Assert.Empty(abovePlane.MeasurePoints());
             Assert.Equal(4000 * 0.7 / abovePlane.RoomArea(), abovePlane.AverageIlluminance(), 9);
@@ -160,7 +160,7 @@ namespace RevitLightingPlugin.Tests
 
             Assert.Equal(0, s.WorkPlaneHeight());
             AssertGrid(s, roomB, 0, 3);
-            Assert.Equal("UGR indisponible: fichier IES manquant", s.Notes());
+            Assert.Equal("UGR indisponible: fichier IES manquant", s.GlareNote());
             Assert.NotEmpty(s.Samples());
         }
 

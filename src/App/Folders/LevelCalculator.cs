@@ -16,11 +16,11 @@ namespace App.Folders
         /// <param name="observerPoint">观察者坐标</param>
         /// <param name="lightingSources">光源集合</param>
         /// <returns>UGR值，如果无法计算则返回double.NaN</returns>
-        public static double ComputeLevel(Observer observerPoint, IList<LightSource> lightingSources)
+        public static double ComputeGlareRating(Observer observerPoint, IList<LightSource> lightingSources)
         {
             // Background luminance divides the sum below, so it must be positive. NaN marks "not
             // computable", which callers can tell apart from a computed 0.
-            if (observerPoint.Aperture <= 0) return double.NaN;
+            if (observerPoint.BackgroundLuminance <= 0) return double.NaN;
 
             // 预先计算三角函数值
             double cosRotation = Math.Cos(observerPoint.Heading);
@@ -53,8 +53,8 @@ namespace App.Folders
                 double observerDelta = Math.Atan2(Math.Abs(ry), rz) * 180.0 / Math.PI;
                 double observerH = Math.Atan2(Math.Sqrt(ry * ry + rz * rz), rx) * 180.0 / Math.PI;
 
-                // 计算背景亮度修正因子
-                double bgCorrection = Math.Exp((35.2 - 0.31889 * observerDelta - 1.22 * Math.Exp(-(2.0 / 9.0) * observerDelta))
+                // 计算位置指数
+                double positionIndex = Math.Exp((35.2 - 0.31889 * observerDelta - 1.22 * Math.Exp(-(2.0 / 9.0) * observerDelta))
                     * 1e-3 * observerH + (21.0 + 0.26667 * observerDelta - 0.002963 * observerDelta * observerDelta) * 1e-5 * observerH * observerH);
 
                 double costheta = rz / dist;
@@ -75,18 +75,18 @@ namespace App.Folders
 
                 // 计算有效投影面积
                 double area = light.IsCircular 
-                    ? Math.PI * light.Size * light.Size / 4.0 
-                    : light.WidthFactor * light.Size;
-                // Example for a circular source: Size 0.6 gives an area of π·0.36/4 ≈ 0.283.
+                    ? Math.PI * light.Width * light.Width / 4.0 
+                    : light.Length * light.Width;
+                // Example for a circular source: Width 0.6 gives an area of π·0.36/4 ≈ 0.283.
                 double proj = light.IsCircular
-                    ? light.Coefficient * light.Size * sintheta
-                    : light.Coefficient * (light.Size * Math.Abs(sintheta * cosPhi) + 
-                                     light.WidthFactor * Math.Abs(sintheta * sinPhi));
+                    ? light.Height * light.Width * sintheta
+                    : light.Height * (light.Width * Math.Abs(sintheta * cosPhi) + 
+                                     light.Length * Math.Abs(sintheta * sinPhi));
                 
-                // 计算聚光面积
-                double concentratingArea = area * costheta + proj;
-                // 如果聚光面积太小，跳过计算
-                if (concentratingArea <= 1e-6) continue;
+                // 计算视在面积
+                double apparentArea = area * costheta + proj;
+                // 如果视在面积太小，跳过计算
+                if (apparentArea <= 1e-6) continue;
 
                 // 计算光强
                 double intensity = light.Pattern(theta, phi);
@@ -94,15 +94,15 @@ namespace App.Folders
                 if (intensity <= 0) continue;
 
                 // 累加计算结果
-                sum += (intensity * intensity) / (concentratingArea * dist * dist) / (bgCorrection * bgCorrection);
+                sum += (intensity * intensity) / (apparentArea * dist * dist) / (positionIndex * positionIndex);
             }
 
             // 计算UGR值
             // 如果光强累积值太小，返回0
             if (sum <= 0) return 0;
             // This is reached only with a positive sum, so the logarithm is finite. Example:
-            // Aperture 40 and sum 16000 give 0.25/40·16000 = 100, and 8·2 = 16.
-            return 8.0 * Math.Log10(0.25 / observerPoint.Aperture * sum);
+            // Background luminance 40 and sum 16000 give 0.25/40·16000 = 100, and 8·2 = 16.
+            return 8.0 * Math.Log10(0.25 / observerPoint.BackgroundLuminance * sum);
         }
     }
 }

@@ -30,17 +30,17 @@ namespace App.Folders
         /// <summary>
         /// 矩形光源的另一边尺寸
         /// </summary>
-        public double WidthFactor;
+        public double Length;
         
         /// <summary>
         /// 光源宽度（圆形光源为直径）
         /// </summary>
-        public double Size;
+        public double Width;
         
         /// <summary>
-        /// 投影面积计算所用的长度
+        /// 发光高度（投影面积计算使用）
         /// </summary>
-        public double Coefficient;
+        public double Height;
         
         /// <summary>
         /// 是否为圆形光源
@@ -85,6 +85,6 @@ namespace App.Folders
         /// <summary>
         /// 背景亮度（UGR计算使用）
         /// </summary>
-        public double Aperture;
+        public double BackgroundLuminance;
     }
 } 

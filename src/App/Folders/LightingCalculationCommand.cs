@@ -236,7 +236,7 @@ namespace App.Folders
 										item.TotalPower(summary.TotalPower());
 										item.AverageIlluminance(summary.AverageIlluminance());
 										item.GlareRating(summary.GlareRating());
-										item.GlareNote(summary.Notes());
+										item.GlareNote(summary.GlareNote());
 										item.Samples(summary.Samples());
 										if (summary.Luminaires() != null)
 										{

@@ -70,8 +70,8 @@ namespace App.Folders
         public double? GlareRating() { return this.glareRating; }
         public void GlareRating(double? value) { this.glareRating = value; }
 
-        public string Notes() { return this.notes; }
-        public void Notes(string value) { this.notes = value; }
+        public string GlareNote() { return this.glareNote; }
+        public void GlareNote(string value) { this.glareNote = value; }
 
         public List<SampleMetrics> Samples() { return this.samples; }
         public void Samples(List<SampleMetrics> value) { this.samples = value; }
@@ -101,7 +101,7 @@ namespace App.Folders
         private List<LuminaireInfo> luminaires = new List<LuminaireInfo>();
         private double mountingHeight;
         private double? glareRating;
-        private string notes;
+        private string glareNote;
         private List<SampleMetrics> samples = new List<SampleMetrics>();
         private double minimumIlluminance;
         private double maximumIlluminance;

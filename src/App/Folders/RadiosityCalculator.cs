@@ -109,21 +109,21 @@ namespace App.Folders
         /// Row i holds the fraction of patch i's 64 rays that first hit each patch. Each row sums
         /// to at most 1 and the diagonal stays 0.
         /// </summary>
-        public double[,] BuildFormFactors(List<SurfacePatch> list)
+        public double[,] BuildFormFactors(List<SurfacePatch> patches)
         {
-            int count = list.Count;
-            double[,] array = new double[count, count];
-            PatchArrays arrays = new PatchArrays(list);
+            int count = patches.Count;
+            double[,] formFactors = new double[count, count];
+            PatchArrays arrays = new PatchArrays(patches);
 
             for (int i = 0; i < count; i++)
             {
                 // Starting the ray 0.002 ft off the surface keeps it from hitting the plane it
                 // leaves.
-                double ox = arrays.PositionX[i] + arrays.NormalX[i] * 0.002;
-                double oy = arrays.PositionY[i] + arrays.NormalY[i] * 0.002;
-                double oz = arrays.PositionZ[i] + arrays.NormalZ[i] * 0.002;
+                double ox = arrays.PositionX[i] + arrays.NormalX[i] * SurfaceOffset;
+                double oy = arrays.PositionY[i] + arrays.NormalY[i] * SurfaceOffset;
+                double oz = arrays.PositionZ[i] + arrays.NormalZ[i] * SurfaceOffset;
 
-                for (int r = 0; r < 64; r++)
+                for (int r = 0; r < RaysPerPatch; r++)
                 {
                     double dx, dy, dz;
                     this.SampleCosineDirection(arrays, i, out dx, out dy, out dz);
@@ -133,12 +133,12 @@ namespace App.Folders
                     {
                         // Because the directions are cosine-weighted, the plain hit fraction
                         // estimates the form factor without an extra cosine term.
-                        array[i, hitIdx] += 1.0 / 64.0;
+                        formFactors[i, hitIdx] += 1.0 / RaysPerPatch;
                     }
                 }
             }
 
-            return array;
+            return formFactors;
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace App.Folders
                 double t = (nx * cx + ny * cy + nz * cz) / denominator;
                 // Rejects hits behind the origin or within 0.002 ft of it, and hits no closer than
                 // the best so far.
-                if (t <= 0.002 || t >= closestT) continue;
+                if (t <= SurfaceOffset || t >= closestT) continue;
 
                 double hitX = ox + dx * t;
                 double hitY = oy + dy * t;
@@ -223,38 +223,38 @@ namespace App.Folders
         /// place, so later patches in a sweep already see this sweep's values. An empty list throws
         /// from Max.
         /// </summary>
-        public void SolveRadiosity(List<SurfacePatch> list, double[,] array)
+        public void SolveRadiosity(List<SurfacePatch> patches, double[,] formFactors)
         {
-            int count = list.Count;
+            int count = patches.Count;
 
             for (int i = 0; i < count; i++)
             {
-                list[i].SetRadiosity(list[i].GetReflectance() * list[i].GetEmission());
+                patches[i].SetRadiosity(patches[i].GetReflectance() * patches[i].GetEmission());
             }
 
             // Runs at most 6 sweeps and stops early when the largest change is under 1% of the
             // largest radiosity. For example, a change of 1.5 against 200 is 0.75%. An all-zero
             // result never stops early.
-            for (int iter = 0; iter < 6; iter++)
+            for (int iter = 0; iter < MaxIterations; iter++)
             {
-                double maxDeltaM = 0;
+                double maxDelta = 0;
 
                 for (int i = 0; i < count; i++)
                 {
-                    double sumVF_Mj = 0;
+                    double gathered = 0;
                     for (int j = 0; j < count; j++)
                     {
-                        sumVF_Mj += array[i, j] * list[j].GetRadiosity();
+                        gathered += formFactors[i, j] * patches[j].GetRadiosity();
                     }
 
                     // Emission is scaled by reflectance together with the gathered light.
-                    double newM_i = list[i].GetReflectance() * (list[i].GetEmission() + sumVF_Mj);
-                    maxDeltaM = Math.Max(maxDeltaM, Math.Abs(newM_i - list[i].GetRadiosity()));
-                    list[i].SetRadiosity(newM_i);
+                    double newRadiosity = patches[i].GetReflectance() * (patches[i].GetEmission() + gathered);
+                    maxDelta = Math.Max(maxDelta, Math.Abs(newRadiosity - patches[i].GetRadiosity()));
+                    patches[i].SetRadiosity(newRadiosity);
                 }
 
-                double maxM = list.Max(p => p.GetRadiosity());
-                if (maxM > 1e-9 && (maxDeltaM / maxM) < 0.01)
+                double maxRadiosity = patches.Max(p => p.GetRadiosity());
+                if (maxRadiosity > 1e-9 && (maxDelta / maxRadiosity) < ConvergenceThreshold)
                     break; 
             }
         }
@@ -274,7 +274,7 @@ namespace App.Folders
         /// </summary>
         public static double ComputeIrradianceAlongNormal(XYZ point, XYZ normal, List<SurfacePatch> patches)
         {
-            double num = 0.0;
+            double irradiance = 0.0;
 
             foreach (SurfacePatch item in patches)
             {
@@ -299,11 +299,10 @@ namespace App.Folders
 
                 // Converts the distance to metres to match the patch area in square metres.
                 double distM = distFt * 0.3048;
-                double contrib = (item.GetRadiosity() / 3.141592653589793) * cosSrc * cosDst * item.GetArea() / (distM * distM);
-                num += contrib;
+                irradiance += (item.GetRadiosity() / Math.PI) * cosSrc * cosDst * item.GetArea() / (distM * distM);
             }
 
-            return num;
+            return irradiance;
         }
 
         /// <summary>

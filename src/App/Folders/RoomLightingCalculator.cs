@@ -18,14 +18,14 @@ namespace App.Folders
         private const string LogCategory = "LightingAnalyzer";
 
         /// <summary>
-        /// SimulateIlluminanceGrid writes _mountingHeight, _glareRating, _glareError and
+        /// SimulateIlluminanceGrid writes _mountingHeight, _glareRating, _glareNote and
         /// _surfaceSamples, and CalculateRoomWithParameters reads them back afterwards. Each
         /// instance must therefore analyse one room at a time.
         /// </summary>
         private readonly Document _doc;
         private double _mountingHeight; // Hauteur moyenne des luminaires au-dessus du sol (m)
         private double? _glareRating; // UGR maximal calculé
-        private string _glareError;
+        private string _glareNote;
         private const double IndirectRatio = 1.2;
         private List<SampleMetrics> _surfaceSamples = new List<SampleMetrics>();
         private readonly Dictionary<ElementId, LuminaireTypeInfo> _typeCache = new Dictionary<ElementId, LuminaireTypeInfo>();
@@ -82,14 +82,14 @@ namespace App.Folders
             }
 
             // Trouver les luminaires dans la pièce
-            var luminaires = FindEmergencyLightsInRoom(room);
-            result.LuminaireCount(luminaires.Count);
+            var lights = FindLightsInRoom(room);
+            result.LuminaireCount(lights.Count);
 
-            FileLogger.Info(LogCategory, $"Résultat: {luminaires.Count} luminaires trouvés dans le local '{room.Name}");
+            FileLogger.Info(LogCategory, $"Résultat: {lights.Count} luminaires trouvés dans le local '{room.Name}");
 
             // This early return skips the grid and glare calculations, so the note, glare and
             // sample fields are not filled.
-            if (luminaires.Count == 0)
+            if (lights.Count == 0)
             {
                 FileLogger.Warning(LogCategory, "AVERTISSEMENT: 0 luminaire trouvé pour " + room.Name);
                 result.AverageIlluminance(0);
@@ -105,10 +105,10 @@ namespace App.Folders
             result.Luminaires(new List<LuminaireInfo>());
             double totalFlux = 0;
             double totalPower = 0;
-            foreach (var fi in luminaires)
+            foreach (var fi in lights)
             {
-                // result.Luminaires() keeps the same order and length as luminaires.
-                // SimulateIlluminanceGrid and RunFluxSolver pair lights[k] with luminaires[k] by
+                // result.Luminaires() keeps the same order and length as lights.
+                // SimulateIlluminanceGrid and ComputePatchEmissions pair lights[k] with luminaires[k] by
                 // index, so both lists must stay aligned.
                 var lum = ExtractLuminaireInfo(fi);
                 result.Luminaires().Add(lum);
@@ -126,7 +126,7 @@ namespace App.Folders
 
             FileLogger.Debug(LogCategory, "Démarrage de la simulation d'éclairement");
             var stopwatch = Stopwatch.StartNew();
-            result.MeasurePoints(SimulateIlluminanceGrid(room, luminaires, result.Luminaires(), gridSpacing, workPlaneOffset, parameters));
+            result.MeasurePoints(SimulateIlluminanceGrid(room, lights, result.Luminaires(), gridSpacing, workPlaneOffset, parameters));
             FileLogger.Debug(LogCategory, $"Simulation terminée: {result.MeasurePoints().Count} points en {stopwatch.ElapsedMilliseconds} ms");
 
             // These fields are side effects of SimulateIlluminanceGrid, so they have to be read
@@ -134,7 +134,7 @@ namespace App.Folders
             // luminaire height.
             result.MountingHeight(_mountingHeight);
             result.GlareRating(_glareRating);
-            result.Notes(_glareError);
+            result.GlareNote(_glareNote);
             result.Samples(_surfaceSamples);
 
             if (result.MeasurePoints().Count > 0)
@@ -145,7 +145,7 @@ namespace App.Folders
                 // Uo is the minimum divided by the average, using the values stored just above.
                 // Example: 300 / 500 = 0.6. Points that no luminaire lights give 0.
                 result.UniformityRatio(result.AverageIlluminance() > 0 ? result.MinimumIlluminance() / result.AverageIlluminance() : 0);
-                result.LocalUniformity(CalculateUniformity(result.MeasurePoints(), gridSpacing));
+                result.LocalUniformity(CalculateLocalUniformity(result.MeasurePoints(), gridSpacing));
 
                 FileLogger.Info(LogCategory, $"Eclairement moyen: {result.AverageIlluminance():F0} lx, min: {result.MinimumIlluminance():F0} lx, max: {result.MaximumIlluminance():F0} lx, Uo: {result.UniformityRatio():F2}, Ud: {result.LocalUniformity():F2}");
             }
@@ -180,7 +180,7 @@ namespace App.Folders
             // into this one.
             _mountingHeight = 0;
             _glareRating = null;
-            _glareError = null;
+            _glareNote = null;
             _surfaceSamples = new List<SampleMetrics>();
 
             var roomBb = room.get_BoundingBox(null);
@@ -201,7 +201,7 @@ namespace App.Folders
                     // Each patch's emission has to be set before SolveRadiosity. The emission
                     // already includes the maintenance factor, so the radiosity-based indirect
                     // light is not multiplied by it again.
-                    RunFluxSolver(patches, lights, luminaires, maintenanceFactor);
+                    ComputePatchEmissions(patches, lights, luminaires, maintenanceFactor);
                     long emissionMs = sw.ElapsedMilliseconds;
                     double[,] formFactors = solver.BuildFormFactors(patches);
                     long formFactorMs = sw.ElapsedMilliseconds;
@@ -449,7 +449,7 @@ namespace App.Folders
             {
                 FileLogger.Warning(LogCategory, "Calcul UGR impossible pour " + room.Name + " : " + ex.Message);
                 _glareRating = null;
-                _glareError = "Erreur de calcul UGR";
+                _glareNote = "Erreur de calcul UGR";
             }
 
             return points;
@@ -472,19 +472,15 @@ namespace App.Folders
                 // value of 50 + 0.855 × 30 = 75.65.
                 double irradiance = patch.GetRadiosity() / patch.GetReflectance();
                 double value = patch.GetEmission() + 0.855 * Math.Max(0, irradiance - patch.GetEmission());
-                // SampleMetrics is filled by position, not by meaning: Lux, MinLux and MaxLux hold
-                // the patch position, AverageLux, UniformityRatio and XCoordinate hold its normal,
-                // and YCoordinate holds the computed value. Anything that reads Samples must use
-                // the same mapping.
                 samples.Add(new SampleMetrics
                 {
-                    Lux = patch.GetPosition().X,
-                    MinLux = patch.GetPosition().Y,
-                    MaxLux = patch.GetPosition().Z,
-                    AverageLux = patch.GetNormal().X,
-                    UniformityRatio = patch.GetNormal().Y,
-                    XCoordinate = patch.GetNormal().Z,
-                    YCoordinate = value
+                    PositionX = patch.GetPosition().X,
+                    PositionY = patch.GetPosition().Y,
+                    PositionZ = patch.GetPosition().Z,
+                    NormalX = patch.GetNormal().X,
+                    NormalY = patch.GetNormal().Y,
+                    NormalZ = patch.GetNormal().Z,
+                    Value = value
                 });
             }
             return samples;
@@ -499,7 +495,7 @@ namespace App.Folders
             // rating stays null and only the note is set.
             if (patches == null)
             {
-                _glareError = "UGR indisponible: radiosité désactivée";
+                _glareNote = "UGR indisponible: radiosité désactivée";
                 return;
             }
 
@@ -515,7 +511,7 @@ namespace App.Folders
                 {
                     // A single luminaire without an IES profile stops UGR for the whole room; it
                     // is not just skipped.
-                    _glareError = "UGR indisponible: fichier IES manquant";
+                    _glareNote = "UGR indisponible: fichier IES manquant";
                     return;
                 }
 
@@ -530,23 +526,22 @@ namespace App.Folders
                 bool circular = ies.Gain < 0 && ies.Beamwidth < 0;
                 if ((circular ? width : width * length) <= 1e-6)
                 {
-                    _glareError = "UGR indisponible: surface lumineuse nulle";
+                    _glareNote = "UGR indisponible: surface lumineuse nulle";
                     return;
                 }
 
                 // The rotation is the angle of the family's X axis in plan.
                 XYZ axis = fi.GetTransform().BasisX;
-                // The length, width and height are passed as WidthFactor, Size and Coefficient
-                // respectively. All positions are converted to metres.
+                // All positions are converted to metres.
                 sources.Add(new LightSource
                 {
                     PositionX = location.X * 0.3048,
                     PositionY = location.Y * 0.3048,
                     PositionZ = CalculateLightOriginZ(fi, fiBb, false) * 0.3048,
                     Rotation = Math.Atan2(axis.Y, axis.X),
-                    WidthFactor = length,
-                    Size = width,
-                    Coefficient = height,
+                    Length = length,
+                    Width = width,
+                    Height = height,
                     IsCircular = circular,
                     Pattern = (angle, plane) => AntennaPattern.GetGain(ies, angle, plane)
                 });
@@ -554,17 +549,17 @@ namespace App.Folders
 
             if (sources.Count == 0)
             {
-                _glareError = "UGR indisponible: aucun luminaire exploitable";
+                _glareNote = "UGR indisponible: aucun luminaire exploitable";
                 return;
             }
 
             // Observateur assis (1.2 m), à 0.1 m du mur, regardant vers l'intérieur
-            double eyeZ = roomBb.Min.Z + 3.9370079999999996;
+            double eyeZ = roomBb.Min.Z + 1.2 * 3.28084;
             // The four observers sit at the middle of each wall of the bounding box. Their
             // headings of 0, π, π/2 and −π/2 point them towards the opposite wall.
             double centerX = (roomBb.Min.X + roomBb.Max.X) / 2.0;
             double centerY = (roomBb.Min.Y + roomBb.Max.Y) / 2.0;
-            double wallGap = 0.32808400000000004;
+            double wallGap = 0.1 * 3.28084;
             var observers = new (XYZ Point, double Heading)[]
             {
                 (new XYZ(roomBb.Min.X + wallGap, centerY, eyeZ), 0.0),
@@ -594,11 +589,11 @@ namespace App.Folders
                     PositionY = point.Y * 0.3048,
                     PositionZ = point.Z * 0.3048,
                     Heading = heading,
-                    Aperture = background / Math.PI
+                    BackgroundLuminance = background / Math.PI
                 };
 
-                double rating = LevelCalculator.ComputeLevel(observer, sources);
-                LogInfo($"UGR observateur X={observer.PositionX:F2}m Y={observer.PositionY:F2}m direction={heading * 180.0 / Math.PI:F0}° fond={observer.Aperture:F1} cd/m² -> UGR={rating:F1}");
+                double rating = LevelCalculator.ComputeGlareRating(observer, sources);
+                LogInfo($"UGR observateur X={observer.PositionX:F2}m Y={observer.PositionY:F2}m direction={heading * 180.0 / Math.PI:F0}° fond={observer.BackgroundLuminance:F1} cd/m² -> UGR={rating:F1}");
 
                 // NaN ratings are ignored. The room value is the highest rating among the valid
                 // observers.
@@ -614,7 +609,7 @@ namespace App.Folders
 
             if (validCount == 0)
             {
-                _glareError = "UGR indisponible: aucun point d'observation valide";
+                _glareNote = "UGR indisponible: aucun point d'observation valide";
                 return;
             }
 
@@ -852,20 +847,20 @@ namespace App.Folders
             return peakIntensity * cosTheta;
         }
 
-        private double CalculateUniformity(List<PointPair> contours, double spacing)
+        private double CalculateLocalUniformity(List<PointPair> points, double spacing)
         {
             // With fewer than 9 points the local uniformity is reported as a perfect 1.0.
-            if (contours.Count < 9) return 1.0; // Pas assez de points
+            if (points.Count < 9) return 1.0; // Pas assez de points
 
             double minU0 = 1.0;
-            foreach (var p in contours)
+            foreach (var p in points)
             {
                 // When the grid step equals the spacing, a radius of 1.5 spacings takes in the 8
                 // surrounding points, since diagonals are 1.41 steps away. A point needs at least
                 // 4 neighbours to count. The search compares every point with every other one, so
                 // the cost grows with the square of the point count.
                 double radius = spacing * 1.5;
-                var neighbors = contours.Where(o => !ReferenceEquals(o, p) && Math.Sqrt(Math.Pow(o.X() - p.X(), 2) + Math.Pow(o.Y() - p.Y(), 2)) <= radius).ToList();
+                var neighbors = points.Where(o => !ReferenceEquals(o, p) && Math.Sqrt(Math.Pow(o.X() - p.X(), 2) + Math.Pow(o.Y() - p.Y(), 2)) <= radius).ToList();
                 if (neighbors.Count >= 4)
                 {
                     double localAvg = neighbors.Average(o => o.Lux());
@@ -885,7 +880,7 @@ namespace App.Folders
         /// <summary>
         /// Éclairement direct reçu par chaque patch de paroi (émission initiale de la radiosité)
         /// </summary>
-        private void RunFluxSolver(List<SurfacePatch> patches, List<FamilyInstance> lights, List<LuminaireInfo> luminaires, double maintenanceFactor)
+        private void ComputePatchEmissions(List<SurfacePatch> patches, List<FamilyInstance> lights, List<LuminaireInfo> luminaires, double maintenanceFactor)
         {
             for (int i = 0; i < patches.Count; i++)
             {
@@ -960,7 +955,7 @@ namespace App.Folders
             // Room index K = L·W / ((L+W)·h), using the full height of the bounding box. Example:
             // 6 × 4 × 3 m gives 24 / 30 = 0.8.
             double roomIndex = length * width / ((length + width) * height);
-            // Altitude(), Temperature() and Humidity() are weighted 0.3 / 0.5 / 0.2. Example: 0.7,
+            // CeilingReflectance, WallReflectance and FloorReflectance are weighted 0.3 / 0.5 / 0.2. Example: 0.7,
             // 0.5 and 0.2 give 0.21 + 0.25 + 0.04 = 0.5.
             double reflectance = parameters.CeilingReflectance * 0.3 + parameters.WallReflectance * 0.5 + parameters.FloorReflectance * 0.2;
 
@@ -999,7 +994,7 @@ namespace App.Folders
         /// <summary>
         /// Trouver les luminaires dans un local
         /// </summary>
-        private List<FamilyInstance> FindEmergencyLightsInRoom(Room room)
+        private List<FamilyInstance> FindLightsInRoom(Room room)
         {
             var lights = new List<FamilyInstance>();
 
@@ -1022,8 +1017,7 @@ namespace App.Folders
                 // Test 2: Point
                 if (bb != null)
                 {
-                    var loc = fi.Location as LocationPoint;
-                    XYZ point = loc?.Point;
+                    XYZ point = (fi.Location as LocationPoint)?.Point;
                     if (point == null)
                     {
                         var fiBb = fi.get_BoundingBox(null);
@@ -1033,7 +1027,7 @@ namespace App.Folders
                     if (point != null)
                     {
                         // Tolérance Z plus large pour les luminaires suspendus (1 m)
-                        double zTolerance = 3.280839895013123;
+                        double zTolerance = 1.0 / 0.3048;
                         // The position must lie between just under the room's floor and up to 1 m
                         // above its top.
                         if (point.Z >= bb.Min.Z - 0.01 && point.Z <= bb.Max.Z + zTolerance)
@@ -1066,7 +1060,7 @@ namespace App.Folders
 
             foreach (var room in rooms)
             {
-                var lights = FindEmergencyLightsInRoom(room);
+                var lights = FindLightsInRoom(room);
 
                 foreach (var fi in lights)
                 {

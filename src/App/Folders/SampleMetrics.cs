@@ -5,12 +5,12 @@ namespace App.Folders
     /// </summary>
     public class SampleMetrics
     {
-        public double Lux;
-        public double MinLux;
-        public double MaxLux;
-        public double AverageLux;
-        public double UniformityRatio;
-        public double XCoordinate;
-        public double YCoordinate;
+        public double PositionX;
+        public double PositionY;
+        public double PositionZ;
+        public double NormalX;
+        public double NormalY;
+        public double NormalZ;
+        public double Value;
     }
 }
