@@ -20,16 +20,16 @@ public class AntennaPattern
     /// 2. 寻址找到包裹 Target Theta 与 Target Phi 的四个最近角度坐标节点
     /// 3. 双线性插值 (Bilinear Interpolation) 还原最终发光强度
     /// </summary>
-    public static double GetGain(PatternRecord profile, double targetTheta, double targetPhi)
+    public static double GetIntensity(PatternRecord profile, double targetTheta, double targetPhi)
     {
-        // The ElevationAngles list is the horizontal (phi) axis and the outer index of GainTable.
-        // AzimuthAngles is the vertical (theta) axis and the inner index. This matches the row
-        // layout built in ParseCandelaArray.
-        var horizontalAngles = profile.ElevationAngles;
-        var verticalAngles = profile.AzimuthAngles;
+        // HorizontalAngles is the phi axis and the outer index of CandelaTable; VerticalAngles is
+        // the theta axis and the inner index. This matches the row layout built in
+        // ParseCandelaArray.
+        var horizontalAngles = profile.HorizontalAngles;
+        var verticalAngles = profile.VerticalAngles;
 
         if (horizontalAngles == null || verticalAngles == null || horizontalAngles.Count == 0 ||
-            verticalAngles.Count == 0 || profile.GainTable == null)
+            verticalAngles.Count == 0 || profile.CandelaTable == null)
             return 0;
 
         if (profile.CoordinateSystem == SystemKind.Spherical)
@@ -89,13 +89,13 @@ public class AntennaPattern
         double i22 = GetVal(p2, t2);
 
         // Theta is interpolated first along each phi column, then phi blends the two results.
-        // Factor scales the final value.
+        // CandelaMultiplier scales the final value.
         double res1 = i11 + thetaT * (i12 - i11);
         double res2 = i21 + thetaT * (i22 - i21);
 
-        return (res1 + phiT * (res2 - res1)) * profile.Factor;
+        return (res1 + phiT * (res2 - res1)) * profile.CandelaMultiplier;
 
-        double GetVal(int p, int t) => profile.GainTable[p][t];
+        double GetVal(int p, int t) => profile.CandelaTable[p][t];
     }
 
     /// <summary>
@@ -229,7 +229,7 @@ public class AntennaPattern
                             else if (key == Strings.StandardAltKey())
                                 profile.Standard = value;
                             else if (key == Strings.TypeKey() || key == Strings.TypeAltKey())
-                                profile.AntennaType = value;
+                                profile.LuminaireType = value;
                             else if (key == Strings.DateAltKey())
                             {
                                 if (DateTime.TryParse(value, out DateTime altDate))
@@ -237,13 +237,13 @@ public class AntennaPattern
                             }
                             else if (key == Strings.FrequencyKey())
                             {
-                                // Takes the first run of digits and dots, so "2.4GHz" gives 2.4. A
+                                // Takes the first run of digits and dots, so "3000lm" gives 3000. A
                                 // lone dot fails TryParse and is skipped.
                                 var m = Regex.Match(value, @"[\d.]+");
                                 if (m.Success && double.TryParse(m.Value,
                                         System.Globalization.NumberStyles.Any,
                                         System.Globalization.CultureInfo.InvariantCulture, out double w))
-                                    profile.Frequency = w;
+                                    profile.LumensPerLamp = w;
                             }
                             break;
                         }
@@ -306,39 +306,39 @@ public class AntennaPattern
         // With fewer than 10 numbers, the counts stay 0 and no angles or intensities are read.
         if (nums.Count >= 10)
         {
-            profile.Band = (int)nums[0];
-            // A frequency found in the header takes priority over this value.
-            if (profile.Frequency <= 0) profile.Frequency = nums[1];
+            profile.LampCount = (int)nums[0];
+            // Lumens per lamp found in the header take priority over this value.
+            if (profile.LumensPerLamp <= 0) profile.LumensPerLamp = nums[1];
 
-            double multTemp = nums[2];
+            double multiplier = nums[2];
             // A zero or negative multiplier would erase the table, so it falls back to 1.
-            profile.Factor = multTemp > 0 ? multTemp : 1.0;
+            profile.CandelaMultiplier = multiplier > 0 ? multiplier : 1.0;
             // Casting truncates, so 2.9 becomes 2. The enum casts below accept undefined values.
-            profile.AzimuthCount = (int)nums[3];
-            profile.ElevationCount = (int)nums[4];
+            profile.VerticalAngleCount = (int)nums[3];
+            profile.HorizontalAngleCount = (int)nums[4];
 
             profile.CoordinateSystem = (SystemKind)(int)nums[5];
             profile.Units = (GainUnit)(int)nums[6];
 
-            profile.Gain = nums[7];
-            profile.Beamwidth = nums[8];
-            profile.Tilt = nums[9];
+            profile.Width = nums[7];
+            profile.Length = nums[8];
+            profile.Height = nums[9];
 
-            if (nums.Count >= 11) profile.Offset = nums[10];
-            if (nums.Count >= 12) profile.Tolerance = nums[11];
-            if (nums.Count >= 13) profile.Step = nums[12];
+            if (nums.Count >= 11) profile.BallastFactor = nums[10];
+            if (nums.Count >= 12) profile.BallastLampFactor = nums[11];
+            if (nums.Count >= 13) profile.InputWatts = nums[12];
 
-            if (profile.Band > 0)
-                profile.Span = profile.Frequency * profile.Band;
-            else if (profile.Frequency > 0)
+            if (profile.LampCount > 0)
+                profile.TotalLumens = profile.LumensPerLamp * profile.LampCount;
+            else if (profile.LumensPerLamp > 0)
             {
-                profile.Span = profile.Frequency;
-                // With no band count, Band becomes 1 so that Span equals Frequency.
-                profile.Band = 1;
+                profile.TotalLumens = profile.LumensPerLamp;
+                // With no lamp count, LampCount becomes 1 so that TotalLumens equals LumensPerLamp.
+                profile.LampCount = 1;
             }
 
-            if (profile.Step > 0)
-                profile.Ratio = profile.Span / profile.Step;
+            if (profile.InputWatts > 0)
+                profile.Efficacy = profile.TotalLumens / profile.InputWatts;
         }
 
         return i;
@@ -367,34 +367,34 @@ public class AntennaPattern
         }
 
         int pos = 0;
-        for (int j = 0; j < profile.AzimuthCount && pos < allValues.Count; j++)
-            profile.AzimuthAngles.Add(allValues[pos++]);
+        for (int j = 0; j < profile.VerticalAngleCount && pos < allValues.Count; j++)
+            profile.VerticalAngles.Add(allValues[pos++]);
 
-        for (int j = 0; j < profile.ElevationCount && pos < allValues.Count; j++)
-            profile.ElevationAngles.Add(allValues[pos++]);
+        for (int j = 0; j < profile.HorizontalAngleCount && pos < allValues.Count; j++)
+            profile.HorizontalAngles.Add(allValues[pos++]);
 
-        // One row is always added per elevation angle. If values run out, the row is shorter or
+        // One row is always added per horizontal angle. If values run out, the row is shorter or
         // empty.
-        for (int j = 0; j < profile.ElevationCount; j++)
+        for (int j = 0; j < profile.HorizontalAngleCount; j++)
         {
             var row = new List<double>();
-            for (int k = 0; k < profile.AzimuthCount && pos < allValues.Count; k++)
+            for (int k = 0; k < profile.VerticalAngleCount && pos < allValues.Count; k++)
                 row.Add(allValues[pos++]);
-            profile.GainTable.Add(row);
+            profile.CandelaTable.Add(row);
         }
     }
 
     private static void ComputeStatistics(PatternRecord profile)
     {
         // With an empty table, Max, Min and Average stay 0.
-        if (profile.GainTable.Count == 0) return;
+        if (profile.CandelaTable.Count == 0) return;
 
-        var flat = profile.GainTable.SelectMany(x => x).ToList();
+        var flat = profile.CandelaTable.SelectMany(x => x).ToList();
         if (flat.Count == 0) return;
 
-        profile.MaxGain = flat.Max();
-        profile.MinGain = flat.Min();
-        profile.AverageGain = flat.Average();
+        profile.MaxCandela = flat.Max();
+        profile.MinCandela = flat.Min();
+        profile.AverageCandela = flat.Average();
     }
 
     public static bool IsPatternFile(string filePath)
@@ -419,29 +419,29 @@ public class AntennaPattern
         public string Description { get; set; }
         public string Comment { get; set; }
         public string Standard { get; set; }
-        public string AntennaType { get; set; }
+        public string LuminaireType { get; set; }
         public DateTime? ReleaseDate { get; set; }
-        public int Band { get; set; }
-        public double Frequency { get; set; }
-        public double Span { get; set; }
-        public double Step { get; set; }
-        public double Ratio { get; set; }
-        public double Gain { get; set; }
-        public double Beamwidth { get; set; }
-        public double Tilt { get; set; }
-        public double Factor { get; set; } = 1.0;
-        public double Offset { get; set; }
-        public double Tolerance { get; set; }
-        public int AzimuthCount { get; set; }
-        public int ElevationCount { get; set; }
+        public int LampCount { get; set; }
+        public double LumensPerLamp { get; set; }
+        public double TotalLumens { get; set; }
+        public double InputWatts { get; set; }
+        public double Efficacy { get; set; }
+        public double Width { get; set; }
+        public double Length { get; set; }
+        public double Height { get; set; }
+        public double CandelaMultiplier { get; set; } = 1.0;
+        public double BallastFactor { get; set; }
+        public double BallastLampFactor { get; set; }
+        public int VerticalAngleCount { get; set; }
+        public int HorizontalAngleCount { get; set; }
         public SystemKind CoordinateSystem { get; set; }
         public GainUnit Units { get; set; }
-        public List<double> AzimuthAngles { get; set; }
-        public List<double> ElevationAngles { get; set; }
-        public List<List<double>> GainTable { get; set; }
-        public double MaxGain { get; set; }
-        public double MinGain { get; set; }
-        public double AverageGain { get; set; }
+        public List<double> VerticalAngles { get; set; }
+        public List<double> HorizontalAngles { get; set; }
+        public List<List<double>> CandelaTable { get; set; }
+        public double MaxCandela { get; set; }
+        public double MinCandela { get; set; }
+        public double AverageCandela { get; set; }
         public string FilePath { get; set; }
         public string FileName { get; set; }
 
@@ -450,17 +450,17 @@ public class AntennaPattern
         /// </summary>
         public PatternRecord()
         {
-            AzimuthAngles = new List<double>();
-            ElevationAngles = new List<double>();
-            GainTable = new List<List<double>>();
+            VerticalAngles = new List<double>();
+            HorizontalAngles = new List<double>();
+            CandelaTable = new List<List<double>>();
         }
 
         public override string ToString()
         {
             return Manufacturer + Strings.RecordSeparator() + Description + Strings.RecordSuffix()
-                + Strings.SpanLabel() + Span.ToString(Strings.NumberFormat())
-                + Strings.StepLabel() + Step.ToString(Strings.NumberFormat())
-                + Strings.RatioLabel() + Ratio.ToString(Strings.RatioFormat())
+                + Strings.SpanLabel() + TotalLumens.ToString(Strings.NumberFormat())
+                + Strings.StepLabel() + InputWatts.ToString(Strings.NumberFormat())
+                + Strings.RatioLabel() + Efficacy.ToString(Strings.RatioFormat())
                 + Strings.RatioSuffix() + Strings.ModelLabel() + Model;
         }
     }

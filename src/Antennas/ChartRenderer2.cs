@@ -15,8 +15,8 @@ namespace Antennas
         /// </summary>
         public static string SaveRadarChart(AntennaPattern.PatternRecord pattern, string filePath)
         {
-            // A null pattern or an empty gain table returns null and creates no file.
-            if (pattern == null || pattern.GainTable.Count == 0)
+            // A null pattern or an empty candela table returns null and creates no file.
+            if (pattern == null || pattern.CandelaTable.Count == 0)
                 return null;
 
             try
@@ -36,40 +36,40 @@ namespace Antennas
                     graphics.Clear(Color.White);
 
                     // Рисуем полярную сетку
-                    DrawPolarGrid(graphics, centerX, centerY, radius, pattern.MaxGain);
+                    DrawPolarGrid(graphics, centerX, centerY, radius, pattern.MaxCandela);
 
                     // Рисуем оси
                     DrawAxes(graphics, centerX, centerY, radius);
 
                     // Рисуем кривые для плоскостей
-                    if (pattern.GainTable.Count > 0)
+                    if (pattern.CandelaTable.Count > 0)
                     {
                         DrawCurve(
                             graphics,
                             centerX,
                             centerY,
                             radius,
-                            pattern.AzimuthAngles.ToArray(),
-                            pattern.GainTable[0].ToArray(),
-                            pattern.MaxGain,
+                            pattern.VerticalAngles.ToArray(),
+                            pattern.CandelaTable[0].ToArray(),
+                            pattern.MaxCandela,
                             Color.FromArgb(41, 128, 185),
                             3
                         );
                     }
 
-                    if (pattern.GainTable.Count > 1)
+                    if (pattern.CandelaTable.Count > 1)
                     {
-                        // This is the middle row of the gain table. With 5 rows it is index 2;
+                        // This is the middle row of the candela table. With 5 rows it is index 2;
                         // with 2 rows it is index 1, the last row.
-                        int midIndex = pattern.GainTable.Count / 2;
+                        int midIndex = pattern.CandelaTable.Count / 2;
                         DrawCurve(
                             graphics,
                             centerX,
                             centerY,
                             radius,
-                            pattern.AzimuthAngles.ToArray(),
-                            pattern.GainTable[midIndex].ToArray(),
-                            pattern.MaxGain,
+                            pattern.VerticalAngles.ToArray(),
+                            pattern.CandelaTable[midIndex].ToArray(),
+                            pattern.MaxCandela,
                             Color.FromArgb(231, 76, 60),
                             2
                         );
@@ -238,19 +238,19 @@ namespace Antennas
                 int legendY = 500;
 
                 // Добавляем информацию о пространственном соотношении
-                g.DrawString($"Cross: {pattern.Span:F1} × H", font, brush, legendX, legendY);
-                g.DrawString($"Along: {pattern.Step:F1} × H", font, brush, legendX, legendY + 15);
-                g.DrawString($"Тип кривой Flop: {pattern.Ratio}", font, brush, legendX, legendY + 30);
+                g.DrawString($"Cross: {pattern.TotalLumens:F1} × H", font, brush, legendX, legendY);
+                g.DrawString($"Along: {pattern.InputWatts:F1} × H", font, brush, legendX, legendY + 15);
+                g.DrawString($"Тип кривой Flop: {pattern.Efficacy}", font, brush, legendX, legendY + 30);
 
                 // These conditions and pen colours mirror the ones used when drawing the curves,
                 // so the legend only lists curves that were actually drawn.
-                if (pattern.GainTable.Count > 0)
+                if (pattern.CandelaTable.Count > 0)
                 {
                     g.DrawLine(pen1, legendX, legendY + 50, legendX + 30, legendY + 50);
                     g.DrawString("Cross Spacing", font, brush, legendX + 35, legendY + 45);
                 }
 
-                if (pattern.GainTable.Count > 1)
+                if (pattern.CandelaTable.Count > 1)
                 {
                     g.DrawLine(pen2, legendX, legendY + 70, legendX + 30, legendY + 70);
                     g.DrawString("Along Spacing", font, brush, legendX + 35, legendY + 65);
@@ -263,7 +263,7 @@ namespace Antennas
         /// </summary>
         public static string SaveDataTable(AntennaPattern.PatternRecord pattern, string filePath)
         {
-            // Only null is rejected here. Empty angle lists or an empty gain table produce an
+            // Only null is rejected here. Empty angle lists or an empty candela table produce an
             // image containing just the title and headers.
             if (pattern == null)
                 return null;
@@ -296,31 +296,31 @@ namespace Antennas
                         graphics.DrawString("Вертикальный угол", labelFont, blackBrush, 20, colY);
                         // At most 8 value columns are drawn. The last one starts at x = 120 + 7 ×
                         // 80 = 680, inside the 800 px width.
-                        int maxCrossCount = Math.Min(8, pattern.ElevationAngles.Count);
+                        int maxCrossCount = Math.Min(8, pattern.HorizontalAngles.Count);
                         for (int i = 0; i < maxCrossCount; i++)
                         {
-                            string header = $"{pattern.ElevationAngles[i]:F1}°";
+                            string header = $"{pattern.HorizontalAngles[i]:F1}°";
                             graphics.DrawString(header, labelFont, blackBrush, 120 + i * colWidth, colY);
                         }
 
                         // Данные
-                        int maxRows = Math.Min(15, pattern.AzimuthAngles.Count);
+                        int maxRows = Math.Min(15, pattern.VerticalAngles.Count);
                         // At most 15 rows are drawn. The last row sits at y = 60 + 25 + 14 × 25 =
                         // 435.
                         for (int i = 0; i < maxRows; i++)
                         {
                             int y = colY + rowHeight + i * rowHeight;
-                            graphics.DrawString($"{pattern.AzimuthAngles[i]:F1}°", dataFont, blackBrush, 20, y);
+                            graphics.DrawString($"{pattern.VerticalAngles[i]:F1}°", dataFont, blackBrush, 20, y);
 
-                            // The outer GainTable index is aligned with the elevation columns, and
-                            // the inner index with the azimuth rows.
-                            for (int j = 0; j < maxCrossCount && j < pattern.GainTable.Count; j++)
+                            // The outer CandelaTable index is aligned with the horizontal-angle
+                            // columns, and the inner index with the vertical-angle rows.
+                            for (int j = 0; j < maxCrossCount && j < pattern.CandelaTable.Count; j++)
                             {
-                                // A shorter gain row leaves its remaining cells blank instead of
+                                // A shorter candela row leaves its remaining cells blank instead of
                                 // failing.
-                                if (i < pattern.GainTable[j].Count)
+                                if (i < pattern.CandelaTable[j].Count)
                                 {
-                                    double illum = pattern.GainTable[j][i];
+                                    double illum = pattern.CandelaTable[j][i];
                                     graphics.DrawString($"{illum:F2}", dataFont, blackBrush, 120 + j * colWidth, y);
                                 }
                             }

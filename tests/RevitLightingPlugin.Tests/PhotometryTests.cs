@@ -24,9 +24,9 @@ namespace RevitLightingPlugin.Tests
             return new Record
             {
                 CoordinateSystem = system,
-                AzimuthAngles = new List<double> { 0, 90 },
-                ElevationAngles = new List<double> { 0, 45, 90 },
-                GainTable = new List<List<double>> { new List<double> { 100, 50 }, new List<double> { 200, 100 }, new List<double> { 300, 150 } }
+                VerticalAngles = new List<double> { 0, 90 },
+                HorizontalAngles = new List<double> { 0, 45, 90 },
+                CandelaTable = new List<List<double>> { new List<double> { 100, 50 }, new List<double> { 200, 100 }, new List<double> { 300, 150 } }
             };
         }
 
@@ -60,23 +60,23 @@ namespace RevitLightingPlugin.Tests
             Assert.Equal("P-600", p.Model);
             Assert.Equal("test note", p.Comment);
             Assert.Equal("CAT-1", p.Standard);
-            Assert.Equal("Recessed", p.AntennaType);
+            Assert.Equal("Recessed", p.LuminaireType);
             Assert.Equal(new DateTime(2021, 3, 4), p.ReleaseDate);
-            Assert.Equal(2.4, p.Frequency);
-            Assert.Equal(2, p.Band);
-            Assert.Equal(2.4 * 2, p.Span, 9);
-            Assert.Equal(2.4 * 2 / 40, p.Ratio, 9);
-            Assert.Equal(2, p.Factor);
+            Assert.Equal(2.4, p.LumensPerLamp);
+            Assert.Equal(2, p.LampCount);
+            Assert.Equal(2.4 * 2, p.TotalLumens, 9);
+            Assert.Equal(2.4 * 2 / 40, p.Efficacy, 9);
+            Assert.Equal(2, p.CandelaMultiplier);
             Assert.Equal(AntennaPattern.SystemKind.Planar, p.CoordinateSystem);
             Assert.Equal(AntennaPattern.GainUnit.Degrees, p.Units);
-            Assert.Equal(new[] { 0.6, 0.5, 0.1, 0.95, 1, 40 }, new[] { p.Gain, p.Beamwidth, p.Tilt, p.Offset, p.Tolerance, p.Step });
-            Assert.Equal(new[] { 0.0, 90 }, p.AzimuthAngles);
-            Assert.Equal(new[] { 0.0, 45, 90 }, p.ElevationAngles);
-            Assert.Equal(Quadrant().GainTable, p.GainTable);
-            Assert.Equal(300, p.MaxGain);
-            Assert.Equal(50, p.MinGain);
-            Assert.Equal((100 + 50 + 200 + 100 + 300 + 150) / 6.0, p.AverageGain, 9);
-            Assert.Equal((100 + 50) / 2.0 * 2, AntennaPattern.GetGain(p, 45, 0), 9);
+            Assert.Equal(new[] { 0.6, 0.5, 0.1, 0.95, 1, 40 }, new[] { p.Width, p.Length, p.Height, p.BallastFactor, p.BallastLampFactor, p.InputWatts });
+            Assert.Equal(new[] { 0.0, 90 }, p.VerticalAngles);
+            Assert.Equal(new[] { 0.0, 45, 90 }, p.HorizontalAngles);
+            Assert.Equal(Quadrant().CandelaTable, p.CandelaTable);
+            Assert.Equal(300, p.MaxCandela);
+            Assert.Equal(50, p.MinCandela);
+            Assert.Equal((100 + 50 + 200 + 100 + 300 + 150) / 6.0, p.AverageCandela, 9);
+            Assert.Equal((100 + 50) / 2.0 * 2, AntennaPattern.GetIntensity(p, 45, 0), 9);
         }
 
         [Fact]
@@ -98,16 +98,16 @@ namespace RevitLightingPlugin.Tests
             Assert.Equal("M2", p.Model);
             Assert.Equal("c2", p.Comment);
             Assert.Equal("second", p.Standard);
-            Assert.Equal("t2", p.AntennaType);
+            Assert.Equal("t2", p.LuminaireType);
             Assert.Equal(new DateTime(2020, 5, 6), p.ReleaseDate);
-            Assert.Equal(1500, p.Frequency);
-            Assert.Equal(1, p.Band);
-            Assert.Equal(1500, p.Span);
-            Assert.Equal(0, p.Ratio);
-            Assert.Equal(1, p.Factor);
+            Assert.Equal(1500, p.LumensPerLamp);
+            Assert.Equal(1, p.LampCount);
+            Assert.Equal(1500, p.TotalLumens);
+            Assert.Equal(0, p.Efficacy);
+            Assert.Equal(1, p.CandelaMultiplier);
             Assert.Equal(AntennaPattern.SystemKind.Spherical, p.CoordinateSystem);
             Assert.Equal(AntennaPattern.GainUnit.Radians, p.Units);
-            Assert.Equal(new[] { 5.0 }, Assert.Single(p.GainTable));
+            Assert.Equal(new[] { 5.0 }, Assert.Single(p.CandelaTable));
         }
 
         [Fact]
@@ -121,37 +121,37 @@ namespace RevitLightingPlugin.Tests
         }
 
         [Fact]
-        public void GetGainFoldsSymmetricHorizontalAngles()
+        public void GetIntensityFoldsSymmetricHorizontalAngles()
         {
             Record quadrant = Quadrant();
             double at60 = 150 + (60 - 45) / 45.0 * (225 - 150);
-            Assert.Equal(at60, AntennaPattern.GetGain(quadrant, 45, 60), 9);
-            Assert.Equal(at60, AntennaPattern.GetGain(quadrant, 45, 120), 9);
-            Assert.Equal(at60, AntennaPattern.GetGain(quadrant, 45, 300), 9);
-            Assert.Equal(at60, AntennaPattern.GetGain(quadrant, 45, -60), 9);
-            Assert.Equal(50, AntennaPattern.GetGain(quadrant, 120, 0), 9);
+            Assert.Equal(at60, AntennaPattern.GetIntensity(quadrant, 45, 60), 9);
+            Assert.Equal(at60, AntennaPattern.GetIntensity(quadrant, 45, 120), 9);
+            Assert.Equal(at60, AntennaPattern.GetIntensity(quadrant, 45, 300), 9);
+            Assert.Equal(at60, AntennaPattern.GetIntensity(quadrant, 45, -60), 9);
+            Assert.Equal(50, AntennaPattern.GetIntensity(quadrant, 120, 0), 9);
 
             var half = new Record
             {
-                AzimuthAngles = new List<double> { 0 },
-                ElevationAngles = new List<double> { 0, 90, 180 },
-                GainTable = new List<List<double>> { new List<double> { 10 }, new List<double> { 20 }, new List<double> { 30 } }
+                VerticalAngles = new List<double> { 0 },
+                HorizontalAngles = new List<double> { 0, 90, 180 },
+                CandelaTable = new List<List<double>> { new List<double> { 10 }, new List<double> { 20 }, new List<double> { 30 } }
             };
-            Assert.Equal(20, AntennaPattern.GetGain(half, 0, 270), 9);
-            Assert.Equal(20 + 70 / 90.0 * 10, AntennaPattern.GetGain(half, 0, 200), 9);
+            Assert.Equal(20, AntennaPattern.GetIntensity(half, 0, 270), 9);
+            Assert.Equal(20 + 70 / 90.0 * 10, AntennaPattern.GetIntensity(half, 0, 200), 9);
 
-            half.ElevationAngles.Add(270);
-            half.GainTable.Add(new List<double> { 40 });
-            Assert.Equal((40 + 10) / 2.0, AntennaPattern.GetGain(half, 0, 315), 9);
+            half.HorizontalAngles.Add(270);
+            half.CandelaTable.Add(new List<double> { 40 });
+            Assert.Equal((40 + 10) / 2.0, AntennaPattern.GetIntensity(half, 0, 315), 9);
         }
 
         [Fact]
-        public void GetGainSphericalAndEmpty()
+        public void GetIntensitySphericalAndEmpty()
         {
             Record spherical = Quadrant(AntennaPattern.SystemKind.Spherical);
-            Assert.Equal(AntennaPattern.GetGain(Quadrant(), 0, 90), AntennaPattern.GetGain(spherical, 90, 0), 9);
-            Assert.Equal(100, AntennaPattern.GetGain(spherical, 0, 0), 9);
-            Assert.Equal(0, AntennaPattern.GetGain(new Record(), 45, 45));
+            Assert.Equal(AntennaPattern.GetIntensity(Quadrant(), 0, 90), AntennaPattern.GetIntensity(spherical, 90, 0), 9);
+            Assert.Equal(100, AntennaPattern.GetIntensity(spherical, 0, 0), 9);
+            Assert.Equal(0, AntennaPattern.GetIntensity(new Record(), 45, 45));
         }
     }
 

@@ -255,7 +255,7 @@ namespace RevitLightingPlugin.Tests
             using (var tmp = new TempDir())
             {
                 var empty = LoadIes(tmp, "1 1000");
-                Assert.Empty(empty.GainTable);
+                Assert.Empty(empty.CandelaTable);
 
                 Assert.Null(ChartRenderer2.SaveRadarChart(empty, tmp["radar.png"]));
                 Assert.Null(ChartRenderer2.SaveRadarChart(null, tmp["radar.png"]));

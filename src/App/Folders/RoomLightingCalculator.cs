@@ -518,12 +518,12 @@ namespace App.Folders
                 // When Units() reports GainUnit.Degrees, the three dimensions are scaled by 0.3048
                 // (feet to metres). Otherwise they are used as read.
                 double unitFactor = ies.Units == AntennaPattern.GainUnit.Degrees ? 0.3048 : 1.0;
-                double width = Math.Abs(ies.Gain) * unitFactor;
-                double length = Math.Abs(ies.Beamwidth) * unitFactor;
-                double height = Math.Abs(ies.Tilt) * unitFactor;
-                // A negative Gain() together with a negative Beamwidth() marks a circular source.
+                double width = Math.Abs(ies.Width) * unitFactor;
+                double length = Math.Abs(ies.Length) * unitFactor;
+                double height = Math.Abs(ies.Height) * unitFactor;
+                // A negative Width together with a negative Length marks a circular source.
                 // In that case the area test uses the width alone.
-                bool circular = ies.Gain < 0 && ies.Beamwidth < 0;
+                bool circular = ies.Width < 0 && ies.Length < 0;
                 if ((circular ? width : width * length) <= 1e-6)
                 {
                     _glareNote = "UGR indisponible: surface lumineuse nulle";
@@ -543,7 +543,7 @@ namespace App.Folders
                     Width = width,
                     Height = height,
                     IsCircular = circular,
-                    Pattern = (angle, plane) => AntennaPattern.GetGain(ies, angle, plane)
+                    Pattern = (angle, plane) => AntennaPattern.GetIntensity(ies, angle, plane)
                 });
             }
 
@@ -685,10 +685,10 @@ namespace App.Folders
                     LogInfo($"IES: Fichier chargé: {record != null}");
                     if (record != null)
                     {
-                        LogInfo($"IES: Angles verticaux: {record.AzimuthAngles?.Count ?? 0}");
-                        LogInfo($"IES: Angles horizontaux: {record.ElevationAngles?.Count ?? 0}");
-                        LogInfo($"IES: Flux: {record.Span:F0} lm");
-                        LogInfo($"IES: Intensité max: {record.MaxGain:F0} cd");
+                        LogInfo($"IES: Angles verticaux: {record.VerticalAngles?.Count ?? 0}");
+                        LogInfo($"IES: Angles horizontaux: {record.HorizontalAngles?.Count ?? 0}");
+                        LogInfo($"IES: Flux: {record.TotalLumens:F0} lm");
+                        LogInfo($"IES: Intensité max: {record.MaxCandela:F0} cd");
                         LogInfo("IES: Profil associé au type '" + typeName + "'");
                         typeInfo.iesData = record;
                         return typeInfo;
@@ -725,8 +725,8 @@ namespace App.Folders
                                 LogInfo($"IES: Fichier chargé: {record != null}");
                                 if (record != null)
                                 {
-                                    LogInfo($"IES: Angles verticaux: {record.AzimuthAngles?.Count ?? 0}");
-                                    LogInfo($"IES: Flux: {record.Span:F0} lm");
+                                    LogInfo($"IES: Angles verticaux: {record.VerticalAngles?.Count ?? 0}");
+                                    LogInfo($"IES: Flux: {record.TotalLumens:F0} lm");
                                     LogInfo("IES: Profil associé au type '" + typeName + "' (paramètre Revit)");
                                     typeInfo.iesData = record;
                                     return typeInfo;
@@ -756,16 +756,16 @@ namespace App.Folders
         private double GetInterpolatedIntensity(AntennaPattern.PatternRecord ies, double theta, double gamma = 0)
         {
             if (ies == null) { LogInfo("NO IES within GetInterpolatedIntensity"); return 0; }
-            if (ies.GainTable == null || ies.GainTable.Count == 0) { LogInfo("NO MATRIX within GetInterpolatedIntensity"); return 0; }
+            if (ies.CandelaTable == null || ies.CandelaTable.Count == 0) { LogInfo("NO MATRIX within GetInterpolatedIntensity"); return 0; }
 
-            int gIdx = FindClosestIndex(ies.ElevationAngles, gamma);
+            int gIdx = FindClosestIndex(ies.HorizontalAngles, gamma);
 
             int low = 0, high = 0;
-            // AzimuthAngles() is expected in ascending order. The loop finds the first pair that
+            // VerticalAngles is expected in ascending order. The loop finds the first pair that
             // brackets theta.
-            for (int i = 0; i < ies.AzimuthAngles.Count - 1; i++)
+            for (int i = 0; i < ies.VerticalAngles.Count - 1; i++)
             {
-                if (theta >= ies.AzimuthAngles[i] && theta <= ies.AzimuthAngles[i + 1])
+                if (theta >= ies.VerticalAngles[i] && theta <= ies.VerticalAngles[i + 1])
                 {
                     low = i; high = i + 1;
                     break;
@@ -773,18 +773,18 @@ namespace App.Folders
             }
 
             // Angles outside the table take the nearest end value instead of being extrapolated.
-            if (theta < ies.AzimuthAngles[0]) return ies.GainTable[gIdx][0] * ies.Factor;
-            if (theta > ies.AzimuthAngles[ies.AzimuthAngles.Count - 1]) return ies.GainTable[gIdx][ies.AzimuthAngles.Count - 1] * ies.Factor;
+            if (theta < ies.VerticalAngles[0]) return ies.CandelaTable[gIdx][0] * ies.CandelaMultiplier;
+            if (theta > ies.VerticalAngles[ies.VerticalAngles.Count - 1]) return ies.CandelaTable[gIdx][ies.VerticalAngles.Count - 1] * ies.CandelaMultiplier;
 
-            double a1 = ies.AzimuthAngles[low];
-            double a2 = ies.AzimuthAngles[high];
-            double v1 = ies.GainTable[gIdx][low];
-            double v2 = ies.GainTable[gIdx][high];
+            double a1 = ies.VerticalAngles[low];
+            double a2 = ies.VerticalAngles[high];
+            double v1 = ies.CandelaTable[gIdx][low];
+            double v2 = ies.CandelaTable[gIdx][high];
 
             // Example: entries of 800 cd at 30° and 600 cd at 40° give 700 cd at 35°, before
-            // multiplying by Factor().
+            // multiplying by CandelaMultiplier.
             double t = (theta - a1) / (a2 - a1);
-            return (v1 + t * (v2 - v1)) * ies.Factor;
+            return (v1 + t * (v2 - v1)) * ies.CandelaMultiplier;
         }
 
         private int FindClosestIndex(List<double> angles, double target)
@@ -1105,11 +1105,11 @@ namespace App.Folders
                 try
                 {
                     var iesProfile = AntennaPattern.Load(iesPath);
-                    // The flux, power and efficacy come from Span(), Step() and Ratio() and are
+                    // The flux, power and efficacy come from TotalLumens, InputWatts and Efficacy and are
                     // truncated to whole numbers.
-                    info.FluxLumineux = (int)iesProfile.Span;
-                    info.Puissance = (int)iesProfile.Step;
-                    info.Efficacite = (int)iesProfile.Ratio;
+                    info.FluxLumineux = (int)iesProfile.TotalLumens;
+                    info.Puissance = (int)iesProfile.InputWatts;
+                    info.Efficacite = (int)iesProfile.Efficacy;
                     if (!string.IsNullOrEmpty(iesProfile.Manufacturer)) info.Fabricant = iesProfile.Manufacturer;
                     if (!string.IsNullOrEmpty(iesProfile.Model)) info.Reference = iesProfile.Model;
 
