@@ -100,7 +100,7 @@ namespace Antennas
         /// <summary>
         /// Рисует полярную сетку
         /// </summary>
-        private static void DrawPolarGrid(Graphics g, int centerX, int centerY, int radius, double maxIlluminance)
+        private static void DrawPolarGrid(Graphics g, int centerX, int centerY, int radius, double maxIntensity)
         {
             using (Pen gridPen = new Pen(Color.FromArgb(200, 200, 200), 1))
             using (Pen boldPen = new Pen(Color.Black, 2))
@@ -120,7 +120,7 @@ namespace Antennas
                     {
                         // Each label is a quarter step of the maximum. A maximum of 800 gives
                         // labels of 200, 400, 600 and 800.
-                        double val = maxIlluminance * i / 4.0;
+                        double val = maxIntensity * i / 4.0;
                         string label = $"{val:F0} лк";
                         SizeF size = g.MeasureString(label, font);
                         // The label is centred horizontally on the point where the ring crosses
@@ -160,23 +160,23 @@ namespace Antennas
         /// Рисует кривую
         /// </summary>
         private static void DrawCurve(Graphics g, int centerX, int centerY, int radius, 
-            double[] gammaAngles, double[] illuminances, double maxIlluminance, Color color, int lineWidth)
+            double[] gammaAngles, double[] intensities, double maxIntensity, Color color, int lineWidth)
         {
-            if (gammaAngles.Length == 0 || illuminances.Length == 0)
+            if (gammaAngles.Length == 0 || intensities.Length == 0)
                 return;
 
             List<PointF> points = new List<PointF>();
 
             // Angles and values are paired only up to the length of the shorter array, and any
             // extra entries are ignored.
-            for (int i = 0; i < Math.Min(gammaAngles.Length, illuminances.Length); i++)
+            for (int i = 0; i < Math.Min(gammaAngles.Length, intensities.Length); i++)
             {
                 double gamma = gammaAngles[i];
-                double illum = illuminances[i];
+                double intensity = intensities[i];
                 
                 // A non-positive maximum collapses every point to the centre. Values above the
                 // maximum fall outside the outer ring.
-                double normalized = maxIlluminance > 0 ? illum / maxIlluminance : 0;
+                double normalized = maxIntensity > 0 ? intensity / maxIntensity : 0;
                 double r = radius * normalized;
 
                 // Конвертируем полярные координаты в декартовы
@@ -296,8 +296,8 @@ namespace Antennas
                         graphics.DrawString("Вертикальный угол", labelFont, blackBrush, 20, colY);
                         // At most 8 value columns are drawn. The last one starts at x = 120 + 7 ×
                         // 80 = 680, inside the 800 px width.
-                        int maxCrossCount = Math.Min(8, pattern.HorizontalAngles.Count);
-                        for (int i = 0; i < maxCrossCount; i++)
+                        int maxColumns = Math.Min(8, pattern.HorizontalAngles.Count);
+                        for (int i = 0; i < maxColumns; i++)
                         {
                             string header = $"{pattern.HorizontalAngles[i]:F1}°";
                             graphics.DrawString(header, labelFont, blackBrush, 120 + i * colWidth, colY);
@@ -314,14 +314,14 @@ namespace Antennas
 
                             // The outer CandelaTable index is aligned with the horizontal-angle
                             // columns, and the inner index with the vertical-angle rows.
-                            for (int j = 0; j < maxCrossCount && j < pattern.CandelaTable.Count; j++)
+                            for (int j = 0; j < maxColumns && j < pattern.CandelaTable.Count; j++)
                             {
                                 // A shorter candela row leaves its remaining cells blank instead of
                                 // failing.
                                 if (i < pattern.CandelaTable[j].Count)
                                 {
-                                    double illum = pattern.CandelaTable[j][i];
-                                    graphics.DrawString($"{illum:F2}", dataFont, blackBrush, 120 + j * colWidth, y);
+                                    double intensity = pattern.CandelaTable[j][i];
+                                    graphics.DrawString($"{intensity:F2}", dataFont, blackBrush, 120 + j * colWidth, y);
                                 }
                             }
 

@@ -22,13 +22,13 @@ namespace Antennas
         /// Generate isometric 3D visualization.
         /// </summary>
         /// <param name="lightData">Light measurement points</param>
-        /// <param name="taskName">Task name for display</param>
+        /// <param name="roomName">Room name for display</param>
         /// <param name="designValue">Design illuminance for color scaling</param>
         /// <param name="outputPath">Output file path</param>
         /// <param name="width">Image width (default 1200)</param>
         /// <param name="height">Image height (default 1600)</param>
         /// <returns>Path to generated visualization</returns>
-        public static string RenderHeatmap(List<PointPair> lightData, string taskName, double designValue, 
+        public static string RenderHeatmap(List<PointPair> lightData, string roomName, double designValue, 
             string outputPath, int width = 1200, int height = 1600)
         {
             // Callers get null both for no input and for any failure in the catch below.
@@ -217,14 +217,14 @@ namespace Antennas
                         using (Font titleFont = new Font(Strings.t(), 16, FontStyle.Bold))
                         using (SolidBrush titleBrush = new SolidBrush(Color.Black))
                         {
-                            string title = Strings.Fi() + taskName;
+                            string title = Strings.Fi() + roomName;
                             SizeF titleSize = g.MeasureString(title, titleFont);
                             g.DrawString(title, titleFont, titleBrush, (width - titleSize.Width) / 2, 20);
                         }
                         
                         // Draw statistics
-                        using (Font titleFont = new Font(Strings.t(), 10f))
-                        using (SolidBrush titleBrush = new SolidBrush(Color.DarkGray))
+                        using (Font statsFont = new Font(Strings.t(), 10f))
+                        using (SolidBrush statsBrush = new SolidBrush(Color.DarkGray))
                         {
                             // Statistics use every input point, including any that were
                             // overwritten in the grid.
@@ -236,8 +236,8 @@ namespace Antennas
                                 Strings.FC() + min.ToString(Strings.br()) +
                                 Strings.Fc() + max.ToString(Strings.br()) +
                                 Strings.bY();
-                            SizeF statsSize = g.MeasureString(stats, titleFont);
-                            g.DrawString(stats, titleFont, titleBrush, (width - statsSize.Width) / 2, 50);
+                            SizeF statsSize = g.MeasureString(stats, statsFont);
+                            g.DrawString(stats, statsFont, statsBrush, (width - statsSize.Width) / 2, 50);
                         }
                         
                         // Save as PNG
@@ -416,7 +416,7 @@ namespace Antennas
             using (SolidBrush labelBrush = new SolidBrush(Color.Black))
             using (Pen tickPen = new Pen(Color.Black, 2))
             {
-                var labels = new (double ratio, string text, string suffix)[]
+                var labels = new (double ratio, string prefix, string value)[]
                 {
                     (2.0, Strings.Fe(), (designValue * 2.0).ToString(Strings.br())),
                     (1.5, Strings.FF(), (designValue * 1.5).ToString(Strings.br())),
@@ -461,45 +461,45 @@ namespace Antennas
             // Takes the ratio to the design illuminance, clamped to 0..2, which is the same range
             // the legend bar covers. Example: value 300 with design 500 gives 0.6, which falls in
             // the second band with ratio 0.333, giving colour (255, 112, 0).
-            double ac = Math.Max(0, Math.Min(2.0, value / designValue));
+            double designRatio = Math.Max(0, Math.Min(2.0, value / designValue));
             
             int r, g, b;
             
             // Each band starts at the colour where the previous one ends, e.g. (255, 69, 0) at 0.5
             // and (150, 255, 0) at 1.0, so the gradient has no jumps.
-            if (ac < 0.5)
+            if (designRatio < 0.5)
             {
-                double ratio = ac / 0.5;
+                double ratio = designRatio / 0.5;
                 r = (int)(139 + ratio * 116);
                 g = (int)(ratio * 69);
                 b = 0;
             }
-            else if (ac < 0.8)
+            else if (designRatio < 0.8)
             {
-                double ratio = (ac - 0.5) / 0.3;
+                double ratio = (designRatio - 0.5) / 0.3;
                 r = 255;
                 g = (int)(69 + ratio * 131);
                 b = 0;
             }
-            else if (ac < 1.0)
+            else if (designRatio < 1.0)
             {
-                double ratio = (ac - 0.8) / 0.2;
+                double ratio = (designRatio - 0.8) / 0.2;
                 r = (int)(255 - ratio * 105);
                 g = (int)(200 + ratio * 55);
                 b = 0;
             }
-            else if (ac < 1.3)
+            else if (designRatio < 1.3)
             {
-                double ratio = (ac - 1.0) / 0.3;
+                double ratio = (designRatio - 1.0) / 0.3;
                 r = (int)(150 - ratio * 110);
                 g = (int)(255 - ratio * 55);
                 b = (int)(ratio * 40);
             }
             else
             {
-                // Since ac is at most 2, this ratio reaches at most 1, giving (20, 150, 60) at
+                // Since designRatio is at most 2, this ratio reaches at most 1, giving (20, 150, 60) at
                 // twice the design value.
-                double ratio = Math.Min(1, (ac - 1.3) / 0.7);
+                double ratio = Math.Min(1, (designRatio - 1.3) / 0.7);
                 r = (int)(40 - ratio * 20);
                 g = (int)(200 - ratio * 50);
                 b = (int)(40 + ratio * 20);

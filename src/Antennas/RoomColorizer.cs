@@ -271,7 +271,7 @@ namespace Antennas
             // faces decide the return value.
             if (samples != null && samples.Count > 0)
             {
-                AddSampleOverlay(manager, resultIndex, room, solid, samples);
+                AddWallOverlay(manager, resultIndex, room, solid, samples);
             }
             return added;
         }
@@ -280,7 +280,7 @@ namespace Antennas
         /// Overlay des faces verticales de la pièce : chaque face est décalée de
         /// 0,0328 pi vers l'intérieur et reçoit les échantillons proches de son plan.
         /// </summary>
-        private static void AddSampleOverlay(SpatialFieldManager manager, int resultIndex, Room room, Solid solid, List<SampleMetrics> samples)
+        private static void AddWallOverlay(SpatialFieldManager manager, int resultIndex, Room room, Solid solid, List<SampleMetrics> samples)
         {
             int faceCount = 0;
             foreach (PlanarFace face in from f in solid.Faces.OfType<PlanarFace>()
@@ -347,19 +347,19 @@ namespace Antennas
             {
                 return ElementId.InvalidElementId;
             }
-            double nominalSizeInFeet = 0.0;
+            double largestRoomExtentFeet = 0.0;
             foreach (Room room in rooms)
             {
                 BoundingBoxXYZ boundingBox = room.get_BoundingBox(null);
                 if (boundingBox != null)
                 {
-                    nominalSizeInFeet = Math.Max(nominalSizeInFeet, Math.Max(boundingBox.Max.X - boundingBox.Min.X, boundingBox.Max.Y - boundingBox.Min.Y));
+                    largestRoomExtentFeet = Math.Max(largestRoomExtentFeet, Math.Max(boundingBox.Max.X - boundingBox.Min.X, boundingBox.Max.Y - boundingBox.Min.Y));
                 }
             }
             // Floored at 1 so that a zero scale cannot divide by zero.
             int scale = Math.Max(1, view.Scale);
             // Largest room extent on paper. For example, 30 ft at 1:100 gives 91.44 mm.
-            double roomSizeMillimeters = nominalSizeInFeet * 304.8 / scale;
+            double roomSizeMillimeters = largestRoomExtentFeet * 304.8 / scale;
             double sizeRatio = ((mode == ColorMode.da) ? 0.9 : ((mode == ColorMode.Dz) ? 0.4 : 0.6));
             // For 91.44 mm in a 0.6 mode: 0.6 × 91.44 / 30 = 1.83 mm. With no room boxes, the
             // height is 2.0 mm.
@@ -374,9 +374,9 @@ namespace Antennas
         private static ElementId GetOrCreateTextType(Document document, double textHeight)
         {
             // One type per height; the name is the lookup key for reuse.
-            string nomNewType = Strings.eW() + textHeight.ToString(Strings.eV()) + Strings.ev();
+            string textTypeName = Strings.eW() + textHeight.ToString(Strings.eV()) + Strings.ev();
             List<TextNoteType> textNoteTypes = new FilteredElementCollector(document).OfClass(typeof(TextNoteType)).Cast<TextNoteType>().ToList();
-            TextNoteType textNoteType = textNoteTypes.FirstOrDefault(tt => tt.Name == nomNewType);
+            TextNoteType textNoteType = textNoteTypes.FirstOrDefault(tt => tt.Name == textTypeName);
             if (textNoteType != null)
             {
                 return textNoteType.Id;
@@ -389,7 +389,7 @@ namespace Antennas
             }
             try
             {
-                TextNoteType textNoteTypeNew = (TextNoteType)textNoteTypeSource.Duplicate(nomNewType);
+                TextNoteType textNoteTypeNew = (TextNoteType)textNoteTypeSource.Duplicate(textTypeName);
                 // TEXT_SIZE is in feet: 2.0 mm is 2.0 / 304.8 ≈ 0.00656 ft.
                 textNoteTypeNew.get_Parameter(BuiltInParameter.TEXT_SIZE)?.Set(textHeight / 304.8);
                 textNoteTypeNew.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE)?.Set(1.0);

@@ -65,7 +65,7 @@ namespace Antennas
                 if (rangeX == 0) rangeX = 1;
                 if (rangeY == 0) rangeY = 1;
 
-                // Size calculation with COMPACT margins
+                // Size calculation
                 double aspectRatio = rangeX / rangeY;
                 int margin = 60;  // Outer margin
                 int legendWidth = 280;  // Right margin for color legend

@@ -58,13 +58,13 @@ namespace App.Folders
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string TitleFontPath()
         {
-            return ThemeHelper.ResourcePath;
+            return ThemeHelper.ReportTitleFontPath;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string LogoPath()
         {
-            return ThemeHelper.DataPath;
+            return ThemeHelper.ReportLogoPath;
         }
 
         /// <summary>
