@@ -5,8 +5,7 @@ using Localization;
 namespace Antennas
 {
 	/// <summary>
-	/// Asks for the report header before the PDF export. The property names are those
-	/// ReportWindow passes to PdfReport.Generate; each comment says which header field it holds.
+	/// Asks for the report header before the PDF export.
 	/// </summary>
 	public class HeaderDialog : Window
 	{
@@ -17,23 +16,17 @@ namespace Antennas
 		private readonly TextBox standardBox = CreateTextBox();
 		private readonly TextBox projectNumberBox = CreateTextBox();
 
-		/// <summary>Project name.</summary>
-		public string RequiredIlluminance { get; private set; } = string.Empty;
+		public string ProjectName { get; private set; } = string.Empty;
 
-		/// <summary>Project information.</summary>
-		public string MinDensity { get; private set; } = string.Empty;
+		public string ProjectInfo { get; private set; } = string.Empty;
 
-		/// <summary>Author.</summary>
-		public string MaxDensity { get; private set; } = string.Empty;
+		public string Author { get; private set; } = string.Empty;
 
-		/// <summary>Reviewer.</summary>
-		public string SelectedDensity { get; private set; } = string.Empty;
+		public string Reviewer { get; private set; } = string.Empty;
 
-		/// <summary>Standard.</summary>
-		public string SelectedSystem { get; private set; } = string.Empty;
+		public string Standard { get; private set; } = string.Empty;
 
-		/// <summary>Project number.</summary>
-		public string SelectedIntensityTable { get; private set; } = string.Empty;
+		public string ProjectNumber { get; private set; } = string.Empty;
 
 		public HeaderDialog()
 		{
@@ -64,12 +57,12 @@ namespace Antennas
 				projectNameBox.Focus();
 				return;
 			}
-			RequiredIlluminance = projectNameBox.Text.Trim();
-			MinDensity = projectInfoBox.Text.Trim();
-			MaxDensity = authorBox.Text.Trim();
-			SelectedDensity = reviewerBox.Text.Trim();
-			SelectedSystem = standardBox.Text.Trim();
-			SelectedIntensityTable = projectNumberBox.Text.Trim();
+			ProjectName = projectNameBox.Text.Trim();
+			ProjectInfo = projectInfoBox.Text.Trim();
+			Author = authorBox.Text.Trim();
+			Reviewer = reviewerBox.Text.Trim();
+			Standard = standardBox.Text.Trim();
+			ProjectNumber = projectNumberBox.Text.Trim();
 			DialogResult = true;
 		}
 

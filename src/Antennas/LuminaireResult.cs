@@ -12,7 +12,7 @@ namespace Antennas
         public double CoefficientUtilisation { get; set; }
         public double CoefficientMaintenance { get; set; }
         public double AidePhotometrique { get; set; }
-        public double EclairemantMoyen { get; set; }
+        public double EclairementMoyen { get; set; }
         public bool Utilise { get; set; }
     }
 }

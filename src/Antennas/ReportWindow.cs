@@ -12,7 +12,7 @@ namespace Antennas
 {
     /// <summary>
     /// This window only displays results and collects choices. The results list and UIDocument are
-    /// kept for the Word export, and no model changes happen here.
+    /// kept for the PDF export, and no model changes happen here.
     /// </summary>
     public class ReportWindow : Window
     {
@@ -92,16 +92,16 @@ namespace Antennas
             };
 
             // 導出按鈕
-            Button exportDocxButton = new Button
+            Button exportPdfButton = new Button
             {
                 Content = "\ud83d\udcc8 導出 Word 報告",
                 Width = 150,
                 Height = 35,
                 Margin = new Thickness(0, 0, 10, 0)
             };
-            ThemeHelper.StyleButton(exportDocxButton, true);
-            exportDocxButton.Click += ExportDocxButton_Click;
-            buttonPanel.Children.Add(exportDocxButton);
+            ThemeHelper.StyleButton(exportPdfButton, true);
+            exportPdfButton.Click += ExportPdfButton_Click;
+            buttonPanel.Children.Add(exportPdfButton);
 
             // 添加色彩對應系統下拉框
             TextBlock systemLabel = new TextBlock
@@ -241,16 +241,16 @@ namespace Antennas
             // 計算總體統計
             int goodCount = results.Count(r => r.IsCompliant());
             double avgIlluminance = results.Count > 0 ? results.Average(r => r.AverageIlluminance()) : 0;
-            double totalPoints = results.Sum(r => r.PowerDensity());
+            double totalPowerDensity = results.Sum(r => r.PowerDensity());
             // The guard shows 0 instead of dividing when the average illuminance is zero or negative,
             // which includes an empty result list.
-            double avgUniformity = avgIlluminance > 0 ? totalPoints / avgIlluminance : 0;
+            double powerDensityPerLux = avgIlluminance > 0 ? totalPowerDensity / avgIlluminance : 0;
 
             AddResultRow(overallPanel, "📏 分析面向數量:", results.Count.ToString());
             AddResultRow(overallPanel, "✅ 優良面向:", $"{goodCount} / {results.Count}");
             AddResultRow(overallPanel, "📏 總平均照度:", $"{avgIlluminance:F1} 尺燭光");
-            AddResultRow(overallPanel, "📏 總平均光通量:", $"{totalPoints:F1} 流明");
-            AddResultRow(overallPanel, "📏 總平均光通量密度:", $"{avgUniformity:F1} 流明/平方米");
+            AddResultRow(overallPanel, "📏 總平均光通量:", $"{totalPowerDensity:F1} 流明");
+            AddResultRow(overallPanel, "📏 總平均光通量密度:", $"{powerDensityPerLux:F1} 流明/平方米");
 
             // With an empty result list, goodCount and Count are both 0, so the summary shows the
             // positive green status.
@@ -311,7 +311,7 @@ namespace Antennas
             };
             headerStack.Children.Add(titleText);
 
-            TextBlock qualityText2 = new TextBlock
+            TextBlock verdictText = new TextBlock
             {
                 Text = result.IsCompliant() ? "✅ 合格" : "❌ 不合格",
                 FontSize = 13,
@@ -320,7 +320,7 @@ namespace Antennas
                 Margin = new Thickness(12, 0, 0, 0),
                 VerticalAlignment = VerticalAlignment.Center
             };
-            headerStack.Children.Add(qualityText2);
+            headerStack.Children.Add(verdictText);
 
             headerBorder.Child = headerStack;
             resultPanel.Children.Add(headerBorder);
@@ -364,20 +364,20 @@ namespace Antennas
             AddStatCell(statsGrid, 2, 1, "光通量密度", $"{result.PowerDensity():F2} 流明/平方米");
             AddStatCell(statsGrid, 3, 1, "發光效率", $"{result.TotalPower():F1} lm/W");
 
-            string ulrText;
+            string ugrText;
             if (result.IncludeGlare())
             {
                 // Values below 10 are shown as "< 10" instead of a number, for example 8.37
                 // becomes "< 10" and 12.5 becomes "12.50". If glare analysis ran but gave no
                 // value, the note is shown, with a fixed fallback text when GlareNote is null.
-                ulrText = result.GlareRating().HasValue ? (result.GlareRating().Value < 10 ? "< 10" : $"{result.GlareRating().Value:F2}") :
+                ugrText = result.GlareRating().HasValue ? (result.GlareRating().Value < 10 ? "< 10" : $"{result.GlareRating().Value:F2}") :
                          $"無眩光 ({result.GlareNote() ?? "無眩光分析"})";
             }
             else
             {
-                ulrText = "不適用";
+                ugrText = "不適用";
             }
-            AddStatCell(statsGrid, 4, 0, "UGR", ulrText);
+            AddStatCell(statsGrid, 4, 0, "UGR", ugrText);
 
             // Zero or negative areas show "N/A". Positive areas use default number formatting, not
             // a fixed number of decimals.
@@ -431,7 +431,7 @@ namespace Antennas
                 // 顯示所有指標
                 foreach (var step in result.Criteria())
                 {
-                    // Each step is coloured by its own Passed flag, independently of whether the
+                    // Each step is coloured by its own IsCompliant(), independently of whether the
                     // whole result is compliant.
                     var stepColor = step.IsCompliant() ? ThemeHelper.SuccessGreen : ThemeHelper.DangerRed;
                     TextBlock stepText = new TextBlock
@@ -448,14 +448,14 @@ namespace Antennas
             // 錯誤信息
             if (!string.IsNullOrEmpty(result.Remarks()))
             {
-                // The same Details text is labelled as source details in green for compliant
+                // The same Remarks() text is labelled as source details in green for compliant
                 // results and as an error in red otherwise.
-                SolidColorBrush errorColor = result.IsCompliant() ? new SolidColorBrush(ThemeHelper.SuccessGreen) : new SolidColorBrush(ThemeHelper.DangerRed);
+                SolidColorBrush remarksBrush = result.IsCompliant() ? new SolidColorBrush(ThemeHelper.SuccessGreen) : new SolidColorBrush(ThemeHelper.DangerRed);
                 TextBlock errorHeaderText = new TextBlock
                 {
                     Text = result.IsCompliant() ? "✅ 數據來源詳情:" : "❌ 錯誤詳情:",
                     FontWeight = System.Windows.FontWeights.SemiBold,
-                    Foreground = errorColor,
+                    Foreground = remarksBrush,
                     Margin = new Thickness(0, 10, 0, 4)
                 };
                 resultPanel.Children.Add(errorHeaderText);
@@ -541,41 +541,39 @@ namespace Antennas
             parent.Children.Add(rowPanel);
         }
 
-        private void ExportDocxButton_Click(object sender, RoutedEventArgs e)
+        private void ExportPdfButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                // 顯示採樣密度對話框
+                // 顯示報告標題對話框
                 HeaderDialog dialog = new HeaderDialog();
-                // Cancelling or closing the settings dialog ends the export before any file is
+                // Cancelling or closing the header dialog ends the export before any file is
                 // chosen.
-                bool? dialogResult = dialog.ShowDialog();
-
-                if (dialogResult != true)
+                if (dialog.ShowDialog() != true)
                     return;
 
                 // The default name includes the time down to the second, so repeated exports get
                 // different suggested names unless they happen within the same second.
-                SaveFileDialog docxDialog = new SaveFileDialog
+                SaveFileDialog pdfDialog = new SaveFileDialog
                 {
                     Filter = "PDF (*.pdf)|*.pdf",
                     FileName = $"照明模擬報告_{DateTime.Now:yyyyMMdd_HHmmss}.pdf"
                 };
 
-                if (docxDialog.ShowDialog() == true)
+                if (pdfDialog.ShowDialog() == true)
                 {
-                    PdfReport docxGenerator = new PdfReport(uiDocument);
+                    PdfReport pdfReport = new PdfReport(uiDocument);
                     // 使用用戶在對話框中選擇的設置
-                    docxGenerator.Generate(results, dialog.RequiredIlluminance, dialog.MinDensity, dialog.MaxDensity, dialog.SelectedDensity, dialog.SelectedSystem, docxDialog.FileName, dialog.SelectedIntensityTable);
+                    pdfReport.Generate(results, dialog.ProjectName, dialog.ProjectInfo, dialog.Author, dialog.Reviewer, dialog.Standard, pdfDialog.FileName, dialog.ProjectNumber);
 
-                    MessageDialog.ShowMessage("導出成功", "成功", "Word 報告已導出至: " + docxDialog.FileName, "OK");
+                    MessageDialog.ShowMessage("導出成功", "成功", "Word 報告已導出至: " + pdfDialog.FileName, "OK");
 
                     try
                     {
                         // UseShellExecute opens the file with the app associated with .pdf. Any
                         // failure here is ignored because the report is already saved and the
                         // success message has been shown.
-                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(docxDialog.FileName) { UseShellExecute = true });
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(pdfDialog.FileName) { UseShellExecute = true });
                     }
                     catch
                     {

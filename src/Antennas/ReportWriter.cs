@@ -33,7 +33,7 @@ namespace Antennas
                         // Fields are separated by semicolons and written unquoted. Their order
                         // must match the header line. The 0.00 formats follow the current culture,
                         // so the decimal separator can vary.
-                        writer.WriteLine($"{result.Fabricant};{result.Reference};{result.FluxLumineux.ToString(Localization.Strings.aP())};{result.Puissance};{result.CoefficientUtilisation:0.00};{result.CoefficientMaintenance:0.00};{result.AidePhotometrique:0.00};{result.EclairemantMoyen.ToString(Localization.Strings.aP())};{(result.Utilise ? Localization.Strings.eb() : Localization.Strings.eB())}");
+                        writer.WriteLine($"{result.Fabricant};{result.Reference};{result.FluxLumineux.ToString(Localization.Strings.aP())};{result.Puissance};{result.CoefficientUtilisation:0.00};{result.CoefficientMaintenance:0.00};{result.AidePhotometrique:0.00};{result.EclairementMoyen.ToString(Localization.Strings.aP())};{(result.Utilise ? Localization.Strings.eb() : Localization.Strings.eB())}");
                     }
                 }
             }
@@ -78,7 +78,7 @@ namespace Antennas
                         writer.WriteLine($"{Localization.Strings.eJ()}{result.CoefficientUtilisation:0.00}{Localization.Strings.bY()}");
                         writer.WriteLine($"{Localization.Strings.ej()}{result.CoefficientMaintenance:0.00}{Localization.Strings.bY()}");
                         writer.WriteLine($"{Localization.Strings.eK()}{result.AidePhotometrique:0.00}{Localization.Strings.bY()}");
-                        writer.WriteLine($"{Localization.Strings.ek()}{result.EclairemantMoyen.ToString(Localization.Strings.aP())}");
+                        writer.WriteLine($"{Localization.Strings.ek()}{result.EclairementMoyen.ToString(Localization.Strings.aP())}");
                         writer.WriteLine(Localization.Strings.eL() + (result.Utilise ? Localization.Strings.eM() : Localization.Strings.el()));
                         writer.WriteLine();
                     }

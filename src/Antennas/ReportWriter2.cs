@@ -108,7 +108,7 @@ namespace Antennas
                     html.AppendLine($"                <td>{result.PowerDensity():F2}</td>");
                     html.AppendLine($"                <td>{result.RoomArea():F1}</td>");
                     html.AppendLine($"                <td>{result.Uniformity():F2}</td>");
-                    // SelectedNorm is rounded to whole lux, while measured illuminance keeps one
+                    // RequiredIlluminance() is rounded to whole lux, while measured illuminance keeps one
                     // decimal.
                     html.AppendLine($"                <td>{result.RequiredIlluminance():F0}</td>");
                     html.AppendLine($"                <td>{result.AverageIlluminance():F1}</td>");

@@ -12,8 +12,8 @@ namespace RevitLightingPlugin.Tests
     {
         private static List<LuminaireResult> Results() => new List<LuminaireResult>
         {
-            new LuminaireResult { Fabricant = "Acme", Reference = "P60", FluxLumineux = 3600, Puissance = 36, CoefficientUtilisation = 0.756, CoefficientMaintenance = 0.8, AidePhotometrique = 412.346, EclairemantMoyen = 420.5, Utilise = true },
-            new LuminaireResult { Fabricant = "Beta", Reference = "D20", FluxLumineux = 2000.5, Puissance = 20, CoefficientUtilisation = 0.5, CoefficientMaintenance = 0.9, AidePhotometrique = 100, EclairemantMoyen = 150, Utilise = false },
+            new LuminaireResult { Fabricant = "Acme", Reference = "P60", FluxLumineux = 3600, Puissance = 36, CoefficientUtilisation = 0.756, CoefficientMaintenance = 0.8, AidePhotometrique = 412.346, EclairementMoyen = 420.5, Utilise = true },
+            new LuminaireResult { Fabricant = "Beta", Reference = "D20", FluxLumineux = 2000.5, Puissance = 20, CoefficientUtilisation = 0.5, CoefficientMaintenance = 0.9, AidePhotometrique = 100, EclairementMoyen = 150, Utilise = false },
         };
 
         [Fact]

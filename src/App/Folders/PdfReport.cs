@@ -8,7 +8,6 @@ using Autodesk.Revit.UI;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iFont = iTextSharp.text.Font;
-using iRectangle = iTextSharp.text.Rectangle;
 using iImage = iTextSharp.text.Image;
 using Localization;
 using Antennas;
@@ -219,7 +218,7 @@ namespace App.Folders
             table.AddCell(CreateHeaderCell(Strings.JU()));
             table.AddCell(CreateHeaderCell(Strings.Ju()));
 
-            // The Jv key is marked in AddSummary. Jx and JY below are marked in AddEnergySection
+            // The Jv key is marked in AddSummary. JX and JY below are marked in AddEnergySection
             // and AddWarnings.
             this.AddTocEntry(table, Strings.JV(), Strings.Jv());
 
@@ -280,11 +279,8 @@ namespace App.Folders
                 {
                     int pageNumber = sectionPages[key];
 
-                    // Sử dụng font nhất quán
-                    BaseFont baseFont = normalFont.BaseFont;
-
                     template.BeginText();
-                    template.SetFontAndSize(baseFont, 10);
+                    template.SetFontAndSize(normalFont.BaseFont, 10);
                     template.SetColorFill(BaseColor.Black);
                     // The number is centred at x = 25, the middle of the 50 pt wide placeholder,
                     // with its baseline 5 pt above the bottom edge.
@@ -315,13 +311,13 @@ namespace App.Folders
             // gives 12.
             this.AddValueRow(overview, Strings.bs(), (totalArea > 0 ? totalPower / totalArea : 0).ToString(Strings.aP()) + Strings.bT());
 
-            // Levels are de-duplicated and sorted. With no rooms, no row is added. With one value,
+            // Wall margins are de-duplicated and sorted. With no rooms, no row is added. With one value,
             // that value is shown instead of a range.
-            var levels = rooms.Select(r => r.WallMargin()).Distinct().OrderBy(v => v).ToList();
-            if (levels.Count == 1)
-                this.AddValueRow(overview, Strings.ja(), levels[0].ToString(Strings.aP()) + Strings.Fd());
-            else if (levels.Count > 1)
-                this.AddValueRow(overview, Strings.ja(), levels.Min().ToString(Strings.aP()) + Strings.jB() + levels.Max().ToString(Strings.aP()) + Strings.Fd());
+            var wallMargins = rooms.Select(r => r.WallMargin()).Distinct().OrderBy(v => v).ToList();
+            if (wallMargins.Count == 1)
+                this.AddValueRow(overview, Strings.ja(), wallMargins[0].ToString(Strings.aP()) + Strings.Fd());
+            else if (wallMargins.Count > 1)
+                this.AddValueRow(overview, Strings.ja(), wallMargins.Min().ToString(Strings.aP()) + Strings.jB() + wallMargins.Max().ToString(Strings.aP()) + Strings.Fd());
 
             document.Add(overview);
             document.Add(new Paragraph(Strings.Gv()));
@@ -343,7 +339,7 @@ namespace App.Folders
                 roomTable.AddCell(this.CreateCell(room.Illuminance().ToString(Strings.br()) + Strings.bY(), false));
                 roomTable.AddCell(this.CreateCell(room.Uniformity().ToString(Strings.aP()), false));
                 roomTable.AddCell(this.CreateCell(FormatIndexValue(room), false));
-                // When U() is positive, the required value is followed by the jd text and U();
+                // When MaxGlare() is positive, the required value is followed by the jd text and MaxGlare();
                 // otherwise it carries the bY suffix.
                 roomTable.AddCell(this.CreateCell(room.MaxGlare() > 0 ? room.RequiredIlluminance().ToString(Strings.br()) + Strings.jd() + $"{room.MaxGlare()}" : room.RequiredIlluminance().ToString(Strings.br()) + Strings.bY(), false));
                 PdfPCell statusCell = new PdfPCell(this.CreateStatusMark(room.IsCompliant()))
@@ -395,7 +391,7 @@ namespace App.Folders
 
             if (room.GlareRating().Value >= 10)
             {
-                return $"{room.GlareRating().Value.ToString(Strings.Cb())}";
+                return room.GlareRating().Value.ToString(Strings.Cb());
             }
 
             return Strings.CC();
@@ -407,7 +403,7 @@ namespace App.Folders
             // This key must match the one built for the contents row in AddTableOfContents.
             this.MarkSection(Strings.JW() + name);
 
-            // A null criteria list is treated as empty, and criteria are shown in ascending A()
+            // A null criteria list is treated as empty, and criteria are shown in ascending Height()
             // order. The spacing row further down lists them in descending order.
             var criteria = (room.Criteria() ?? new List<Criterion>()).OrderBy(x => x.Height()).ToList();
             this.AddSectionTitle(Strings.ji() + room.RoomName());
@@ -420,11 +416,11 @@ namespace App.Folders
 
             foreach (var criterion in criteria)
             {
-                string speedDisplay = criterion.Height() >= 0.01 ? criterion.Height().ToString(Strings.aP()) + Strings.Fd() : Strings.jJ();
+                string heightDisplay = criterion.Height() >= 0.01 ? criterion.Height().ToString(Strings.aP()) + Strings.Fd() : Strings.jJ();
                 // Each criterion gets two pages, one per image, each with a fresh section title.
                 document.NewPage();
                 this.AddSectionTitle(Strings.jj());
-                document.Add(new Paragraph(room.RoomName() + Strings.jK() + speedDisplay + Strings.jk() + room.GridSpacing().ToString(Strings.aP()) + Strings.jL(), normalFont));
+                document.Add(new Paragraph(room.RoomName() + Strings.jK() + heightDisplay + Strings.jk() + room.GridSpacing().ToString(Strings.aP()) + Strings.jL(), normalFont));
 
                 // A missing path or file prints a note instead of the image. The catch below does
                 // the same for an image that cannot be loaded, so one bad image does not stop the
@@ -449,7 +445,7 @@ namespace App.Folders
 
                 document.NewPage();
                 this.AddSectionTitle(Strings.jm());
-                document.Add(new Paragraph(room.RoomName() + Strings.jK() + speedDisplay + Strings.Gv(), normalFont));
+                document.Add(new Paragraph(room.RoomName() + Strings.jK() + heightDisplay + Strings.Gv(), normalFont));
 
                 if (!string.IsNullOrEmpty(criterion.HeatmapPath()) && File.Exists(criterion.HeatmapPath()))
                 {
@@ -477,99 +473,99 @@ namespace App.Folders
             this.AddSectionTitle(Strings.jP() + room.RoomName());
 
             this.AddSubTitle(Strings.jp());
-            PdfPTable table2 = new PdfPTable(2) { WidthPercentage = 100 };
-            table2.SetWidths(new float[] { 3, 2 });
+            PdfPTable roomDataTable = new PdfPTable(2) { WidthPercentage = 100 };
+            roomDataTable.SetWidths(new float[] { 3, 2 });
 
-            this.AddValueRow(table2, Strings.bX(), room.RoomArea().ToString(Strings.aP()) + Strings.bq());
-            this.AddValueRow(table2, Strings.jQ(), room.RoomHeight().ToString(Strings.aP()) + Strings.Fd());
+            this.AddValueRow(roomDataTable, Strings.bX(), room.RoomArea().ToString(Strings.aP()) + Strings.bq());
+            this.AddValueRow(roomDataTable, Strings.jQ(), room.RoomHeight().ToString(Strings.aP()) + Strings.Fd());
             if (room.WallMargin() > 0)
-                this.AddValueRow(table2, Strings.jq(), room.WallMargin().ToString(Strings.aP()) + Strings.Fd());
+                this.AddValueRow(roomDataTable, Strings.jq(), room.WallMargin().ToString(Strings.aP()) + Strings.Fd());
 
-            // A null k() is replaced by p() before the Jr pattern is stripped.
-            string expression = Regex.Replace(room.ActivityName() ?? Strings.p(), Strings.jR(), Strings.p());
+            // A null ActivityName() is replaced by p() before the jR pattern is stripped.
+            string activityLabel = Regex.Replace(room.ActivityName() ?? Strings.p(), Strings.jR(), Strings.p());
             if (room.EffectiveFactor() > 0)
-                this.AddValueRow(table2, Strings.cq(), room.EffectiveFactor().ToString(Strings.aP()));
+                this.AddValueRow(roomDataTable, Strings.cq(), room.EffectiveFactor().ToString(Strings.aP()));
 
-            // A() values below 0.01 are listed as the Oq text instead of a number.
-            var distinctSpacings = (room.Criteria() ?? new List<Criterion>()).Select(x => x.Height()).Distinct().OrderByDescending(x => x).ToList();
-            if (distinctSpacings.Count > 0)
-                this.AddValueRow(table2, Strings.cS(), string.Join(Strings.gS(), distinctSpacings.Select(x => x >= 0.01 ? x.ToString(Strings.aP()) + Strings.Fd() : Strings.Oq())));
+            // Heights below 0.01 are listed as the Oq text instead of a number.
+            var distinctHeights = (room.Criteria() ?? new List<Criterion>()).Select(x => x.Height()).Distinct().OrderByDescending(x => x).ToList();
+            if (distinctHeights.Count > 0)
+                this.AddValueRow(roomDataTable, Strings.cS(), string.Join(Strings.gS(), distinctHeights.Select(x => x >= 0.01 ? x.ToString(Strings.aP()) + Strings.Fd() : Strings.Oq())));
 
-            this.AddValueRow(table2, Strings.jr(), $"{expression}" + Strings.dv() + room.RequiredIlluminance().ToString(Strings.br()) + Strings.bY());
-            table2.SpacingAfter = 8;
-            document.Add(table2);
+            this.AddValueRow(roomDataTable, Strings.jr(), $"{activityLabel}" + Strings.dv() + room.RequiredIlluminance().ToString(Strings.br()) + Strings.bY());
+            roomDataTable.SpacingAfter = 8;
+            document.Add(roomDataTable);
 
             this.AddSubTitle(Strings.jS());
-            PdfPTable table3 = new PdfPTable(2) { WidthPercentage = 100 };
-            table3.SetWidths(new float[] { 3, 2 });
+            PdfPTable requirementsTable = new PdfPTable(2) { WidthPercentage = 100 };
+            requirementsTable.SetWidths(new float[] { 3, 2 });
 
-            this.AddValueRow(table3, Strings.bz(), room.RequiredIlluminance().ToString(Strings.br()) + Strings.bY());
-            this.AddValueRow(table3, Strings.CA(), room.RequiredUniformity().ToString(Strings.aP()));
+            this.AddValueRow(requirementsTable, Strings.bz(), room.RequiredIlluminance().ToString(Strings.br()) + Strings.bY());
+            this.AddValueRow(requirementsTable, Strings.CA(), room.RequiredUniformity().ToString(Strings.aP()));
             if (room.MaxGlare() > 0)
-                this.AddValueRow(table3, Strings.js(), $"{room.MaxGlare()}");
-            table3.SpacingAfter = 8;
-            document.Add(table3);
+                this.AddValueRow(requirementsTable, Strings.js(), $"{room.MaxGlare()}");
+            requirementsTable.SpacingAfter = 8;
+            document.Add(requirementsTable);
 
             if (criteria.Count > 0)
             {
-                bool hasNonZeroSpeed = criteria.Any(x => x.Height() >= 0.01);
+                bool hasNonZeroHeight = criteria.Any(x => x.Height() >= 0.01);
                 foreach (Criterion criterion in criteria)
                 {
-                    // Speeds below 0.01 count as zero, the same threshold used for speedDisplay.
-                    bool isZeroSpeed = hasNonZeroSpeed && criterion.Height() < 0.01;
-                    // A zero-speed criterion gets no status (null, shown as the grey CF text), but
-                    // only when another criterion has a non-zero speed. If every criterion is
-                    // zero-speed, all rows are graded normally.
-                    bool? Status(bool passed) => isZeroSpeed ? (bool?)null : passed;
+                    // Heights below 0.01 count as zero, the same threshold used for heightDisplay.
+                    bool isZeroHeight = hasNonZeroHeight && criterion.Height() < 0.01;
+                    // A zero-height criterion gets no status (null, shown as the grey CF text), but
+                    // only when another criterion has a non-zero height. If every criterion is
+                    // zero-height, all rows are graded normally.
+                    bool? Status(bool passed) => isZeroHeight ? (bool?)null : passed;
 
-                    string speedDisplay = criterion.Height() >= 0.01 ? criterion.Height().ToString(Strings.aP()) + Strings.Fd() : Strings.jJ();
-                    document.Add(new Paragraph(Strings.jT() + speedDisplay, boldFont));
+                    string heightDisplay = criterion.Height() >= 0.01 ? criterion.Height().ToString(Strings.aP()) + Strings.Fd() : Strings.jJ();
+                    document.Add(new Paragraph(Strings.jT() + heightDisplay, boldFont));
 
                     if (room.WallMargin() > 0.001)
                     {
                         document.Add(new Paragraph(Strings.jt() + room.WallMargin().ToString(Strings.aP()) + Strings.Fd(), normalFont) { SpacingAfter = 2 });
                     }
-                    if (isZeroSpeed)
+                    if (isZeroHeight)
                     {
                         document.Add(new Paragraph(Strings.jU(), new iFont(normalFont.BaseFont, 8, iFont.ITALIC, BaseColor.Gray)) { SpacingAfter = 2 });
                     }
 
                     document.Add(new Paragraph(Strings.CH() ?? "", normalFont) { SpacingAfter = 6 });
 
-                    PdfPTable table5 = new PdfPTable(3) { WidthPercentage = 100 };
-                    table5.SetWidths(new float[] { 3, 2, 1 });
-                    table5.AddCell(CreateHeaderCell(Strings.ju()));
-                    table5.AddCell(CreateHeaderCell(Strings.jV()));
-                    table5.AddCell(CreateHeaderCell(Strings.jD()));
+                    PdfPTable checkTable = new PdfPTable(3) { WidthPercentage = 100 };
+                    checkTable.SetWidths(new float[] { 3, 2, 1 });
+                    checkTable.AddCell(CreateHeaderCell(Strings.ju()));
+                    checkTable.AddCell(CreateHeaderCell(Strings.jV()));
+                    checkTable.AddCell(CreateHeaderCell(Strings.jD()));
 
-                    this.AddCheckRow(table5, Strings.bx(), criterion.Illuminance().ToString(Strings.br()) + Strings.bY(), Status(criterion.Illuminance() >= room.RequiredIlluminance()));
+                    this.AddCheckRow(checkTable, Strings.bx(), criterion.Illuminance().ToString(Strings.br()) + Strings.bY(), Status(criterion.Illuminance() >= room.RequiredIlluminance()));
                     // These two rows only report values and always pass, unless Status blanks
                     // them.
-                    this.AddCheckRow(table5, Strings.jv(), criterion.MinimumIlluminance().ToString(Strings.br()) + Strings.bY(), Status(true));
-                    this.AddCheckRow(table5, Strings.jW(), criterion.MaximumIlluminance().ToString(Strings.br()) + Strings.bY(), Status(true));
-                    this.AddCheckRow(table5, Strings.jw(), criterion.Uniformity().ToString(Strings.aP()), Status(criterion.Uniformity() >= room.RequiredUniformity()));
+                    this.AddCheckRow(checkTable, Strings.jv(), criterion.MinimumIlluminance().ToString(Strings.br()) + Strings.bY(), Status(true));
+                    this.AddCheckRow(checkTable, Strings.jW(), criterion.MaximumIlluminance().ToString(Strings.br()) + Strings.bY(), Status(true));
+                    this.AddCheckRow(checkTable, Strings.jw(), criterion.Uniformity().ToString(Strings.aP()), Status(criterion.Uniformity() >= room.RequiredUniformity()));
                     // The 0.6 limit is fixed here, while uniformity is checked against room.RequiredUniformity() in
                     // the row above.
-                    this.AddCheckRow(table5, Strings.jX(), criterion.UniformityRatio().ToString(Strings.aP()), Status(criterion.UniformityRatio() >= 0.6));
+                    this.AddCheckRow(checkTable, Strings.jX(), criterion.UniformityRatio().ToString(Strings.aP()), Status(criterion.UniformityRatio() >= 0.6));
 
-                    table5.SpacingAfter = 14;
-                    document.Add(table5);
+                    checkTable.SpacingAfter = 14;
+                    document.Add(checkTable);
                 }
             }
             else
             {
-                PdfPTable table5 = new PdfPTable(3) { WidthPercentage = 100 };
-                table5.SetWidths(new float[] { 3, 2, 1 });
-                table5.AddCell(CreateHeaderCell(Strings.ju()));
-                table5.AddCell(CreateHeaderCell(Strings.jV()));
-                table5.AddCell(CreateHeaderCell(Strings.jD()));
+                PdfPTable checkTable = new PdfPTable(3) { WidthPercentage = 100 };
+                checkTable.SetWidths(new float[] { 3, 2, 1 });
+                checkTable.AddCell(CreateHeaderCell(Strings.ju()));
+                checkTable.AddCell(CreateHeaderCell(Strings.jV()));
+                checkTable.AddCell(CreateHeaderCell(Strings.jD()));
 
-                this.AddCheckRow(table5, Strings.bx(), room.Illuminance().ToString(Strings.br()) + Strings.bY(), (bool?)(room.Illuminance() >= room.RequiredIlluminance()));
-                this.AddCheckRow(table5, Strings.jv(), room.MinimumIlluminance().ToString(Strings.br()) + Strings.bY(), (bool?)true);
-                this.AddCheckRow(table5, Strings.jW(), room.MaximumIlluminance().ToString(Strings.br()) + Strings.bY(), (bool?)true);
-                this.AddCheckRow(table5, Strings.jw(), room.Uniformity().ToString(Strings.aP()), (bool?)(room.Uniformity() >= room.RequiredUniformity()));
-                this.AddCheckRow(table5, Strings.jX(), room.UniformityRatio().ToString(Strings.aP()), (bool?)(room.UniformityRatio() >= 0.6));
-                document.Add(table5);
+                this.AddCheckRow(checkTable, Strings.bx(), room.Illuminance().ToString(Strings.br()) + Strings.bY(), room.Illuminance() >= room.RequiredIlluminance());
+                this.AddCheckRow(checkTable, Strings.jv(), room.MinimumIlluminance().ToString(Strings.br()) + Strings.bY(), true);
+                this.AddCheckRow(checkTable, Strings.jW(), room.MaximumIlluminance().ToString(Strings.br()) + Strings.bY(), true);
+                this.AddCheckRow(checkTable, Strings.jw(), room.Uniformity().ToString(Strings.aP()), room.Uniformity() >= room.RequiredUniformity());
+                this.AddCheckRow(checkTable, Strings.jX(), room.UniformityRatio().ToString(Strings.aP()), room.UniformityRatio() >= 0.6);
+                document.Add(checkTable);
                 document.Add(new Paragraph(Strings.Gv()));
             }
 
@@ -578,32 +574,32 @@ namespace App.Folders
                 document.Add(new Paragraph(Strings.jx(), boldFont));
                 document.Add(new Paragraph(Strings.jY(), new iFont(normalFont.BaseFont, 8, iFont.ITALIC, BaseColor.Gray)) { SpacingAfter = 6 });
 
-                PdfPTable table5 = new PdfPTable(3) { WidthPercentage = 100 };
-                table5.SetWidths(new float[] { 3, 2, 1 });
-                table5.AddCell(CreateHeaderCell(Strings.ju()));
-                table5.AddCell(CreateHeaderCell(Strings.jy()));
-                table5.AddCell(CreateHeaderCell(Strings.jD()));
+                PdfPTable checkTable = new PdfPTable(3) { WidthPercentage = 100 };
+                checkTable.SetWidths(new float[] { 3, 2, 1 });
+                checkTable.AddCell(CreateHeaderCell(Strings.ju()));
+                checkTable.AddCell(CreateHeaderCell(Strings.jy()));
+                checkTable.AddCell(CreateHeaderCell(Strings.jD()));
 
-                // With no value, the t() text (or CD when t() is null) is shown. The status is
-                // graded only when there is a value and U() is positive; otherwise it is neutral.
+                // With no value, the GlareNote() text (or CD when it is null) is shown. The status is
+                // graded only when there is a value and MaxGlare() is positive; otherwise it is neutral.
                 string indexText = room.GlareRating().HasValue ? FormatIndexValue(room) : Strings.Cc() + (room.GlareNote() ?? Strings.CD()) + Strings.BG();
 
-                this.AddCheckRow(table5, Strings.cc(), indexText, room.GlareRating().HasValue && room.MaxGlare() > 0 ? (bool?)room.GlareCompliant() : null);
-                table5.SpacingAfter = 14;
-                document.Add(table5);
+                this.AddCheckRow(checkTable, Strings.cc(), indexText, room.GlareRating().HasValue && room.MaxGlare() > 0 ? (bool?)room.GlareCompliant() : null);
+                checkTable.SpacingAfter = 14;
+                document.Add(checkTable);
             }
 
             document.NewPage();
             this.AddSectionTitle(Strings.jZ());
             document.Add(new Paragraph(room.RoomName() + Strings.JR(), normalFont));
 
-            PdfPTable table6 = new PdfPTable(2) { WidthPercentage = 100 };
-            table6.SetWidths(new float[] { 3, 2 });
+            PdfPTable powerTable = new PdfPTable(2) { WidthPercentage = 100 };
+            powerTable.SetWidths(new float[] { 3, 2 });
 
-            this.AddValueRow(table6, Strings.jz(), room.TotalPower().ToString(Strings.br()) + Strings.bS());
-            this.AddValueRow(table6, Strings.CB(), room.PowerDensity().ToString(Strings.aP()) + Strings.bT());
-            table6.SpacingAfter = 10;
-            document.Add(table6);
+            this.AddValueRow(powerTable, Strings.jz(), room.TotalPower().ToString(Strings.br()) + Strings.bS());
+            this.AddValueRow(powerTable, Strings.CB(), room.PowerDensity().ToString(Strings.aP()) + Strings.bT());
+            powerTable.SpacingAfter = 10;
+            document.Add(powerTable);
 
             var result = GetLightingResult(room);
             this.AddSubTitle(Strings.KA());
@@ -625,7 +621,7 @@ namespace App.Folders
         private static LightingResult GetLightingResult(ReviewItem room)
         {
             // A result stored on the room takes priority. Otherwise one is computed from the
-            // room's l() and b().
+            // room's TotalPower() and RoomArea().
             if (room.Energy() != null)
             {
                 return room.Energy();
@@ -721,15 +717,15 @@ namespace App.Folders
             double savingEstimate = totalConsumption * 0.15;
             double totalArea = rooms.Sum(r => r.RoomArea());
 
-            PdfPTable table1 = new PdfPTable(2) { WidthPercentage = 100 };
-            table1.SetWidths(new float[] { 3, 2 });
+            PdfPTable totalsTable = new PdfPTable(2) { WidthPercentage = 100 };
+            totalsTable.SetWidths(new float[] { 3, 2 });
 
-            this.AddValueRow(table1, Strings.jz(), totalPower.ToString(Strings.br()) + Strings.bS());
-            this.AddValueRow(table1, Strings.Kr(), totalConsumption.ToString(Strings.br()) + Strings.KF());
+            this.AddValueRow(totalsTable, Strings.jz(), totalPower.ToString(Strings.br()) + Strings.bS());
+            this.AddValueRow(totalsTable, Strings.Kr(), totalConsumption.ToString(Strings.br()) + Strings.KF());
             if (totalArea > 0)
-                this.AddValueRow(table1, Strings.Kf(), (totalConsumption / totalArea).ToString(Strings.Cb()) + Strings.KG());
-            this.AddValueRow(table1, Strings.KS(), savingEstimate.ToString(Strings.aP()) + Strings.Ks());
-            document.Add(table1);
+                this.AddValueRow(totalsTable, Strings.Kf(), (totalConsumption / totalArea).ToString(Strings.Cb()) + Strings.KG());
+            this.AddValueRow(totalsTable, Strings.KS(), savingEstimate.ToString(Strings.aP()) + Strings.Ks());
+            document.Add(totalsTable);
             document.Add(new Paragraph(Strings.Gv()));
 
             this.AddSubTitle(Strings.KT());
@@ -740,13 +736,13 @@ namespace App.Folders
             double scaledConsumption = totalConsumption * 5;
             double scaledSaving = scaledConsumption * 0.15;
 
-            PdfPTable table2 = new PdfPTable(2) { WidthPercentage = 100 };
-            table2.SetWidths(new float[] { 3, 2 });
+            PdfPTable scaledTable = new PdfPTable(2) { WidthPercentage = 100 };
+            scaledTable.SetWidths(new float[] { 3, 2 });
 
-            this.AddValueRow(table2, Strings.Kt(), (scaledPower - totalPower).ToString(Strings.br()) + Strings.KU());
-            this.AddValueRow(table2, Strings.Ku(), (scaledConsumption - totalConsumption).ToString(Strings.br()) + Strings.KF());
-            this.AddValueRow(table2, Strings.KV(), (scaledSaving - savingEstimate).ToString(Strings.aP()) + Strings.Ks());
-            document.Add(table2);
+            this.AddValueRow(scaledTable, Strings.Kt(), (scaledPower - totalPower).ToString(Strings.br()) + Strings.KU());
+            this.AddValueRow(scaledTable, Strings.Ku(), (scaledConsumption - totalConsumption).ToString(Strings.br()) + Strings.KF());
+            this.AddValueRow(scaledTable, Strings.KV(), (scaledSaving - savingEstimate).ToString(Strings.aP()) + Strings.Ks());
+            document.Add(scaledTable);
         }
 
         private void AddWarnings(List<ReviewItem> rooms)
@@ -778,13 +774,13 @@ namespace App.Folders
                     {
                         double deficit = room.RequiredIlluminance() - room.Illuminance();
                         // Example: required 300, achieved 240 gives a deficit of 60, which is 20
-                        // %. This branch runs only when c() < j().
+                        // %. This branch runs only when Illuminance() < RequiredIlluminance().
                         double deficitPct = (deficit / room.RequiredIlluminance()) * 100;
-                        double averageOutput = room.Luminaires().Any() ? room.Luminaires().Average(f => f.LuminousFlux()) : 0;
+                        double averageFlux = room.Luminaires().Any() ? room.Luminaires().Average(f => f.LuminousFlux()) : 0;
                         // Extra fittings = ceiling(deficit × area ÷ average f.LuminousFlux() of the room's
                         // findings). For example, 60 × 50 ÷ 1500 = 2. With no findings or a zero
                         // average, the figure is 0 instead of dividing by zero.
-                        int additionalNeeded = averageOutput > 0 ? (int)Math.Ceiling(deficit * room.RoomArea() / averageOutput) : 0;
+                        int additionalNeeded = averageFlux > 0 ? (int)Math.Ceiling(deficit * room.RoomArea() / averageFlux) : 0;
                         issues.Add(Strings.je() + room.Illuminance().ToString(Strings.br()) + Strings.jF() + room.RequiredIlluminance().ToString(Strings.br()) + Strings.Kx() + deficitPct.ToString(Strings.br()) + Strings.KY() + $"{additionalNeeded}" + Strings.Ky());
                     }
 
@@ -905,22 +901,22 @@ namespace App.Folders
             table.AddCell(new PdfPCell(CreateSubscriptPhrase(label, normalFont)) { Padding = 5 });
             table.AddCell(this.CreateCell(value, false));
 
-            PdfPCell hCell;
+            PdfPCell statusCell;
             if (passed.HasValue)
             {
-                hCell = new PdfPCell(this.CreateStatusMark(passed.Value));
+                statusCell = new PdfPCell(this.CreateStatusMark(passed.Value));
             }
             else
             {
                 // A null status shows the grey CF text, the same text FormatIndexValue uses for
                 // "not applicable".
-                hCell = new PdfPCell(new Phrase(Strings.CF(), new iFont(normalFont.BaseFont, 9, iFont.NORMAL, BaseColor.Gray)));
+                statusCell = new PdfPCell(new Phrase(Strings.CF(), new iFont(normalFont.BaseFont, 9, iFont.NORMAL, BaseColor.Gray)));
             }
 
-            hCell.HorizontalAlignment = Element.ALIGN_CENTER;
-            hCell.VerticalAlignment = Element.ALIGN_MIDDLE;
-            hCell.Padding = 5;
-            table.AddCell(hCell);
+            statusCell.HorizontalAlignment = Element.ALIGN_CENTER;
+            statusCell.VerticalAlignment = Element.ALIGN_MIDDLE;
+            statusCell.Padding = 5;
+            table.AddCell(statusCell);
         }
 
         // Hàm static để tạo Phrase chứa chỉ số dưới từ chuỗi (ví dụ như "V₀")
@@ -970,11 +966,11 @@ namespace App.Folders
         private iImage CreateStatusMark(bool passed)
         {
             // A new 9×9 pt filled square is made for each call, one per status cell.
-            PdfTemplate t = writer.DirectContent.CreateTemplate(9, 9);
-            t.SetColorFill(passed ? successColor : errorColor);
-            t.Rectangle(0, 0, 9, 9);
-            t.Fill();
-            return iImage.GetInstance(t);
+            PdfTemplate mark = writer.DirectContent.CreateTemplate(9, 9);
+            mark.SetColorFill(passed ? successColor : errorColor);
+            mark.Rectangle(0, 0, 9, 9);
+            mark.Fill();
+            return iImage.GetInstance(mark);
         }
     }
 }

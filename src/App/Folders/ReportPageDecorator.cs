@@ -12,8 +12,8 @@ namespace App.Folders
     /// </summary>
     public class ReportPageDecorator : PdfPageEventHelper
     {
-        private string _pluginTitle;
-        private string _documentName;
+        private string _footerTitle;
+        private string _reportDate;
         private Font _footerFont;
         private BaseFont _titleBaseFont;
         private BaseFont _footerBaseFont;
@@ -26,12 +26,12 @@ namespace App.Folders
         private static readonly BaseColor ShadowColor = new BaseColor(70, 74, 84);
 
         /// <summary>
-        /// The metadata is appended to the footer title only when it is not blank.
+        /// The project number is appended to the footer title only when it is not blank.
         /// </summary>
-        public ReportPageDecorator(string pluginTitle, string documentName, string metadata = "")
+        public ReportPageDecorator(string projectName, string reportDate, string projectNumber = "")
         {
-            _pluginTitle = string.IsNullOrWhiteSpace(metadata) ? pluginTitle : pluginTitle + Strings.JJ() + metadata;
-            _documentName = documentName;
+            _footerTitle = string.IsNullOrWhiteSpace(projectNumber) ? projectName : projectName + Strings.JJ() + projectNumber;
+            _reportDate = reportDate;
             
             BaseFont baseFontFooter = PdfReport.LoadBaseFont(Strings.Jj(), Strings.JK());
             _footerFont = new Font(baseFontFooter, 8f, Font.NORMAL, BaseColor.Gray);
@@ -83,14 +83,14 @@ namespace App.Folders
             };
             footerTable.SetWidths(new float[] { 1f, 1f, 1f });
             
-            PdfPCell cell1 = new PdfPCell(new Phrase(_pluginTitle, _footerFont))
+            PdfPCell cell1 = new PdfPCell(new Phrase(_footerTitle, _footerFont))
             {
                 Border = Rectangle.NO_BORDER,
                 HorizontalAlignment = Element.ALIGN_LEFT
             };
             footerTable.AddCell(cell1);
             
-            PdfPCell cell2 = new PdfPCell(new Phrase(_documentName + Strings.JM(), _footerFont))
+            PdfPCell cell2 = new PdfPCell(new Phrase(_reportDate + Strings.JM(), _footerFont))
             {
                 Border = Rectangle.NO_BORDER,
                 HorizontalAlignment = Element.ALIGN_CENTER
